@@ -1,0 +1,11 @@
+namespace Calrefen.EPass.Types
+{
+    public enum TerminalAuthenticationMode
+    {
+        /// <summary>
+        /// Zero is Disabled, the value of an unset field.
+        /// </summary>
+        Disabled = 0,
+        LocalStorage = 1,
+    }
+}
