@@ -8,8 +8,8 @@ namespace Calrefen.ePass
 		/// Both constructors defer to BiometricInfo; the IndexedInfo form is used for entries read
 		/// out of an indexed list.
 		/// </summary>
-		internal BiometricFace(ePassNative.PropertyInfo info) : base(info) { }
-		internal BiometricFace(ePassNative.IndexedInfo info) : base(info) { }
+		internal BiometricFace(PropertyInfo info) : base(info) { }
+		internal BiometricFace(IndexedInfo info) : base(info) { }
 
 		public int? FaceImageType
 		{

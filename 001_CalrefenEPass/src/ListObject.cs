@@ -17,7 +17,7 @@ namespace Calrefen.ePass
             var handle = IntPtr.Zero;
             // The constructor creates a new empty native list. A failed call throws and leaves no
             // handle.
-            ePassNative.AssertApi3(ePassNative.ePassGetHandle(IDENTIFIER, 0, out handle));
+            ePassNative.AssertApi3(ePassNative.ePassGetHandle(IDENTIFIER, 0, ref handle));
             Handle = handle;
         }
         internal ListObject(IntPtr handle) : base(handle, ItemType.List) { }
@@ -36,7 +36,7 @@ namespace Calrefen.ePass
             var valuePtr = IntPtr.Zero;
             var valueLen = 0;
             ePassNative.AssertApi3(ePassNative.ePassListGetIndexedStringPointer(Handle, index,
-                out valuePtr, out valueLen));
+                ref valuePtr, ref valueLen));
 
             // The length is given, so the string is read as ANSI bytes without relying on a
             // terminator.
@@ -49,7 +49,7 @@ namespace Calrefen.ePass
             var blobPtr = IntPtr.Zero;
             var blobLen = 0;
             ePassNative.AssertApi3(ePassNative.ePassListGetIndexedBLOBPointer(Handle, index,
-                out blobPtr, out blobLen));
+                ref blobPtr, ref blobLen));
 
             // An empty blob and a missing blob both come back as null, so callers cannot tell them
             // apart.
@@ -76,7 +76,7 @@ namespace Calrefen.ePass
             var result = ItemType.None;
             var filter = 0;
             var res = ePassNative.ePassListGetIndexedInfo(Handle, index,
-                out result, out filter);
+                ref result, ref filter);
 
             // Not found means null. Every other nonzero result is raised as an error.
             if (res == Result.PropertyNotFound)

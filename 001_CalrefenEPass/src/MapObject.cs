@@ -17,7 +17,7 @@ namespace Calrefen.ePass
         public MapObject() : base(ItemType.Map)
         {
             var handle = IntPtr.Zero;
-            ePassNative.AssertApi3(ePassNative.ePassGetHandle(IDENTIFIER, 0, out handle));
+            ePassNative.AssertApi3(ePassNative.ePassGetHandle(IDENTIFIER, 0, ref handle));
             Handle = handle;
         }
         /// <summary>
@@ -87,7 +87,7 @@ namespace Calrefen.ePass
             // The second argument to AssertApi3 makes PropertyNotFound return true instead of
             // throwing, which is what lets the getter return null.
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyStringPointer(Handle,
-                key, out valuePtr, out valueLen), Result.PropertyNotFound))
+                key, ref valuePtr, ref valueLen), Result.PropertyNotFound))
                 return null;
 
             var result = Marshal.PtrToStringAnsi(valuePtr, valueLen);
@@ -100,13 +100,13 @@ namespace Calrefen.ePass
             // Two passes: the first call, with a null buffer, asks only for the length; the second
             // fills a buffer of that size.
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyString(Handle,
-                key, null, out valueLen), Result.PropertyNotFound))
+                key, null, ref valueLen), Result.PropertyNotFound))
                 return null;
 
             // The builder is sized from the length reported by the first call, so the second call
             // can fill it.
             var pointer = new StringBuilder(valueLen);
-            ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyString(Handle, key, pointer, out valueLen));
+            ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyString(Handle, key, pointer, ref valueLen));
 
             return pointer.ToString();
         }
@@ -115,7 +115,7 @@ namespace Calrefen.ePass
         {
             var result = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyInt(Handle,
-                key, out result), Result.PropertyNotFound))
+                key, ref result), Result.PropertyNotFound))
                 return null;
 
             return result;
@@ -125,7 +125,7 @@ namespace Calrefen.ePass
         {
             var result = (long)0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyBigInt(Handle,
-                key, out result), Result.PropertyNotFound))
+                key, ref result), Result.PropertyNotFound))
                 return null;
 
             return result;
@@ -138,7 +138,7 @@ namespace Calrefen.ePass
         {
             var result = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyInt(Handle,
-                key, out result), Result.PropertyNotFound))
+                key, ref result), Result.PropertyNotFound))
                 return deft;
 
             return result;
@@ -148,7 +148,7 @@ namespace Calrefen.ePass
         {
             var result = (long)0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyBigInt(Handle,
-                key, out result), Result.PropertyNotFound))
+                key, ref result), Result.PropertyNotFound))
                 return deft;
 
             return result;
@@ -158,7 +158,7 @@ namespace Calrefen.ePass
         {
             var result = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyInt(Handle,
-                key, out result), Result.PropertyNotFound))
+                key, ref result), Result.PropertyNotFound))
                 return null;
 
             return result != 0;
@@ -168,7 +168,7 @@ namespace Calrefen.ePass
         {
             var result = (double)0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyDouble(Handle,
-                key, out result), Result.PropertyNotFound))
+                key, ref result), Result.PropertyNotFound))
                 return null;
 
             return result;
@@ -179,7 +179,7 @@ namespace Calrefen.ePass
             var blobPtr = IntPtr.Zero;
             var blobLen = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyBLOBPointer(Handle,
-                key, out blobPtr, out blobLen), Result.PropertyNotFound))
+                key, ref blobPtr, ref blobLen), Result.PropertyNotFound))
                 return null;
 
             // A present key with zero length is folded into null, just like an absent key.
@@ -200,7 +200,7 @@ namespace Calrefen.ePass
             var result = ItemType.None;
             var filter = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyInfo(Handle,
-                key, out result, out filter), Result.PropertyNotFound))
+                key, ref result, ref filter), Result.PropertyNotFound))
                 return ItemType.None;
 
             return result;
@@ -225,7 +225,7 @@ namespace Calrefen.ePass
             var keyPtr = IntPtr.Zero;
             var keyLen = 0;
             // Returns null when the index is past the last key.
-            if (ePassNative.AssertApi3(ePassNative.ePassMapGetKeyPointer(Handle, index, out keyPtr, out keyLen), Result.PropertyNotFound))
+            if (ePassNative.AssertApi3(ePassNative.ePassMapGetKeyPointer(Handle, index, ref keyPtr, ref keyLen), Result.PropertyNotFound))
                 return null;
 
             var result = Marshal.PtrToStringAnsi(keyPtr, keyLen);
@@ -249,7 +249,7 @@ namespace Calrefen.ePass
             var result = ItemType.None;
             var filter = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyInfo(Handle,
-                key, out result, out filter), Result.PropertyNotFound))
+                key, ref result, ref filter), Result.PropertyNotFound))
                 return null;
 
             // The info captures the parent handle and the key, so child wrappers built from it

@@ -4,7 +4,7 @@ namespace Calrefen.ePass
 {
 	public class SessionInfo : MapObject
 	{
-		internal SessionInfo(ePassNative.PropertyInfo info)
+		internal SessionInfo(PropertyInfo info)
 			: base(info)
 		{
 		}

@@ -4,7 +4,7 @@ namespace Calrefen.ePass
 {
 	public class SignedData : MapObject
 	{
-		internal SignedData(ePassNative.PropertyInfo info)
+		internal SignedData(PropertyInfo info)
 			: base(info)
 		{
 		}
@@ -14,7 +14,7 @@ namespace Calrefen.ePass
 			get
 			{
 				// A missing sub-map yields null rather than an empty certificate object.
-				ePassNative.PropertyInfo info = GetPropertyInfo("DSCertificate");
+				PropertyInfo info = GetPropertyInfo("DSCertificate");
 				return info == null ? null : new CertificateInfo(info);
 			}
 		}
@@ -23,7 +23,7 @@ namespace Calrefen.ePass
 		{
 			get
 			{
-				ePassNative.PropertyInfo info = GetPropertyInfo("CSCertificate");
+				PropertyInfo info = GetPropertyInfo("CSCertificate");
 				return info == null ? null : new CertificateInfo(info);
 			}
 		}
@@ -53,7 +53,7 @@ namespace Calrefen.ePass
 			get
 			{
 				// Null when the suite attached no validity result to this signed data.
-				ePassNative.PropertyInfo info = GetPropertyInfo("Validity");
+				PropertyInfo info = GetPropertyInfo("Validity");
 				return info == null ? null : new ValidityInfo(info);
 			}
 		}

@@ -4,7 +4,7 @@ namespace Calrefen.ePass
 {
 	public class ValidityInfo : MapObject
 	{
-		internal ValidityInfo(ePassNative.PropertyInfo info)
+		internal ValidityInfo(PropertyInfo info)
 			: base(info)
 		{
 		}

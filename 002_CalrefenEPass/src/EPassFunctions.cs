@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Calrefen.EPass.Certificates;
+using Calrefen.ePassInternal;
 
 namespace Calrefen.EPass
 {
@@ -126,11 +127,12 @@ namespace Calrefen.EPass
 
 
         /// <summary>
-        /// Releases a block returned by native code. A non-zero result throws through Assert.
+        /// Releases a passport handle and disconnects the chip with the given mode. A non-zero
+        /// result throws through Assert.
         /// </summary>
-        internal void Free(IntPtr Handle)
+        internal void FreePassport(IntPtr Handle, Types.DisconnectMode Mode)
         {
-            Assert(EpassNative.EPassFree(Handle));
+            Assert(ePassNative.EPassFreePassport(Handle, (int)Mode));
         }
 
         internal Passport[] GetPassports(string Reader, Types.ShareMode Mode, bool UseShortIdentifiers)
@@ -279,6 +281,11 @@ namespace Calrefen.EPass
             Assert(EpassNative.EPassPerformPace(passport.Handle, secret, (int)secretType));
         }
         
+        internal void PerformBapAuthentication(Passport passport, string secret, bool euIdl)
+        {
+            Assert(ePassNative.EPassPerformBap(passport.Handle, secret, euIdl));
+        }
+
         internal int[] GetDataGroups(Passport passport, Types.FileType file)
         {
             int result;
@@ -371,7 +378,24 @@ namespace Calrefen.EPass
             return mrzText;
         }
 
+        private delegate int GetImageFunction(int rawDataSize, byte[] rawDataBuffer, out int imagesCount, out IntPtr imageData, out int imageDataSize, out int imageFormat, out int subtype, out IntPtr timestamp, out IntPtr dataHandle);
+
+        private delegate int GetAdditionalImageFunction(IntPtr dataHandle, int imageNumber, out IntPtr imageData, out int imageDataSize, out int imageFormat, out int subtype, out IntPtr timestamp);
+
         internal BiometricImage[] GetImages(Passport passport, int datagroupNumber)
+        {
+            return GetImages(passport, datagroupNumber, EpassNative.EPassGetImage, EpassNative.EPassGetAdditionalImage);
+        }
+
+        /// <summary>
+        /// Reads the images of a data group of the driving licence application.
+        /// </summary>
+        internal BiometricImage[] GetIDLImages(Passport passport, int datagroupNumber)
+        {
+            return GetImages(passport, datagroupNumber, ePassNative.EPassGetIDLImages, ePassNative.EPassGetAdditionalIDLImage);
+        }
+
+        private BiometricImage[] GetImages(Passport passport, int datagroupNumber, GetImageFunction getImage, GetAdditionalImageFunction getAdditionalImage)
         {
             byte[] rawData = passport.ReadDatagroup(datagroupNumber);
             IntPtr pSubtype = IntPtr.Zero;
@@ -383,7 +407,7 @@ namespace Calrefen.EPass
             int createdDate;
             // Returns the first image directly. The handle in pHandle gives access to the
             // remaining images, which are indexed from 1 to imageCount - 1.
-            Assert(EpassNative.EPassGetImage(rawData.Length, rawData,
+            Assert(getImage(rawData.Length, rawData,
                                              out imageCount, out pBuffer, out bufferSize,
                                              out format, out createdDate, out pSubtype, out pHandle));
 
@@ -427,7 +451,7 @@ namespace Calrefen.EPass
                         int format2;
                         int subtype2;
 
-                        int result = EpassNative.EPassGetAdditionalImage(pHandle, i, out pBuffer2, out bufferSize2, out format2, out subtype2, out pSubtype2);
+                        int result = getAdditionalImage(pHandle, i, out pBuffer2, out bufferSize2, out format2, out subtype2, out pSubtype2);
                         Assert(result);
 
                         var uniqueImageFormat = (Types.ImageFormat)format2;

@@ -8,9 +8,9 @@ namespace Calrefen.EPass
 	class EpassNative
 	{
 #if (__MonoCS__)
-		private const string __DLL_NAME__ = "ePassApi2";
+		private const string __DLL_NAME__ = "ePassApi3Native";
 #else
-		private const string __DLL_NAME__ = "ePassApi2.dll";
+		private const string __DLL_NAME__ = "ePassApi3Native.dll";
 #endif
 
 		public delegate void TLoggingCallback(string message);

@@ -127,6 +127,24 @@ namespace Calrefen.EPass
 		}
 
 		/// <summary>
+		/// Activates the antenna field of the reader.
+		/// </summary>
+		/// <returns>false if the antenna is already activated, else true</returns>
+		public bool ActivateAntenna(string reader)
+		{
+			return ePass.Api.ActivateAntenna(reader);
+		}
+
+		/// <summary>
+		/// Deactivates the antenna field of the reader.
+		/// </summary>
+		/// <returns>false if the antenna is already deactivated, else true</returns>
+		public bool DeactivateAntenna(string reader)
+		{
+			return ePass.Api.DeactivateAntenna(reader);
+		}
+
+		/// <summary>
         /// event arguments for logging
         /// </summary>
 		public class LoggingEventArgs : System.EventArgs

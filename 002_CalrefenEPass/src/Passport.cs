@@ -133,6 +133,15 @@ namespace Calrefen.EPass
         /// </summary>
         public void Release()
         {
+            Release(DisconnectMode.LeaveCard);
+        }
+
+        /// <summary>
+        /// Release the passport and disconnect the chip with the given mode.
+        /// </summary>
+        /// <param name="disconnectMode">What happens to the card on disconnect.</param>
+        public void Release(DisconnectMode disconnectMode)
+        {
             try
             {
                 lock (lockRelease)
@@ -141,7 +150,7 @@ namespace Calrefen.EPass
                     // repeated Release calls, including the one from the finalizer, do nothing.
                     if (this.Handle != IntPtr.Zero)
                     {
-                        EPassFunctions.Instance.Free(this.Handle);
+                        EPassFunctions.Instance.FreePassport(this.Handle, disconnectMode);
                     }
 
                     // Cleared inside the lock so a later Release cannot free the same handle
@@ -289,6 +298,16 @@ namespace Calrefen.EPass
         }
 
         /// <summary>
+        /// Gets the images for a given datagroup of the driving licence application.
+        /// </summary>
+        /// <param name="datagroupNumber">The datagroup number.</param>
+        /// <returns>An array containing all Images of the datagroup.</returns>
+        public BiometricImage[] GetIDLImages(int datagroupNumber)
+        {
+            return EPassFunctions.Instance.GetIDLImages(this, datagroupNumber);
+        }
+
+        /// <summary>
         /// Performs the a given authentication.
         /// </summary>
         /// <param name="authType">Type of the authentication.</param>
@@ -296,7 +315,19 @@ namespace Calrefen.EPass
         /// <param name="secretType">Type of the secret.</param>
         public void Authenticate(AuthenticationType authType, string secret, SecretType secretType)
         {
-            // Any other type, Plain included, falls through both checks and returns without
+            Authenticate(authType, secret, secretType, false);
+        }
+
+        /// <summary>
+        /// Performs the a given authentication.
+        /// </summary>
+        /// <param name="authType">Type of the authentication.</param>
+        /// <param name="secret">The secret.</param>
+        /// <param name="secretType">Type of the secret.</param>
+        /// <param name="euIdl">With BAP: authenticate to the EU driving licence application.</param>
+        public void Authenticate(AuthenticationType authType, string secret, SecretType secretType, bool euIdl)
+        {
+            // Any other type, Plain included, falls through all three checks and returns without
             // authenticating or signalling anything.
             if (authType == AuthenticationType.BAC)
             {
@@ -307,6 +338,12 @@ namespace Calrefen.EPass
             if (authType == AuthenticationType.PACE)
             {
                 PerformPaceAuthentication(secret, secretType);
+                return;
+            }
+
+            if (authType == AuthenticationType.BAP)
+            {
+                EPassFunctions.Instance.PerformBapAuthentication(this, secret, euIdl);
                 return;
             }
         }

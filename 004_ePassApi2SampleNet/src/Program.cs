@@ -168,7 +168,7 @@ namespace ePassApi2SampleNet
                 passport.Initialize(ShareMode.Shared);
                 // The MRZ is passed exactly as typed. A failed authentication throws out of this
                 // method to showMenu, after the finally has released the passport.
-                passport.Authenticate(AuthenticationType.Bac, sMRZ, SecretType.Unknown, false);
+                passport.Authenticate(AuthenticationType.BAC, sMRZ, SecretType.MRZ, false);
 
                 // Get datagroups from passport application
                 int[] iDatagroups = passport.GetDatagroups(FileType.SOD);
@@ -196,12 +196,12 @@ namespace ePassApi2SampleNet
 
                 // Check hash of datagroup 1 to make sure MRZ is not forged
                 AuthenticationResult ret = passport.CheckDatagroupHash((int)DataGroup.DG1);
-                // Results other than Ok and Failed print nothing for this group.
-                if (ret == AuthenticationResult.Ok)
+                // Results other than Valid and Invalid print nothing for this group.
+                if (ret == AuthenticationResult.Valid)
                 {
                     Console.WriteLine("DG1 hash is OK");
                 }
-                else if (ret == AuthenticationResult.Failed)
+                else if (ret == AuthenticationResult.Invalid)
                 {
                     Console.WriteLine("DG1 hash is NOT OK");
                 }
@@ -216,8 +216,8 @@ namespace ePassApi2SampleNet
                     Console.WriteLine("Facial image on chip:");
                     Console.WriteLine("Format: {0} / Subtype: {1}", image.Format, image.Subtype);
 
-                    // Convert image to JPEG2000
-                    image = Framework.Instance.ConvertImage(image, ImageFormat.Jpeg2000);
+                    // Convert image to PNG
+                    image = Framework.Instance.ConvertImage(image, ImageFormat.Png);
 
                     // Store image in the temp folder
                     image.Image.Save(Path.Combine(Path.GetTempPath(), "chipImage.png"));
@@ -228,11 +228,11 @@ namespace ePassApi2SampleNet
 
                 // Check hash of datagroup 2 to make sure image is not forged
                 ret = passport.CheckDatagroupHash((int)DataGroup.DG2);
-                if (ret == AuthenticationResult.Ok)
+                if (ret == AuthenticationResult.Valid)
                 {
                     Console.WriteLine("DG2 hash is OK");
                 }
-                else if (ret == AuthenticationResult.Failed)
+                else if (ret == AuthenticationResult.Invalid)
                 {
                     Console.WriteLine("DG2 hash is NOT OK");
                 }
@@ -268,11 +268,11 @@ namespace ePassApi2SampleNet
 
                     // Check hash of datagroup 11 to make sure personal details are not forged
                     ret = passport.CheckDatagroupHash((int)DataGroup.DG11);
-                    if (ret == AuthenticationResult.Ok)
+                    if (ret == AuthenticationResult.Valid)
                     {
                         Console.WriteLine("DG11 hash is OK");
                     }
-                    else if (ret == AuthenticationResult.Failed)
+                    else if (ret == AuthenticationResult.Invalid)
                     {
                         Console.WriteLine("DG11 hash is NOT OK");
                     }
@@ -304,11 +304,11 @@ namespace ePassApi2SampleNet
 
                     // Check hash of datagroup 12 to make sure document details are not forged
                     ret = passport.CheckDatagroupHash((int)DataGroup.DG12);
-                    if (ret == AuthenticationResult.Ok)
+                    if (ret == AuthenticationResult.Valid)
                     {
                         Console.WriteLine("DG12 hash is OK");
                     }
-                    else if (ret == AuthenticationResult.Failed)
+                    else if (ret == AuthenticationResult.Invalid)
                     {
                         Console.WriteLine("DG12 hash is NOT OK");
                     }
@@ -323,13 +323,13 @@ namespace ePassApi2SampleNet
             {
                 // Release passport object to free resources
                 if (passport != null)
-                    passport.Release(DisconnectMode.Reset);
+                    passport.Release(DisconnectMode.ResetCard);
             }
         }
 
         /// <summary>
         /// Same steps as the BAC read, except that it authenticates with PACE and lists data groups
-        /// from EFEACTIVE instead of the SOD. The SOD is still read explicitly before the hash
+        /// from EF.COM instead of the SOD. The SOD is still read explicitly before the hash
         /// checks.
         /// </summary>
         private static void readPassportPACE()
@@ -354,10 +354,10 @@ namespace ePassApi2SampleNet
 
                 // Initialize / authenticate
                 passport.Initialize(ShareMode.Shared);
-                passport.Authenticate(AuthenticationType.Pace, sMRZ, SecretType.Unknown, false);
+                passport.Authenticate(AuthenticationType.PACE, sMRZ, SecretType.MRZ, false);
 
                 // Get datagroups from passport application
-                int[] iDatagroups = passport.GetDatagroups(FileType.EFEACTIVE);
+                int[] iDatagroups = passport.GetDatagroups(FileType.COM);
 
                 // Print datagroup list
                 Console.WriteLine("Available datagroups:");
@@ -376,11 +376,11 @@ namespace ePassApi2SampleNet
 
                 // Check hash of datagroup 1 to make sure MRZ is not forged
                 AuthenticationResult ret = passport.CheckDatagroupHash((int)DataGroup.DG1);
-                if (ret == AuthenticationResult.Ok)
+                if (ret == AuthenticationResult.Valid)
                 {
                     Console.WriteLine("DG1 hash is OK");
                 }
-                else if (ret == AuthenticationResult.Failed)
+                else if (ret == AuthenticationResult.Invalid)
                 {
                     Console.WriteLine("DG1 hash is NOT OK");
                 }
@@ -392,8 +392,8 @@ namespace ePassApi2SampleNet
                     Console.WriteLine("Facial image on chip:");
                     Console.WriteLine("Format: {0} / Subtype: {1}", image.Format, image.Subtype);
 
-                    // Convert image to JPEG2000
-                    image = Framework.Instance.ConvertImage(image, ImageFormat.Jpeg2000);
+                    // Convert image to PNG
+                    image = Framework.Instance.ConvertImage(image, ImageFormat.Png);
 
                     // Store image in the temp folder
                     image.Image.Save(Path.Combine(Path.GetTempPath(), "chipImage.png"));
@@ -402,11 +402,11 @@ namespace ePassApi2SampleNet
 
                 // Check hash of datagroup 2 to make sure image is not forged
                 ret = passport.CheckDatagroupHash((int)DataGroup.DG2);
-                if (ret == AuthenticationResult.Ok)
+                if (ret == AuthenticationResult.Valid)
                 {
                     Console.WriteLine("DG2 hash is OK");
                 }
-                else if (ret == AuthenticationResult.Failed)
+                else if (ret == AuthenticationResult.Invalid)
                 {
                     Console.WriteLine("DG2 hash is NOT OK");
                 }
@@ -438,11 +438,11 @@ namespace ePassApi2SampleNet
 
                     // Check hash of datagroup 11 to make sure personal details are not forged
                     ret = passport.CheckDatagroupHash((int)DataGroup.DG11);
-                    if (ret == AuthenticationResult.Ok)
+                    if (ret == AuthenticationResult.Valid)
                     {
                         Console.WriteLine("DG11 hash is OK");
                     }
-                    else if (ret == AuthenticationResult.Failed)
+                    else if (ret == AuthenticationResult.Invalid)
                     {
                         Console.WriteLine("DG11 hash is NOT OK");
                     }
@@ -474,11 +474,11 @@ namespace ePassApi2SampleNet
 
                     // Check hash of datagroup 12 to make sure document details are not forged
                     ret = passport.CheckDatagroupHash((int)DataGroup.DG12);
-                    if (ret == AuthenticationResult.Ok)
+                    if (ret == AuthenticationResult.Valid)
                     {
                         Console.WriteLine("DG12 hash is OK");
                     }
-                    else if (ret == AuthenticationResult.Failed)
+                    else if (ret == AuthenticationResult.Invalid)
                     {
                         Console.WriteLine("DG12 hash is NOT OK");
                     }
@@ -493,13 +493,14 @@ namespace ePassApi2SampleNet
             {
                 // Release passport object to free resources
                 if (passport != null)
-                    passport.Release(DisconnectMode.Reset);
+                    passport.Release(DisconnectMode.ResetCard);
             }
         }
 
         /// <summary>
-        /// Authenticates with BAP and lists data groups from EFIDL, then saves only the face image.
-        /// This flow reads no SOD, checks no hashes and prints no details.
+        /// Authenticates with BAP and lists data groups from the IDL application's EF.COM, then
+        /// saves only the face image. This flow reads no SOD, checks no hashes and prints no
+        /// details.
         /// </summary>
         private static void readEUIDL()
         {
@@ -523,10 +524,10 @@ namespace ePassApi2SampleNet
 
                 // Initialize / authenticate
                 passport.Initialize(ShareMode.Shared);
-                passport.Authenticate(AuthenticationType.Bap, sMRZ, SecretType.Unknown, true);
+                passport.Authenticate(AuthenticationType.BAP, sMRZ, SecretType.MRZ, true);
 
                 // Get datagroups from passport application
-                int[] iDatagroups = passport.GetDatagroups(FileType.EFIDL);
+                int[] iDatagroups = passport.GetDatagroups(FileType.ComIdl);
 
                 // Print datagroup list
                 Console.WriteLine("Available datagroups:");
@@ -542,8 +543,8 @@ namespace ePassApi2SampleNet
                     Console.WriteLine("Facial image on chip:");
                     Console.WriteLine("Format: {0} / Subtype: {1}", EUImage.Format, EUImage.Subtype);
 
-                    // Convert image to JPEG2000
-                    EUImage = Framework.Instance.ConvertImage(EUImage, ImageFormat.Jpeg2000);
+                    // Convert image to PNG
+                    EUImage = Framework.Instance.ConvertImage(EUImage, ImageFormat.Png);
 
                     // Store image in the temp folder
                     EUImage.Image.Save(Path.Combine(Path.GetTempPath(), "chipImage.png"));
@@ -554,7 +555,7 @@ namespace ePassApi2SampleNet
             {
                 // Release passport object to free resources
                 if (passport != null)
-                    passport.Release(DisconnectMode.Reset);
+                    passport.Release(DisconnectMode.ResetCard);
             }
         }
 

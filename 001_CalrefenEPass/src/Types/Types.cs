@@ -57,6 +57,14 @@ namespace Calrefen.EPass.Types
         Unknown = 3,
     }
 
+    public enum DataGroup
+    {
+        DG1 = 1,
+        DG2 = 2,
+        DG11 = 11,
+        DG12 = 12,
+    }
+
     public enum DisconnectMode
     {
         LeaveCard = 0,
@@ -83,6 +91,22 @@ namespace Calrefen.EPass.Types
         ChipSecurity = 6,
         ComIdl = 7,
         SodIdl = 8,
+    }
+
+    /// <summary>
+    /// The data group that holds a feature of the passport application.
+    /// </summary>
+    public enum FeatureGroup
+    {
+        FaceBiometrics = 2,
+    }
+
+    /// <summary>
+    /// The data group that holds a feature of the driving licence application.
+    /// </summary>
+    public enum FeatureGroupNationalDD
+    {
+        FaceBiometricsEU = 6,
     }
 
     public enum Gender
