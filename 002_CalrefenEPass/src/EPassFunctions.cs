@@ -103,7 +103,7 @@ namespace Calrefen.EPass
                 // no readers
                 if (nCount <= 0)
                 {
-                    return null;
+                    return retReaders;
                 }
 
                 IntPtr[] readersPtr = new IntPtr[nCount];

@@ -1,0 +1,58 @@
+/* Stand-in for the maker's native ePass library (ePassApi3Native): shared declarations of the
+ * stand-in chip, its TLV helpers and the error state. Not the maker's code. */
+#ifndef EPASS_H
+#define EPASS_H
+#include <stddef.h>
+#include <stdint.h>
+
+#define EXPORT __attribute__((visibility("default")))
+
+/* Result codes of Calrefen.EPass.Types.Result. */
+enum { OK = 0, FunctionFailed = 1, NotSupported = 2, NotInitialized = 4, InvalidParameter = 5,
+	InvalidReference = 6, FileNotFound = 10, DecodingFailed = 12, EncodingFailed = 13,
+	CardErrorAccessDenied = 26, SelectApplicationFailed = 35 };
+
+/* A growing byte buffer. */
+typedef struct { uint8_t *d; size_t n; } buf;
+void put(buf *b, const void *p, size_t n);
+void put_tlv(buf *b, unsigned tag, const void *p, size_t n);
+void put_str(buf *b, unsigned tag, const char *s);
+/* Value of the first TLV with this tag among the TLVs of p..p+n (one level), or NULL. */
+const uint8_t *tlv_find(const uint8_t *p, size_t n, unsigned tag, size_t *len);
+/* Reads one TLV at *p; returns its tag and moves *p past it, or returns 0 when malformed. */
+unsigned tlv_next(const uint8_t **p, const uint8_t *end, const uint8_t **val, size_t *len);
+
+/* A document on a reader: chip.txt keys and the LDS files encoded from them. */
+#define MAXDG 17
+typedef struct {
+	char dir[1024];
+	char *keys[64], *vals[64];
+	int nkeys;
+	buf dg[2][MAXDG];	/* [application: 0 MRTD, 1 IDL][data group] */
+	buf com[2], sod[2];
+	int auth;		/* access protocol used: 0 none, 1 BAC, 2 PACE, 3 BAP */
+	int app;		/* application opened by the authentication */
+} chip;
+
+struct field { const char *name; unsigned tag; };
+extern const struct field dg11_fields[], dg12_fields[];
+extern const unsigned dg_tags[2][MAXDG];
+
+const char *key(chip *c, const char *k);
+const char *chip_mrz(chip *c, char *mrz);
+int chip_open(const char *reader, chip **out);
+void chip_free(chip *c);
+const char *readers_dir(void);
+int antenna_on(const char *reader);
+int set_antenna(const char *reader, int on);
+struct evp_md_st;
+const uint8_t *sod_hashes(const buf *sod, buf *lds, size_t *len, const struct evp_md_st **md);
+
+int fail(int code, const char *fmt, ...);
+void log_msg(const char *fmt, ...);
+void set_logger(void (*cb)(const char *));
+const char *get_last_error(void);
+void *block(size_t n);
+
+int convert_image(int from, const uint8_t *src, size_t n, int to, buf *out);
+#endif
