@@ -267,10 +267,10 @@ static int encode_face(chip *c, const char *file, buf *out)
 
 /* EF.SOD: a CMS SignedData over the LDS security object (hashes of the groups), signed with the
  * document signer key of chip.txt. Forged=DGn stores a wrong hash for that group. */
-static int encode_sod(chip *c, int app, buf *out)
+static int encode_sod(chip *c, int app, X509 *cert, EVP_PKEY *pkey, buf *out)
 {
 	static const uint8_t sha256[] = { 0x30, 0x0D, 0x06, 0x09, 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x01, 0x05, 0x00 };
-	buf hashes = { 0 }, lds = { 0 }, body = { 0 }, pem = { 0 };
+	buf hashes = { 0 }, lds = { 0 }, body = { 0 };
 	uint8_t zero = 0, md[32], *der = NULL;
 	const char *forged = key(c, "Forged");
 	int r = OK, len;
@@ -292,38 +292,42 @@ static int encode_sod(chip *c, int app, buf *out)
 	put_tlv(&body, 0x30, hashes.d, hashes.n);
 	put_tlv(&lds, 0x30, body.d, body.n);
 
+	BIO *in = BIO_new_mem_buf(lds.d, lds.n);
+	CMS_ContentInfo *cms = CMS_sign(cert, pkey, NULL, in, CMS_BINARY | CMS_PARTIAL | CMS_NOSMIMECAP);
+	if (!cms || !CMS_set1_eContentType(cms, OBJ_txt2obj("2.23.136.1.1.1", 1)) || !CMS_final(cms, in, NULL, CMS_BINARY)
+			|| (len = i2d_CMS_ContentInfo(cms, &der)) <= 0)
+		r = fail(EncodingFailed, "cannot sign the SOD");
+	else
+		put_tlv(out, 0x77, der, len);
+	CMS_ContentInfo_free(cms);
+	BIO_free(in);
+	OPENSSL_free(der);
+	free(hashes.d); free(lds.d); free(body.d);
+	return r;
+}
+
+/* The document signer certificate and key that chip.txt names. */
+static int load_signer(chip *c, X509 **cert, EVP_PKEY **pkey)
+{
 	const char *cf = key(c, "DS.Cert"), *kf = key(c, "DS.Key");
-	X509 *cert = NULL;
-	EVP_PKEY *pkey = NULL;
+	buf pem = { 0 };
+	BIO *b;
+	int r;
 	if (!cf || !kf)
-		r = fail(FileNotFound, "chip.txt names no DS.Cert and DS.Key");
-	else if (!(r = read_file(c, cf, &pem))) {
-		BIO *b = BIO_new_mem_buf(pem.d, pem.n);
-		cert = PEM_read_bio_X509(b, NULL, NULL, NULL);
+		return fail(FileNotFound, "chip.txt names no DS.Cert and DS.Key");
+	if (!(r = read_file(c, cf, &pem))) {
+		b = BIO_new_mem_buf(pem.d, pem.n);
+		*cert = PEM_read_bio_X509(b, NULL, NULL, NULL);
 		BIO_free(b);
 		pem.n = 0;
 		if (!(r = read_file(c, kf, &pem))) {
 			b = BIO_new_mem_buf(pem.d, pem.n);
-			pkey = PEM_read_bio_PrivateKey(b, NULL, NULL, NULL);
+			*pkey = PEM_read_bio_PrivateKey(b, NULL, NULL, NULL);
 			BIO_free(b);
 		}
 	}
-	if (!r) {
-		BIO *in = BIO_new_mem_buf(lds.d, lds.n);
-		CMS_ContentInfo *cms = cert && pkey ? CMS_sign(cert, pkey, NULL, in, CMS_BINARY | CMS_PARTIAL | CMS_NOSMIMECAP) : NULL;
-		if (!cms || !CMS_set1_eContentType(cms, OBJ_txt2obj("2.23.136.1.1.1", 1)) || !CMS_final(cms, in, NULL, CMS_BINARY)
-				|| (len = i2d_CMS_ContentInfo(cms, &der)) <= 0)
-			r = fail(EncodingFailed, "cannot sign the SOD");
-		else
-			put_tlv(out, 0x77, der, len);
-		CMS_ContentInfo_free(cms);
-		BIO_free(in);
-		OPENSSL_free(der);
-	}
-	X509_free(cert);
-	EVP_PKEY_free(pkey);
-	free(hashes.d); free(lds.d); free(body.d); free(pem.d);
-	return r;
+	free(pem.d);
+	return r ? r : *cert && *pkey ? OK : fail(DecodingFailed, "cannot read the document signer certificate or key");
 }
 
 /* The hash list of an SOD: the security object inside the SignedData is copied into lds, and the
@@ -433,10 +437,16 @@ int chip_open(const char *reader, chip **out)
 		wrap(c, 0, 12, &b);
 	if (!r && key(c, "IDL.Face") && !(r = encode_face(c, key(c, "IDL.Face"), &b)))
 		wrap(c, 1, 6, &b);
+	X509 *cert = NULL;
+	EVP_PKEY *pkey = NULL;
+	if (!r)
+		r = load_signer(c, &cert, &pkey);
 	for (int app = 0; app < (key(c, "IDL.Key") ? 2 : 1) && !r; app++) {
 		encode_com(c, app);
-		r = encode_sod(c, app, &c->sod[app]);
+		r = encode_sod(c, app, cert, pkey, &c->sod[app]);
 	}
+	X509_free(cert);
+	EVP_PKEY_free(pkey);
 	if (r) {
 		chip_free(c);
 		return r;
