@@ -6,7 +6,11 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#include <time.h>
+#include <openssl/cms.h>
 #include <openssl/evp.h>
+#include <openssl/rand.h>
+#include <openssl/x509.h>
 #include "epass.h"
 
 #define CHIP ((chip *)passport)
@@ -14,6 +18,24 @@
 
 static int initialized;
 int passive_local, terminal_local;	/* LocalStorage modes of passive and terminal authentication */
+
+/* What the security protocols left on an opened chip. */
+typedef struct { chip *c; int apdu, ca, ta; } chip_state;
+static chip_state states[32];
+
+static chip_state *state_of(chip *c)
+{
+	chip_state *s = NULL;
+	for (int i = 0; i < 32; i++)
+		if (states[i].c == c)
+			return &states[i];
+		else if (!s && !states[i].c)
+			s = &states[i];
+	s = s ? s : &states[0];
+	memset(s, 0, sizeof *s);
+	s->c = c;
+	return s;
+}
 
 EXPORT int EPassFrameworkInit(void (*logging)(const char *), int loggingOptions, int settings)
 {
@@ -117,13 +139,17 @@ EXPORT int EPassGetPassports(const char *reader, int shareMode, int useShortFiel
 EXPORT int EPassInitPassport(const char *passportID, int shareMode, int useShortFieldIdentifiers, void **passport)
 {
 	NEED(initialized, NotInitialized, "framework not initialized");
-	return chip_open(passportID, (chip **)passport);
+	int r = chip_open(passportID, (chip **)passport);
+	if (!r)
+		memset(state_of(*passport), 0, sizeof(chip_state));
+	return r;
 }
 
 EXPORT int EPassFreePassport(void *passport, int disconnectMode)
 {
 	NEED(passport, InvalidReference, "no passport");
 	log_msg("passport released (disconnect mode %d)", disconnectMode);
+	state_of(CHIP)->c = NULL;
 	chip_free(CHIP);
 	return OK;
 }
@@ -441,5 +467,449 @@ EXPORT int EPassConvertImage(int sourceFormat, int size, const uint8_t *data, in
 		return r;
 	*target = *handle = out.d;
 	*targetSize = out.n;
+	return OK;
+}
+
+/* Bit 0: active authentication (DG15), bit 1: extended access control (DG14). */
+EXPORT int EPassGetPassportInfo(void *passport, int *flags, int *eacVersion, int *accessProtocol, void **handle)
+{
+	NEED(passport, InvalidReference, "no passport");
+	int eac = CHIP->dg[0][14].n > 0;
+	*flags = (CHIP->dg[0][15].n > 0) | eac << 1;
+	*eacVersion = !eac ? 0 : CHIP->auth == 2 ? 2 : 1;
+	*accessProtocol = CHIP->auth;
+	*handle = block(sizeof(chip_state));
+	memcpy(*handle, state_of(CHIP), sizeof(chip_state));
+	return OK;
+}
+
+/* ATR of chip.txt, else that of a contactless card without historical bytes. */
+EXPORT int EPassGetATR(void *passport, const char **atr)
+{
+	NEED(passport, InvalidReference, "no passport");
+	*atr = key(CHIP, "ATR") ? key(CHIP, "ATR") : "3B80800101";
+	return OK;
+}
+
+static int max_apdu(chip *c)
+{
+	return key(c, "MaxAPDUSize") ? atoi(key(c, "MaxAPDUSize")) : 256;
+}
+
+EXPORT int EPassSetMaxAPDUSize(void *passport, int size)
+{
+	NEED(passport, InvalidReference, "no passport");
+	NEED(size >= 16 && size <= max_apdu(CHIP), InvalidParameter, "APDU size %d: the chip takes 16 to %d", size, max_apdu(CHIP));
+	state_of(CHIP)->apdu = size;
+	return OK;
+}
+
+EXPORT int EPassGetMaxAPDUSize(void *passport, int *size)
+{
+	NEED(passport, InvalidReference, "no passport");
+	*size = state_of(CHIP)->apdu ? state_of(CHIP)->apdu : max_apdu(CHIP);
+	return OK;
+}
+
+/* The public key of DG15, or the chip authentication key of DG14. */
+static EVP_PKEY *dg_key(chip *c, int dg)
+{
+	const buf *g = &c->dg[c->app][dg];
+	const uint8_t *v, *q, *end, *e, *k;
+	size_t n, en;
+	if (!(v = tlv_find(g->d, g->n, dg_tags[0][dg], &n)))
+		return NULL;
+	if (dg == 15)
+		return d2i_PUBKEY(NULL, &v, n);
+	if (!(v = tlv_find(v, n, 0x31, &n)))
+		return NULL;
+	for (q = v, end = v + n; tlv_next(&q, end, &e, &en) == 0x30;)
+		if (en > sizeof oid_pk_ecdh && !memcmp(e, oid_pk_ecdh, sizeof oid_pk_ecdh)) {
+			k = e + sizeof oid_pk_ecdh;
+			return d2i_PUBKEY(NULL, &k, en - sizeof oid_pk_ecdh);
+		}
+	return NULL;
+}
+
+/* The chip signs a random challenge with its key of AA.Key; the signature must verify with DG15. */
+EXPORT int EPassPerformActiveAuthentication(void *passport)
+{
+	uint8_t challenge[8];
+	buf sig = { 0 };
+	NEED(passport, InvalidReference, "no passport");
+	NEED(CHIP->auth, CardErrorAccessDenied, "active authentication: access denied before authentication");
+	NEED(CHIP->dg[CHIP->app][15].n, NotSupported, "the document has no DG15: no active authentication");
+	EVP_PKEY *pub = dg_key(CHIP, 15), *chipkey = chip_key(CHIP, "AA.Key");
+	RAND_bytes(challenge, sizeof challenge);
+	int ok = sign_data(chipkey, EVP_sha256(), challenge, sizeof challenge, &sig)
+		&& verify_data(pub, EVP_sha256(), challenge, sizeof challenge, sig.d, sig.n);
+	EVP_PKEY_free(pub);
+	EVP_PKEY_free(chipkey);
+	free(sig.d);
+	NEED(ok, FunctionFailed, "active authentication failed: the chip's signature does not verify with DG15");
+	log_msg("active authentication succeeded");
+	return OK;
+}
+
+static int derive(EVP_PKEY *k, EVP_PKEY *peer, uint8_t *out, size_t *n)
+{
+	EVP_PKEY_CTX *ctx = k ? EVP_PKEY_CTX_new(k, NULL) : NULL;
+	int ok = ctx && peer && EVP_PKEY_derive_init(ctx) > 0 && EVP_PKEY_derive_set_peer(ctx, peer) > 0 && EVP_PKEY_derive(ctx, out, n) > 0;
+	EVP_PKEY_CTX_free(ctx);
+	return ok;
+}
+
+/* Key agreement: the terminal's ephemeral key with the DG14 key, the chip's key of CA.Key with the
+ * ephemeral key; both sides must reach the same secret. */
+EXPORT int EPassPerformChipAuthentication(void *passport)
+{
+	uint8_t terminal[256], card[256];
+	size_t tn = sizeof terminal, cn = sizeof card;
+	EVP_PKEY *eph = NULL;
+	NEED(passport, InvalidReference, "no passport");
+	NEED(CHIP->auth, CardErrorAccessDenied, "chip authentication: access denied before authentication");
+	NEED(CHIP->dg[CHIP->app][14].n, NotSupported, "the document has no DG14: no chip authentication");
+	EVP_PKEY *pub = dg_key(CHIP, 14), *chipkey = chip_key(CHIP, "CA.Key");
+	EVP_PKEY_CTX *ctx = pub ? EVP_PKEY_CTX_new(pub, NULL) : NULL;
+	int ok = ctx && EVP_PKEY_keygen_init(ctx) > 0 && EVP_PKEY_keygen(ctx, &eph) > 0
+		&& derive(eph, pub, terminal, &tn) && derive(chipkey, eph, card, &cn) && tn == cn && !memcmp(terminal, card, tn);
+	EVP_PKEY_CTX_free(ctx);
+	EVP_PKEY_free(eph);
+	EVP_PKEY_free(pub);
+	EVP_PKEY_free(chipkey);
+	NEED(ok, FunctionFailed, "chip authentication failed: no shared secret with the DG14 key");
+	state_of(CHIP)->ca = 1;
+	log_msg("chip authentication succeeded");
+	return OK;
+}
+
+/* A terminal certificate with a private key below e in the store; the certificates from e's child
+ * down to it are parsed into chain. */
+static entry *terminal_below(entry *e, cvcert *chain, int *depth)
+{
+	entry *c, *t;
+	for (int i = 0; *depth < 8 && (c = store_get(CV_ENTRY, e, i)); i++) {
+		cv_parse(c->data.d, c->data.n, &chain[(*depth)++]);
+		if (c->key.n && chain[*depth - 1].role == 0)
+			return c;
+		if ((t = terminal_below(c, chain, depth)))
+			return t;
+		(*depth)--;
+	}
+	return NULL;
+}
+
+/* The chain from the CVCA the chip trusts (TA.CVCA) down to a terminal certificate of the store
+ * with a private key: each link verified by the chip, then the terminal signs its challenge. */
+EXPORT int EPassPerformTerminalAuthentication(void *passport)
+{
+	buf trusted = { 0 }, sig = { 0 };
+	cvcert chain[8], cvca, root;
+	uint8_t challenge[8];
+	char today[11];
+	time_t now = time(NULL);
+	entry *e, *t = NULL;
+	int depth = 0, r;
+	NEED(passport, InvalidReference, "no passport");
+	NEED(terminal_local, NotSupported, "terminal authentication is disabled");
+	NEED(key(CHIP, "TA.CVCA"), NotSupported, "the document has no terminal authentication");
+	NEED(state_of(CHIP)->ca, FunctionFailed, "terminal authentication needs chip authentication first");
+	if ((r = read_file(CHIP, key(CHIP, "TA.CVCA"), &trusted)) || (r = cv_parse(trusted.d, trusted.n, &cvca))) {
+		free(trusted.d);
+		return r;
+	}
+	for (int i = 0; !t && (e = store_get(CV_ENTRY, NULL, i)); i++)
+		if (!cv_parse(e->data.d, e->data.n, &root) && !strcmp(root.chr, cvca.chr))
+			t = terminal_below(e, chain, &depth);
+	strftime(today, sizeof today, "%Y-%m-%d", gmtime(&now));
+	for (int i = 0; t && !r && i < depth; i++)
+		if (!cv_verify(&chain[i], i ? &chain[i - 1] : &cvca) || strcmp(chain[i].exp, today) < 0 || strcmp(chain[i].eff, today) > 0)
+			r = fail(InvalidCertificate, "terminal authentication: %s does not verify or is not valid today", chain[i].chr);
+	if (t && !r) {
+		const uint8_t *p = t->key.d;
+		EVP_PKEY *k = d2i_AutoPrivateKey(NULL, &p, t->key.n), *pub = cv_key(&chain[depth - 1]);
+		RAND_bytes(challenge, sizeof challenge);
+		if (!sign_data(k, chain[depth - 1].md, challenge, sizeof challenge, &sig)
+				|| !verify_data(pub, chain[depth - 1].md, challenge, sizeof challenge, sig.d, sig.n))
+			r = fail(InvalidKeyReference, "terminal authentication: the key of %s does not sign for it", chain[depth - 1].chr);
+		EVP_PKEY_free(k);
+		EVP_PKEY_free(pub);
+	}
+	free(trusted.d);
+	free(sig.d);
+	if (!t)
+		return fail(BuildCertificateChainFailed, "no terminal certificate with a key below the CVCA %s in the store", cvca.chr);
+	if (!r) {
+		state_of(CHIP)->ta = 1;
+		log_msg("terminal authentication succeeded with %s", chain[depth - 1].chr);
+	}
+	return r;
+}
+
+/* The SignedData of EF.SOD or EF.SOD of the IDL, its signer information and the document signer
+ * certificate inside it. */
+static int signed_sod(chip *c, int type, CMS_ContentInfo **cms, CMS_SignerInfo **si, X509 **ds)
+{
+	const buf *sod;
+	const uint8_t *p;
+	size_t n;
+	int r;
+	NEED(type == 1 || type == 8, NotSupported, "file %d carries no document signature", type);
+	if ((r = file(c, type, &sod)))
+		return r;
+	STACK_OF(X509) *certs = NULL;
+	STACK_OF(CMS_SignerInfo) *infos;
+	*ds = NULL;
+	if ((p = tlv_find(sod->d, sod->n, 0x77, &n)) && (*cms = d2i_CMS_ContentInfo(NULL, &p, n))
+			&& (infos = CMS_get0_SignerInfos(*cms)) && sk_CMS_SignerInfo_num(infos) && (certs = CMS_get1_certs(*cms))) {
+		*si = sk_CMS_SignerInfo_value(infos, 0);
+		for (int i = 0; i < sk_X509_num(certs) && !*ds; i++)
+			if (!CMS_SignerInfo_cert_cmp(*si, sk_X509_value(certs, i)))
+				X509_up_ref(*ds = sk_X509_value(certs, i));
+	}
+	sk_X509_pop_free(certs, X509_free);
+	NEED(*ds, DecodingFailed, "EF.SOD holds no document signer certificate");
+	return OK;
+}
+
+/* Valid, Invalid (expired or revoked by a list of the store) or NotYetValid. */
+static int validity(X509 *x, X509 *issuer)
+{
+	return X509_cmp_current_time(X509_get0_notBefore(x)) > 0 ? 2
+		: X509_cmp_current_time(X509_get0_notAfter(x)) < 0 || store_revoked(x, issuer) ? 1 : 0;
+}
+
+/* Passive authentication of the file: the CSCA among cscas that issued the document signer
+ * certificate (none given: not checked), the certificate's signature, the file signature and its
+ * message digest, the validities. */
+static int check_signature(chip *c, int type, STACK_OF(X509) *cscas, int *trust, int *dsSignature, int *fileSignature,
+	int *digest, int *dsValidity, int *cscaValidity)
+{
+	CMS_ContentInfo *cms = NULL;
+	CMS_SignerInfo *si;
+	X509 *ds, *csca = NULL;
+	X509_ALGOR *alg;
+	uint8_t md[EVP_MAX_MD_SIZE];
+	unsigned mdn = 0;
+	int r = signed_sod(c, type, &cms, &si, &ds);
+	if (r) {
+		CMS_ContentInfo_free(cms);
+		return r;
+	}
+	for (int i = 0; cscas && i < sk_X509_num(cscas); i++)
+		if (X509_check_issued(sk_X509_value(cscas, i), ds) == X509_V_OK
+				&& (!csca || X509_verify(ds, X509_get0_pubkey(csca)) != 1))
+			csca = sk_X509_value(cscas, i);
+	*trust = !cscas ? 2 : !csca;
+	*dsSignature = !csca ? 2 : X509_verify(ds, X509_get0_pubkey(csca)) != 1;
+	*cscaValidity = !csca ? 3 : validity(csca, NULL);
+	*dsValidity = validity(ds, csca);
+	CMS_SignerInfo_set1_signer_cert(si, ds);
+	*fileSignature = CMS_SignerInfo_verify(si) != 1;
+	ASN1_OCTET_STRING **content = CMS_get0_content(cms);
+	ASN1_OCTET_STRING *expected = CMS_signed_get0_data_by_OBJ(si, OBJ_nid2obj(NID_pkcs9_messageDigest), -3, V_ASN1_OCTET_STRING);
+	CMS_SignerInfo_get0_algs(si, NULL, NULL, &alg, NULL);
+	const EVP_MD *mdtype = EVP_get_digestbyobj(alg->algorithm);
+	*digest = !(content && *content && expected && mdtype
+		&& EVP_Digest((*content)->data, (*content)->length, md, &mdn, mdtype, NULL)
+		&& (int)mdn == expected->length && !memcmp(md, expected->data, mdn));
+	log_msg("passive authentication of file %d: trust %d, signatures %d/%d, digest %d", type, *trust, *dsSignature, *fileSignature, *digest);
+	X509_free(ds);
+	CMS_ContentInfo_free(cms);
+	return OK;
+}
+
+/* Against the CSCAs of the store in LocalStorage mode; the trust is not checked otherwise. */
+EXPORT int EPassCheckFileSignature(void *passport, int type, int fetchCSCACertificate, int *trust, int *dsSignature,
+	int *fileSignature, int *digest, int *dsValidity, int *cscaValidity)
+{
+	NEED(passport, InvalidReference, "no passport");
+	STACK_OF(X509) *cscas = passive_local ? store_cscas() : NULL;
+	int r = check_signature(CHIP, type, cscas, trust, dsSignature, fileSignature, digest, dsValidity, cscaValidity);
+	sk_X509_pop_free(cscas, X509_free);
+	return r;
+}
+
+EXPORT int EPassCheckFileSignatureWithCSCACertificates(void *passport, int type, int count, const uint8_t **certs, const int *sizes,
+	int *trust, int *dsSignature, int *fileSignature, int *digest, int *dsValidity, int *cscaValidity)
+{
+	NEED(passport, InvalidReference, "no passport");
+	STACK_OF(X509) *cscas = sk_X509_new_null();
+	int r = OK;
+	for (int i = 0; i < count && !r; i++) {
+		const uint8_t *p = certs[i];
+		X509 *x = d2i_X509(NULL, &p, sizes[i]);
+		r = x ? (sk_X509_push(cscas, x), OK) : fail(DecodingFailed, "CSCA certificate %d is not an X.509 certificate", i);
+	}
+	if (!r)
+		r = check_signature(CHIP, type, cscas, trust, dsSignature, fileSignature, digest, dsValidity, cscaValidity);
+	sk_X509_pop_free(cscas, X509_free);
+	return r;
+}
+
+/* The certificate and the signer identifier (issuer and serial number, DER) stay valid until the
+ * next call. */
+EXPORT int EPassGetDocumentSignerCertificate(void *passport, int type, int *certSize, uint8_t **cert, int *idSize, uint8_t **id)
+{
+	static uint8_t *der, *sid;
+	CMS_ContentInfo *cms = NULL;
+	CMS_SignerInfo *si;
+	X509 *ds;
+	buf b = { 0 };
+	uint8_t *name = NULL, *serial = NULL;
+	NEED(passport, InvalidReference, "no passport");
+	int r = signed_sod(CHIP, type, &cms, &si, &ds);
+	CMS_ContentInfo_free(cms);
+	if (r)
+		return r;
+	OPENSSL_free(der);
+	der = NULL;
+	*certSize = i2d_X509(ds, &der);
+	*cert = der;
+	int nn = i2d_X509_NAME(X509_get_issuer_name(ds), &name), sn = i2d_ASN1_INTEGER(X509_get_serialNumber(ds), &serial);
+	put(&b, name, nn);
+	put(&b, serial, sn);
+	free(sid);
+	sid = NULL;
+	buf out = { 0 };
+	put_tlv(&out, 0x30, b.d, b.n);
+	*id = sid = out.d;
+	*idSize = out.n;
+	OPENSSL_free(name);
+	OPENSSL_free(serial);
+	free(b.d);
+	X509_free(ds);
+	return OK;
+}
+
+/* The certificate store: the references handed out are the store's entries. */
+EXPORT int EPassLoadCertificateDatabase(const char *file)
+{
+	return store_load(file);
+}
+
+EXPORT int EPassSaveCertificateDatabase(const char *file)
+{
+	return store_save(file);
+}
+
+static int add_entry(int type, const uint8_t *d, int n, void **ref)
+{
+	NEED(n > 0, InvalidParameter, "no data");
+	return store_add(type, d, n, (entry **)ref);
+}
+
+EXPORT int EPassAddCVCertificate(const uint8_t *d, int n, void **ref) { return add_entry(CV_ENTRY, d, n, ref); }
+EXPORT int EPassAddX509Certificate(const uint8_t *d, int n, void **ref) { return add_entry(X509_ENTRY, d, n, ref); }
+EXPORT int EPassAddRevocationList(const uint8_t *d, int n, void **ref) { return add_entry(REVOCATION_LIST, d, n, ref); }
+EXPORT int EPassAddMasterList(const uint8_t *d, int n, void **ref) { return add_entry(MASTER_LIST, d, n, ref); }
+
+/* Children of the parent certificate; the roots without one. */
+static int count_entries(int type, entry *parent, int *count)
+{
+	NEED(!parent || store_find(parent, type), InvalidReference, "not an entry of the certificate store");
+	*count = store_count(type, parent);
+	return OK;
+}
+
+static int get_entry(int type, entry *parent, int index, void **ref)
+{
+	NEED(!parent || store_find(parent, type), InvalidReference, "not an entry of the certificate store");
+	NEED((*ref = store_get(type, parent, index)), InvalidParameter, "no entry %d", index);
+	return OK;
+}
+
+EXPORT int EPassGetCVCertificateCount(void *parent, int *count) { return count_entries(CV_ENTRY, parent, count); }
+EXPORT int EPassGetX509CertificateCount(void *parent, int *count) { return count_entries(X509_ENTRY, parent, count); }
+EXPORT int EPassGetRevocationListCount(int *count) { return count_entries(REVOCATION_LIST, NULL, count); }
+EXPORT int EPassGetMasterListCount(int *count) { return count_entries(MASTER_LIST, NULL, count); }
+EXPORT int EPassGetCVCertificate(void *parent, int index, void **ref) { return get_entry(CV_ENTRY, parent, index, ref); }
+EXPORT int EPassGetX509Certificate(void *parent, int index, void **ref) { return get_entry(X509_ENTRY, parent, index, ref); }
+EXPORT int EPassGetRevocationList(int index, void **ref) { return get_entry(REVOCATION_LIST, NULL, index, ref); }
+EXPORT int EPassGetMasterList(int index, void **ref) { return get_entry(MASTER_LIST, NULL, index, ref); }
+
+static int remove_entry(entry *e, int type)
+{
+	NEED(store_find(e, type), InvalidReference, "not an entry of the certificate store");
+	store_remove(e);
+	return OK;
+}
+
+EXPORT int EPassRemoveCertificate(void *ref) { return remove_entry(ref, 0); }
+EXPORT int EPassRemoveRevocationList(void *ref) { return remove_entry(ref, REVOCATION_LIST); }
+EXPORT int EPassRemoveMasterList(void *ref) { return remove_entry(ref, MASTER_LIST); }
+
+static int raw_entry(entry *e, int type, int key, const uint8_t **data, int *size, void **handle)
+{
+	NEED(store_find(e, type), InvalidReference, "not an entry of the certificate store");
+	return copy_out(key ? &e->key : &e->data, size, (uint8_t **)data, handle);
+}
+
+EXPORT int EPassGetRawCertificate(void *ref, const uint8_t **d, int *n, void **h) { return raw_entry(ref, 0, 0, d, n, h); }
+EXPORT int EPassGetPrivateKey(void *ref, const uint8_t **d, int *n, void **h) { return raw_entry(ref, 0, 1, d, n, h); }
+EXPORT int EPassGetRawRevocationList(void *ref, const uint8_t **d, int *n, void **h) { return raw_entry(ref, REVOCATION_LIST, 0, d, n, h); }
+EXPORT int EPassGetRawMasterList(void *ref, const uint8_t **d, int *n, void **h) { return raw_entry(ref, MASTER_LIST, 0, d, n, h); }
+
+EXPORT int EPassGetMasterListInfo(void *ref, const char **info)
+{
+	NEED(store_find(ref, MASTER_LIST), InvalidReference, "not a master list of the certificate store");
+	*info = ((entry *)ref)->info;
+	return OK;
+}
+
+/* The private key (DER, PKCS#1 or PKCS#8) of a CV certificate of the store. */
+EXPORT int EPassSetCVCertificateKey(void *ref, const uint8_t *d, int n)
+{
+	entry *e = ref;
+	const uint8_t *p = d;
+	EVP_PKEY *k;
+	NEED(store_find(e, CV_ENTRY), InvalidReference, "not a CV certificate of the certificate store");
+	NEED(n > 0 && (k = d2i_AutoPrivateKey(NULL, &p, n)), DecodingFailed, "not a private key");
+	EVP_PKEY_free(k);
+	e->key.n = 0;
+	put(&e->key, d, n);
+	return OK;
+}
+
+EXPORT int EPassGetCVCertificateInfo(const uint8_t *d, int n, char **car, char **chr, char **country, char **effective,
+	char **expiration, int *terminalType, int *role, char **hash, int *bits, void **handle)
+{
+	cvcert cv;
+	int r = n > 0 ? cv_parse(d, n, &cv) : fail(InvalidParameter, "no data");
+	if (r)
+		return r;
+	char *s = *handle = block(sizeof cv);
+	*car = strcpy(s, cv.car);
+	*chr = strcpy(s += 24, cv.chr);
+	*country = memcpy(s += 24, cv.chr, 2);
+	*effective = strcpy(s += 4, cv.eff);
+	*expiration = strcpy(s += 12, cv.exp);
+	*hash = strcpy(s + 12, cv.hash);
+	*terminalType = cv.type;
+	*role = cv.role;
+	*bits = cv.bits;
+	return OK;
+}
+
+/* Subject, issuer (RFC 2253) and the subject's country; valid until the next call. */
+EXPORT int EPassGetX509CertificateInfo(const uint8_t *d, int n, const char **subject, const char **issuer, const char **country)
+{
+	static char names[2][512], c[8];
+	const uint8_t *p = d;
+	X509 *x = n > 0 ? d2i_X509(NULL, &p, n) : NULL;
+	NEED(x, DecodingFailed, "not an X.509 certificate");
+	for (int i = 0; i < 2; i++) {
+		BIO *b = BIO_new(BIO_s_mem());
+		X509_NAME_print_ex(b, i ? X509_get_issuer_name(x) : X509_get_subject_name(x), 0, XN_FLAG_RFC2253);
+		int len = BIO_read(b, names[i], sizeof names[i] - 1);
+		names[i][len > 0 ? len : 0] = 0;
+		BIO_free(b);
+	}
+	*c = 0;
+	X509_NAME_get_text_by_NID(X509_get_subject_name(x), NID_countryName, c, sizeof c);
+	X509_free(x);
+	*subject = names[0];
+	*issuer = names[1];
+	*country = c;
 	return OK;
 }

@@ -1,6 +1,7 @@
 /* Stand-in for the maker's native ePass library (ePassApi3Native): the stand-in reader and chip.
  * Readers are the subfolders of $EPASS_READERS; a document lies on a reader when the folder holds
  * chip.txt. Opening it encodes the LDS files (ICAO 9303, ISO 18013-3 for the IDL application). */
+#define _GNU_SOURCE
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -163,7 +164,7 @@ const char *key(chip *c, const char *k)
 	return NULL;
 }
 
-static int read_file(chip *c, const char *name, buf *out)
+int read_file(chip *c, const char *name, buf *out)
 {
 	char path[2048], tmp[4096];
 	size_t n;
@@ -266,7 +267,8 @@ static int encode_face(chip *c, const char *file, buf *out)
 }
 
 /* EF.SOD: a CMS SignedData over the LDS security object (hashes of the groups), signed with the
- * document signer key of chip.txt. Forged=DGn stores a wrong hash for that group. */
+ * document signer key of chip.txt. Forged=DGn stores a wrong hash for that group; Forged=SOD
+ * changes the security object after signing. */
 static int encode_sod(chip *c, int app, X509 *cert, EVP_PKEY *pkey, buf *out)
 {
 	static const uint8_t sha256[] = { 0x30, 0x0D, 0x06, 0x09, 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x01, 0x05, 0x00 };
@@ -297,8 +299,12 @@ static int encode_sod(chip *c, int app, X509 *cert, EVP_PKEY *pkey, buf *out)
 	if (!cms || !CMS_set1_eContentType(cms, OBJ_txt2obj("2.23.136.1.1.1", 1)) || !CMS_final(cms, in, NULL, CMS_BINARY)
 			|| (len = i2d_CMS_ContentInfo(cms, &der)) <= 0)
 		r = fail(EncodingFailed, "cannot sign the SOD");
-	else
+	else {
+		uint8_t *p = memmem(der, len, lds.d, lds.n);
+		if (p && forged && !strcmp(forged, "SOD"))
+			p[lds.n - 1] ^= 0xFF;
 		put_tlv(out, 0x77, der, len);
+	}
 	CMS_ContentInfo_free(cms);
 	BIO_free(in);
 	OPENSSL_free(der);
@@ -306,25 +312,87 @@ static int encode_sod(chip *c, int app, X509 *cert, EVP_PKEY *pkey, buf *out)
 	return r;
 }
 
+/* The private key (PEM) in the file that chip.txt names under k, or NULL. */
+EVP_PKEY *chip_key(chip *c, const char *k)
+{
+	buf pem = { 0 };
+	EVP_PKEY *pkey = NULL;
+	if (key(c, k) && !read_file(c, key(c, k), &pem)) {
+		BIO *b = BIO_new_mem_buf(pem.d, pem.n);
+		pkey = PEM_read_bio_PrivateKey(b, NULL, NULL, NULL);
+		BIO_free(b);
+	}
+	free(pem.d);
+	return pkey;
+}
+
+/* Object identifiers (DER) of the DG14 security infos: id-PK-ECDH, id-CA-ECDH-AES-CBC-CMAC-128, id-TA. */
+const uint8_t oid_pk_ecdh[11] = { 0x06, 0x09, 0x04, 0x00, 0x7F, 0x00, 0x07, 0x02, 0x02, 0x01, 0x02 };
+static const uint8_t oid_ca[12] = { 0x06, 0x0A, 0x04, 0x00, 0x7F, 0x00, 0x07, 0x02, 0x02, 0x03, 0x02, 0x02 },
+	oid_ta[10] = { 0x06, 0x08, 0x04, 0x00, 0x7F, 0x00, 0x07, 0x02, 0x02, 0x02 };
+
+/* The public key of the private key that chip.txt names under k, as SubjectPublicKeyInfo. */
+static int put_pubkey(chip *c, const char *k, buf *out)
+{
+	EVP_PKEY *pkey = chip_key(c, k);
+	uint8_t *der = NULL;
+	int len = pkey ? i2d_PUBKEY(pkey, &der) : 0;
+	EVP_PKEY_free(pkey);
+	if (len <= 0)
+		return fail(DecodingFailed, "cannot read the key %s", k);
+	put(out, der, len);
+	OPENSSL_free(der);
+	return OK;
+}
+
+static void wrap(chip *c, int app, int dg, buf *b);
+
+/* DG15 (active authentication) from AA.Key; DG14 (chip authentication key, and terminal
+ * authentication when the chip trusts a CVCA) from CA.Key. */
+static int encode_keys(chip *c)
+{
+	buf b = { 0 }, set = { 0 }, info = { 0 };
+	uint8_t one = 1;
+	int r = OK;
+	if (key(c, "AA.Key") && !(r = put_pubkey(c, "AA.Key", &b)))
+		wrap(c, 0, 15, &b);
+	if (!r && key(c, "CA.Key")) {
+		put(&info, oid_pk_ecdh, sizeof oid_pk_ecdh);
+		if ((r = put_pubkey(c, "CA.Key", &info)))
+			return r;
+		put_tlv(&set, 0x30, info.d, info.n);
+		info.n = 0;
+		put(&info, oid_ca, sizeof oid_ca);
+		put_tlv(&info, 0x02, &one, 1);
+		put_tlv(&set, 0x30, info.d, info.n);
+		if (key(c, "TA.CVCA")) {
+			info.n = 0;
+			put(&info, oid_ta, sizeof oid_ta);
+			put_tlv(&info, 0x02, &one, 1);
+			put_tlv(&set, 0x30, info.d, info.n);
+		}
+		put_tlv(&b, 0x31, set.d, set.n);
+		wrap(c, 0, 14, &b);
+	}
+	free(set.d);
+	free(info.d);
+	return r;
+}
+
 /* The document signer certificate and key that chip.txt names. */
 static int load_signer(chip *c, X509 **cert, EVP_PKEY **pkey)
 {
-	const char *cf = key(c, "DS.Cert"), *kf = key(c, "DS.Key");
+	const char *cf = key(c, "DS.Cert");
 	buf pem = { 0 };
 	BIO *b;
 	int r;
-	if (!cf || !kf)
+	if (!cf || !key(c, "DS.Key"))
 		return fail(FileNotFound, "chip.txt names no DS.Cert and DS.Key");
 	if (!(r = read_file(c, cf, &pem))) {
 		b = BIO_new_mem_buf(pem.d, pem.n);
 		*cert = PEM_read_bio_X509(b, NULL, NULL, NULL);
 		BIO_free(b);
-		pem.n = 0;
-		if (!(r = read_file(c, kf, &pem))) {
-			b = BIO_new_mem_buf(pem.d, pem.n);
-			*pkey = PEM_read_bio_PrivateKey(b, NULL, NULL, NULL);
-			BIO_free(b);
-		}
+		*pkey = chip_key(c, "DS.Key");
 	}
 	free(pem.d);
 	return r ? r : *cert && *pkey ? OK : fail(DecodingFailed, "cannot read the document signer certificate or key");
@@ -437,6 +505,8 @@ int chip_open(const char *reader, chip **out)
 		wrap(c, 0, 12, &b);
 	if (!r && key(c, "IDL.Face") && !(r = encode_face(c, key(c, "IDL.Face"), &b)))
 		wrap(c, 1, 6, &b);
+	if (!r)
+		r = encode_keys(c);
 	X509 *cert = NULL;
 	EVP_PKEY *pkey = NULL;
 	if (!r)

@@ -55,4 +55,52 @@ const char *get_last_error(void);
 void *block(size_t n);
 
 int convert_image(int from, const uint8_t *src, size_t n, int to, buf *out);
+
+/* The chip's keys. */
+enum { ItemExists = 14, BuildCertificateChainFailed = 32, InvalidKeyReference = 33, InvalidCertificate = 34 };
+struct evp_pkey_st;
+struct x509_st;
+struct stack_st_X509;
+int read_file(chip *c, const char *name, buf *out);
+struct evp_pkey_st *chip_key(chip *c, const char *k);
+extern const uint8_t oid_pk_ecdh[11];
+
+/* Signatures with a digest (PKCS#1 v1.5 for RSA keys, ECDSA for EC keys); true when done/valid. */
+int sign_data(struct evp_pkey_st *k, const struct evp_md_st *md, const uint8_t *d, size_t n, buf *sig);
+int verify_data(struct evp_pkey_st *k, const struct evp_md_st *md, const uint8_t *d, size_t n, const uint8_t *sig, size_t sn);
+
+/* A card verifiable certificate (TR-03110): 7F21 { 7F4E body, 5F37 signature }, RSA keys. */
+typedef struct {
+	const uint8_t *body, *sig, *n, *e;	/* body: the whole 7F4E object */
+	size_t bodyn, sign, nn, en;
+	char car[24], chr[24], eff[11], exp[11];	/* dates as YYYY-MM-DD */
+	int role, type, bits;		/* CertificateHolderRole, TerminalType, key length */
+	const char *hash;
+	const struct evp_md_st *md;
+} cvcert;
+int cv_parse(const uint8_t *d, size_t n, cvcert *cv);
+struct evp_pkey_st *cv_key(const cvcert *cv);
+int cv_verify(const cvcert *cv, const cvcert *issuer);
+
+/* The certificate store (store.c): X.509 and CV certificates, master lists, revocation lists. A
+ * reference is the entry's address. Certificates form trees (issuer above); parent NULL lists the
+ * roots. Lists are flat. */
+enum { X509_ENTRY = 1, CV_ENTRY = 2, MASTER_LIST = 3, REVOCATION_LIST = 4 };
+typedef struct entry {
+	int type;
+	buf data, key;		/* DER; the private key of a CV certificate */
+	char info[512];		/* master list description */
+	struct entry *next;
+} entry;
+int store_add(int type, const uint8_t *d, size_t n, entry **out);
+int store_count(int type, entry *parent);
+entry *store_get(int type, entry *parent, int index);
+int store_find(entry *e, int type);	/* true when e is an entry of that type (0: a certificate) */
+void store_remove(entry *e);
+int store_save(const char *file);
+int store_load(const char *file);
+/* The trusted CSCAs (X.509 certificates and those of the master lists); free with sk_X509_pop_free. */
+struct stack_st_X509 *store_cscas(void);
+/* True when a revocation list of the store, signed by the issuer, lists the certificate. */
+int store_revoked(struct x509_st *cert, struct x509_st *issuer);
 #endif

@@ -18,6 +18,7 @@ namespace Calrefen.EPass.Certificates {
 
     internal MasterList(IntPtr reference, byte[] rawData) {
       this.reference = reference;
+      this.rawData = rawData;
     }
 
     /// <summary>
