@@ -878,7 +878,7 @@ EXPORT int EPassGetCVCertificateInfo(const uint8_t *d, int n, char **car, char *
 	int r = n > 0 ? cv_parse(d, n, &cv) : fail(InvalidParameter, "no data");
 	if (r)
 		return r;
-	char *s = *handle = block(sizeof cv);
+	char *s = *handle = block(128);
 	*car = strcpy(s, cv.car);
 	*chr = strcpy(s += 24, cv.chr);
 	*country = memcpy(s += 24, cv.chr, 2);
