@@ -82,6 +82,7 @@ const uint8_t *tlv_find(const uint8_t *p, size_t n, unsigned tag, size_t *len)
 }
 
 static void (*logger)(const char *);
+void (*log_hook)(const char *);
 static char last_error[512];
 
 void set_logger(void (*cb)(const char *))
@@ -103,6 +104,8 @@ void log_msg(const char *fmt, ...)
 	va_end(ap);
 	if (logger)
 		logger(s);
+	if (log_hook)
+		log_hook(s);
 }
 
 int fail(int code, const char *fmt, ...)

@@ -55,4 +55,7 @@ const char *get_last_error(void);
 void *block(size_t n);
 
 int convert_image(int from, const uint8_t *src, size_t n, int to, buf *out);
+
+/* API 3 (api3.c): a second receiver of log_msg's messages. */
+extern void (*log_hook)(const char *);
 #endif

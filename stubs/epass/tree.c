@@ -337,6 +337,12 @@ static int copy_out(node *v, int type, void *data, int *size)
 	return OK;
 }
 
+int str_out(const char *s, char *out, int *size)
+{
+	node v = { .type = T_STRING, .s = (char *)s, .n = strlen(s) };
+	return copy_out(&v, T_STRING, out, size);
+}
+
 static int pointer_out(node *v, int type, const void **data, int *size)
 {
 	if (v->type != type)
@@ -419,10 +425,7 @@ EXPORT int ePassMapGetKey(void *h, int index, char *key, int *size)
 {
 	const char *k;
 	int n, r = ePassMapGetKeyPointer(h, index, &k, &n);
-	if (r)
-		return r;
-	node v = { .type = T_STRING, .s = (char *)k, .n = n };
-	return copy_out(&v, T_STRING, key, size);
+	return r ? r : str_out(k, key, size);
 }
 
 EXPORT int ePassMapEnumerateKeys(void *h, enum_str f, void *ctx)

@@ -63,6 +63,9 @@ int64_t setting_num(node *m, const char *key, int64_t deft);
  * processor file defines it; the weak default refuses. */
 int processor_new(const char *identifier, uint64_t options, node **out);
 
+/* Copies s with its NUL into out (*size bytes); a NULL out only asks the size. */
+int str_out(const char *s, char *out, int *size);
+
 /* The tree as JSON text (malloc'd), pretty with indentation and line breaks. */
 char *node_json(node *n, int pretty);
 #endif
