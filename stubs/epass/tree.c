@@ -230,7 +230,12 @@ static void json(buf *b, node *n, int pretty, int depth)
 	switch (n->type) {
 	case T_INT: snprintf(t, sizeof t, "%d", n->v.i); put_s(b, t); break;
 	case T_BIGINT: snprintf(t, sizeof t, "%lld", (long long)n->v.l); put_s(b, t); break;
-	case T_DOUBLE: snprintf(t, sizeof t, "%.17g", n->v.d); put_s(b, t); break;
+	case T_DOUBLE:	/* the shortest of 15 or 17 digits that reads back the same */
+		snprintf(t, sizeof t, "%.15g", n->v.d);
+		if (strtod(t, NULL) != n->v.d)
+			snprintf(t, sizeof t, "%.17g", n->v.d);
+		put_s(b, t);
+		break;
 	case T_STRING: json_str(b, n->s, n->n); break;
 	case T_BLOB: {
 		/* blobs as base64 text */
