@@ -310,7 +310,7 @@ static int prop(void *h, const char *key, node **v)
 		free(m->json);
 		m->json = j;
 		static __thread node tmp;
-		tmp = (node) { .type = T_STRING, .s = j, .n = strlen(j) };
+		tmp = (node) { .type = T_STRING, .refs = 1 << 30, .s = j, .n = strlen(j) };	/* never freed */
 		*v = &tmp;
 	}
 	return *v ? OK : PropertyNotFound;
