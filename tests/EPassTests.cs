@@ -113,7 +113,7 @@ namespace Calrefen.Tests
         public void BapReadsTheDrivingLicenceFace()
         {
             Passport passport = Open(Reader, AuthenticationType.BAP, "D1UTO12345678901234567890ABCDE", SecretType.MRZ, true);
-            Assert.Equal(new[] { 6 }, passport.GetDatagroups(FileType.ComIdl));
+            Assert.Equal(new[] { 1, 6 }, passport.GetDatagroups(FileType.ComIdl));
             AssertPng(passport.GetIDLImages((int)FeatureGroupNationalDD.FaceBiometricsEU)[0]);
             passport.Release(DisconnectMode.ResetCard);
         }

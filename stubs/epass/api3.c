@@ -278,21 +278,13 @@ EXPORT int ePassSendVendorCommand(const char *reader, int cmd, uint8_t *result, 
 	return OK;
 }
 
-/* APDUs to a reader's chip outside a session: SELECT of the passport or driving licence
+/* APDUs to a chip outside secure messaging: SELECT of the passport or driving licence
  * application, GET CHALLENGE; reading and selecting files needs secure messaging, so they are
- * refused. The response is given as hex text. */
-EXPORT int EPassSendAPDU(const char *reader, const uint8_t *apdu, int size, char **response)
+ * refused. */
+int chip_apdu(chip *c, const uint8_t *apdu, int size, uint8_t *r)
 {
 	static const uint8_t mrtd[] = { 0xA0, 0, 0, 2, 0x47, 0x10, 0x01 }, idl[] = { 0xA0, 0, 0, 2, 0x48, 0x02, 0x00 };
-	uint8_t r[258];
 	int n = 0, sw;
-	chip *c;
-	*response = NULL;
-	if (!apdu || size < 0)
-		return fail(InvalidParameter, "no APDU");
-	int res = chip_open(reader ? reader : "", &c);
-	if (res)
-		return res;
 	if (size < 4 || (size > 4 && size != 5 && size < 5 + apdu[4]))
 		sw = 0x6700;
 	else if (apdu[1] == 0xA4 && apdu[2] == 0x04 && size > 5) {
@@ -307,12 +299,28 @@ EXPORT int EPassSendAPDU(const char *reader, const uint8_t *apdu, int size, char
 		sw = 0x6982;
 	else
 		sw = 0x6D00;
-	chip_free(c);
 	r[n++] = sw >> 8;
 	r[n++] = sw;
+	return n;
+}
+
+/* An APDU to the chip on a reader; the response is given as hex text. */
+EXPORT int EPassSendAPDU(const char *reader, const uint8_t *apdu, int size, char **response)
+{
+	uint8_t r[258];
+	int n;
+	chip *c;
+	*response = NULL;
+	if (!apdu || size < 0)
+		return fail(InvalidParameter, "no APDU");
+	int res = chip_open(reader ? reader : "", &c);
+	if (res)
+		return res;
+	n = chip_apdu(c, apdu, size, r);
+	chip_free(c);
 	*response = malloc(2 * n + 1);
 	for (int i = 0; i < n; i++)
 		sprintf(*response + 2 * i, "%02X", r[i]);
-	log_msg("APDU to '%s': SW %04X", reader, sw);
+	log_msg("APDU to '%s': SW %02X%02X", reader, r[n - 2], r[n - 1]);
 	return OK;
 }

@@ -194,6 +194,11 @@ const struct field dg11_fields[] = { { "FullName", 0x5F0E }, { "PersonalNumber",
 const struct field dg12_fields[] = { { "IssuingAuthority", 0x5F19 }, { "DateOfIssue", 0x5F26 },
 	{ "Endorsements", 0x5F1B }, { "TaxExit", 0x5F1C }, { "PersonalizationTime", 0x5F55 },
 	{ "PersonalizationSerial", 0x5F56 }, { 0 } };
+/* Text elements of the driving licence's DG1 (chip.txt "IDL.<name>"; its categories are a list). */
+const struct field idl_fields[] = { { "ApprovalNumber", 0x5F01 }, { "IssuingState", 0x5F02 }, { "Surnames", 0x5F03 },
+	{ "OtherNames", 0x5F04 }, { "DateOfBirth", 0x5F05 }, { "PlaceOfBirth", 0x5F06 }, { "Nationality", 0x5F07 },
+	{ "Gender", 0x5F08 }, { "DateOfIssue", 0x5F0A }, { "DateOfExpiry", 0x5F0B }, { "IssuingAuthority", 0x5F0C },
+	{ "AdministrativeNumber", 0x5F0D }, { "DocumentNumber", 0x5F0E }, { "PlaceOfResidence", 0x5F0F }, { 0 } };
 
 /* Fields of a data group from "<prefix>.<name>" keys, the names list (';'-separated) in an
  * A0 template with its count; false when the chip has none of them. */
@@ -438,6 +443,8 @@ int chip_open(const char *reader, chip **out)
 		wrap(c, 0, 11, &b);
 	if (!r && encode_details(c, &b, "DG12", dg12_fields, "OtherPersons", 0x5F1A))
 		wrap(c, 0, 12, &b);
+	if (!r && key(c, "IDL.Key") && encode_details(c, &b, "IDL", idl_fields, "Categories", 0x87))
+		wrap(c, 1, 1, &b);
 	if (!r && key(c, "IDL.Face") && !(r = encode_face(c, key(c, "IDL.Face"), &b)))
 		wrap(c, 1, 6, &b);
 	X509 *cert = NULL;

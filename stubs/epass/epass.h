@@ -35,7 +35,7 @@ typedef struct {
 } chip;
 
 struct field { const char *name; unsigned tag; };
-extern const struct field dg11_fields[], dg12_fields[];
+extern const struct field dg11_fields[], dg12_fields[], idl_fields[];
 extern const unsigned dg_tags[2][MAXDG];
 
 const char *key(chip *c, const char *k);
@@ -58,4 +58,7 @@ int convert_image(int from, const uint8_t *src, size_t n, int to, buf *out);
 
 /* API 3 (api3.c): a second receiver of log_msg's messages. */
 extern void (*log_hook)(const char *);
+/* The chip's answer to an APDU outside secure messaging, data and status word, into r (258 bytes);
+ * returns its length. */
+int chip_apdu(chip *c, const uint8_t *apdu, int size, uint8_t *r);
 #endif

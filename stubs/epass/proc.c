@@ -1,0 +1,742 @@
+/* Stand-in for the maker's native ePass library (ePassApi3Native): API 3 processors. ePassPerform
+ * and its steps (connection, application, authentication, files, APDUs) read the stand-in chip
+ * through the legacy entry points and fill the processor's property tree with what they parse
+ * from the chip's bytes; the MRZ rules. Not the maker's code. */
+#include <ctype.h>
+#include <regex.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+#include <openssl/cms.h>
+#include <openssl/evp.h>
+#include <openssl/x509.h>
+#include "epass.h"
+#include "tree.h"
+
+/* Entry points of api2.c and api3.c that the processor goes through. */
+int EPassPerformBac(void *passport, const char *mrz);
+int EPassPerformPace(void *passport, const char *secret, int secretType);
+int EPassPerformBap(void *passport, const char *mrz, int euIdl);
+int EPassGetFile(void *passport, int type, int *size, uint8_t **data, void **handle);
+int EPassGetDatagroup(void *passport, int dg, int *size, uint8_t **data, void **handle);
+int EPassGetDatagroups(void *passport, int source, int *mask);
+int EPassGetImage(int size, const uint8_t *raw, int *count, const uint8_t **data, int *dsize, int *format, int *subtype, const char **timestamp, void **handle);
+int EPassConvertImage(int sourceFormat, int size, const uint8_t *data, int targetFormat, int *targetSize, uint8_t **target, void **handle);
+int ePassWaitForPassport(const char *filter, int timeout, char *reader, int *size);
+
+/* Flags of Calrefen.ePass: ApplicationType, AuthenticationType, KeyType, ProcessorOptionType,
+ * PerformOptionType, ConnectionType, MRTDFileFlag; ValidationResult. */
+enum { AppMRTD = 2, AppIDL = 4, AppEUDL = 8 };
+enum { AuthBAC = 1, AuthBAP = 2, AuthPACE = 4, AuthPA = 32 };
+enum { KeyMRZ = 1, KeyCAN = 2, KeyAuto = 255 };
+enum { SimpleTree = 1 << 8, NoDisconnect = 1 << 12, ImgConversion = 1 << 20 };
+enum { Connect = 1 << 20, Disconnect = 1 << 21 };
+enum { Valid = 1, Suspicious = 3 };
+#define EF_SOD (1ULL << 44)
+#define EF_COM (1ULL << 45)
+#define SOD MAXDG		/* f[0] is EF.COM, f[1..16] the groups, f[SOD] EF.SOD */
+
+typedef struct {
+	char ident[256], reader[256];
+	uint64_t options;
+	int convert;		/* ImgConversion asked by the perform */
+	chip *c;
+	int app;		/* ApplicationType selected */
+	int ok, failed;		/* AuthenticationType flags succeeded and failed */
+	buf f[MAXDG + 1];	/* files read */
+	node *set;		/* top-level keys of the results */
+} proc;
+
+static void drop_files(proc *p)
+{
+	for (int i = 0; i <= MAXDG; i++) {
+		free(p->f[i].d);
+		p->f[i] = (buf) { 0 };
+	}
+}
+
+static void disconnect(proc *p)
+{
+	if (p->c)
+		chip_free(p->c);
+	p->c = NULL;
+}
+
+static void proc_free(void *e)
+{
+	proc *p = e;
+	disconnect(p);
+	drop_files(p);
+	node_free(p->set);
+	free(p);
+}
+
+int processor_new(const char *identifier, uint64_t options, node **out)
+{
+	proc *p = calloc(1, sizeof *p);
+	snprintf(p->ident, sizeof p->ident, "%s", identifier);
+	p->options = options;
+	p->set = list_new();
+	*out = map_new();
+	(*out)->ext = p;
+	(*out)->ext_free = proc_free;
+	return OK;
+}
+
+/* A result under a top-level key of the processor map: dropped when the next reading starts, so
+ * that only what the chip gives is set. */
+static node *result(node *pm, proc *p, const char *k, node *v)
+{
+	if (!map_get(pm, k))
+		list_add_str(p->set, k);
+	return map_set_node(pm, k, v);
+}
+
+static node *section(node *pm, proc *p, const char *name)
+{
+	node *s = map_get(pm, name);
+	return s && s->type == T_MAP ? s : result(pm, p, name, map_new());
+}
+
+static void reset(node *pm, proc *p)
+{
+	for (int i = 0; i < p->set->count; i++)
+		map_remove(pm, p->set->items[i]->s);
+	node_free(p->set);
+	p->set = list_new();
+	drop_files(p);
+	p->app = p->ok = p->failed = 0;
+}
+
+static node *str(const void *v, size_t n)
+{
+	node *s = val_blob(v, n);
+	s->type = T_STRING;
+	return s;
+}
+
+static node *text(node *m, const char *k, const void *v, size_t n)
+{
+	return map_set_node(m, k, str(v, n));
+}
+
+/* A date YYYYMMDD, or YYMMDD with the century given, as YYYY-MM-DD under key + "Iso". */
+static void iso(node *m, const char *k, const char *d, const char *century)
+{
+	char ik[64], s[16];
+	snprintf(ik, sizeof ik, "%sIso", k);
+	if (century)
+		snprintf(s, sizeof s, "%.2s%.2s-%.2s-%.2s", century, d, d + 2, d + 4);
+	else
+		snprintf(s, sizeof s, "%.4s-%.2s-%.2s", d, d + 4, d + 6);
+	map_set_str(m, ik, s);
+}
+
+/* Connection */
+
+static int connect(node *pm, proc *p)
+{
+	int size = sizeof p->reader, r;
+	disconnect(p);
+	if ((r = ePassWaitForPassport(p->ident, setting_num(pm, "WaitForChipTimeout", 0), p->reader, &size)) || (r = chip_open(p->reader, &p->c)))
+		return r;
+	result(pm, p, "Readername", val_str(p->reader));
+	map_set_str(section(pm, p, "Session"), "ReaderConnected", p->reader);
+	return OK;
+}
+
+/* The passport application, or the driving licence application (ISO or EU) the chip has. */
+static int select_app(node *pm, proc *p, uint64_t apps)
+{
+	const char *eu;
+	if (!p->c)
+		return fail(InvalidReference, "no document connected");
+	eu = key(p->c, "IDL.EU");
+	p->app = apps & AppMRTD ? AppMRTD : !key(p->c, "IDL.Key") ? 0 : apps & (eu && atoi(eu) ? AppEUDL : AppIDL);
+	p->c->auth = 0;
+	if (!p->app)
+		return fail(SelectApplicationFailed, "the document has no application 0x%llx", (unsigned long long)apps);
+	map_set_int(section(pm, p, "Session"), "AppSelected", p->app);
+	return OK;
+}
+
+/* The outcome of an authentication in the session. */
+static void auth_result(node *pm, proc *p, const char *name, int flag, int ok)
+{
+	node *s = section(pm, p, "Session");
+	*(ok ? &p->ok : &p->failed) |= flag;
+	map_set_str(s, name, ok ? "Succeeded" : "Failed");
+	map_set_int(s, "AuthSucceeded", p->ok);
+	map_set_int(s, "AuthFailed", p->failed);
+}
+
+/* BAP for the driving licence; PACE (with the CAN, or with the MRZ when the chip has PACE, i.e. a
+ * CAN) or BAC for the passport; among the protocols allowed. The key is the one given, else the
+ * Key setting. */
+static int authenticate(node *pm, proc *p, uint64_t allowed, const char *k, uint64_t type)
+{
+	static const char *const names[] = { [AuthBAC] = "BAC", [AuthBAP] = "BAP", [AuthPACE] = "PACE" };
+	node *ks = setting(pm, "Key");
+	int proto, r;
+	if (!p->c || !p->app)
+		return fail(InvalidReference, "no application selected");
+	if (!k || !*k) {
+		k = ks && ks->type == T_STRING ? ks->s : NULL;
+		type = setting_num(pm, "KeyType", KeyAuto);
+	}
+	if (!k)
+		return fail(InvalidParameter, "no key");
+	if (type == KeyAuto)
+		type = strlen(k) == 6 && strspn(k, "0123456789") == 6 ? KeyCAN : KeyMRZ;
+	proto = p->app != AppMRTD ? AuthBAP : allowed & AuthPACE && (type == KeyCAN || key(p->c, "CAN")) ? AuthPACE : AuthBAC;
+	if (!(allowed & proto) || (type == KeyCAN && proto != AuthPACE))
+		return fail(NotSupported, "no allowed authentication for this key");
+	r = proto == AuthBAP ? EPassPerformBap(p->c, k, p->app == AppEUDL) :
+		proto == AuthPACE ? EPassPerformPace(p->c, k, type == KeyCAN) : EPassPerformBac(p->c, k);
+	auth_result(pm, p, names[proto], proto, !r);
+	if (!r)
+		map_set_str(section(pm, p, "Session"), "UsedKey", k);
+	return r;
+}
+
+/* MRZ: rules per document type (ID1, ID2, ID3, MRP) and line, set by ePassSetMrzRules. */
+static const char *const rule_keys[4][3] = { { "ID1Line1Regex", "ID1Line2Regex", "ID1Line3Regex" },
+	{ "ID2Line1Regex", "ID2Line2Regex" }, { "ID3Line1Regex", "ID3Line2Regex" }, { "MRPLine1Regex", "MRPLine2Regex" } };
+static regex_t *rules[4][3];
+
+/* Rules as "Key=Value" lines, given as the text or as the path of a file holding it; NULL or
+ * empty clears them. */
+EXPORT int ePassSetMrzRules(const char *text)
+{
+	char line[1024], *eq;
+	FILE *f = text && *text ? fopen(text, "r") : NULL;
+	if (!f && text && *text)
+		f = fmemopen((void *)text, strlen(text), "r");
+	for (int t = 0; t < 4; t++)
+		for (int l = 0; l < 3; l++)
+			if (rules[t][l]) {
+				regfree(rules[t][l]);
+				free(rules[t][l]);
+				rules[t][l] = NULL;
+			}
+	while (f && fgets(line, sizeof line, f)) {
+		line[strcspn(line, "\r\n")] = 0;
+		if (!(eq = strchr(line, '=')))
+			continue;
+		*eq = 0;
+		for (int t = 0; t < 4; t++)
+			for (int l = 0; l < 3; l++)
+				if (rule_keys[t][l] && !strcmp(line, rule_keys[t][l])) {
+					rules[t][l] = malloc(sizeof(regex_t));
+					if (regcomp(rules[t][l], eq + 1, REG_EXTENDED | REG_NOSUB)) {
+						free(rules[t][l]);
+						rules[t][l] = NULL;
+						fclose(f);
+						return fail(InvalidParameter, "invalid rule %s", line);
+					}
+				}
+	}
+	if (f)
+		fclose(f);
+	return OK;
+}
+
+static int check_digit(const char *s, int n)
+{
+	static const int w[] = { 7, 3, 1 };
+	int sum = 0;
+	for (int i = 0; i < n; i++)
+		sum += w[i % 3] * (isdigit((unsigned char)s[i]) ? s[i] - '0' : isupper((unsigned char)s[i]) ? s[i] - 'A' + 10 : 0);
+	return '0' + sum % 10;
+}
+
+/* A field of an MRZ line: key, line, position, length, position of its check digit (0: none). */
+struct mrz_field { const char *key; int line, at, len, check; };
+static const struct mrz_field td1[] = { { "DocumentTypeCode", 0, 0, 2 }, { "IssuerCountryCode", 0, 2, 3 },
+	{ "DocumentNumber", 0, 5, 9, 14 }, { "OptionalData", 0, 15, 15 }, { "BirthDate", 1, 0, 6, 6 }, { "Sex", 1, 7, 1 },
+	{ "ExpiryDate", 1, 8, 6, 14 }, { "Nationality", 1, 15, 3 }, { 0 } };
+static const struct mrz_field td3[] = { { "DocumentTypeCode", 0, 0, 2 }, { "IssuerCountryCode", 0, 2, 3 },
+	{ "DocumentNumber", 1, 0, 9, 9 }, { "Nationality", 1, 10, 3 }, { "BirthDate", 1, 13, 6, 19 }, { "Sex", 1, 20, 1 },
+	{ "ExpiryDate", 1, 21, 6, 27 }, { "OptionalData", 1, 28, 14, 42 }, { 0 } };
+static const struct mrz_field td2[] = { { "DocumentTypeCode", 0, 0, 2 }, { "IssuerCountryCode", 0, 2, 3 },
+	{ "DocumentNumber", 1, 0, 9, 9 }, { "Nationality", 1, 10, 3 }, { "BirthDate", 1, 13, 6, 19 }, { "Sex", 1, 20, 1 },
+	{ "ExpiryDate", 1, 21, 6, 27 }, { "OptionalData", 1, 28, 7 }, { 0 } };
+
+/* The value without its filler: '<' at the end dropped, inner runs as one space. */
+static void unfill(const char *s, int n, char *out)
+{
+	int o = 0;
+	for (int i = 0; i < n; i++)
+		if (s[i] != '<')
+			out[o++] = s[i];
+		else if (o && out[o - 1] != ' ')
+			out[o++] = ' ';
+	while (o && out[o - 1] == ' ')
+		o--;
+	out[o] = 0;
+}
+
+/* MRZData from DG1: type by size (ID1 3x30, ID2 2x36, ID3 or, with a 'P', MRP 2x44), the rules
+ * of its type, fields with their check digits as read and as calculated, names. Returns whether
+ * every check digit holds, or an error. */
+static int mrz(node *pm, proc *p, const buf *dg1, int *digits_ok)
+{
+	static const struct mrz_field *const layouts[] = { td1, td2, td3, td3 };
+	static const int composite[] = { 29, 35, 43, 43 };	/* position in the last line */
+	char line[3][48], v[48], k[64], c[2] = { 0 }, comp[64] = "";
+	size_t n;
+	const uint8_t *m = tlv_find(dg1->d, dg1->n, 0x61, &n);
+	int type, len, lines, ok = 1;
+	if (!m || !(m = tlv_find(m, n, 0x5F1F, &n)))
+		return fail(DecodingFailed, "DG1 holds no MRZ");
+	type = n == 90 ? 0 : n == 72 ? 1 : n == 88 ? (*m == 'P' ? 3 : 2) : -1;
+	if (type < 0)
+		return fail(DecodingFailed, "MRZ of %zu characters", n);
+	lines = type ? 2 : 3;
+	len = n / lines;
+	for (int l = 0; l < lines; l++) {
+		snprintf(line[l], sizeof line[l], "%.*s", len, m + l * len);
+		if (rules[type][l] && regexec(rules[type][l], line[l], 0, NULL, 0))
+			return fail(DecodingFailed, "MRZ line %d does not satisfy the rule %s", l + 1, rule_keys[type][l]);
+	}
+	node *d = section(pm, p, "MRZData");
+	map_set_int(d, "IDFormat", type < 3 ? type + 1 : 3);
+	text(d, "Mrz", m, n);
+	for (int l = 0; l < lines; l++) {
+		sprintf(k, "MrzLine%d", l + 1);
+		map_set_str(d, k, line[l]);
+	}
+	for (const struct mrz_field *f = layouts[type]; f->key; f++) {
+		unfill(line[f->line] + f->at, f->len, v);
+		map_set_str(d, f->key, v);
+		if (f->check) {
+			sprintf(k, "%sChecksum", f->key);
+			*c = line[f->line][f->check];
+			map_set_str(d, k, c);
+			strcat(k, "Calculated");
+			*c = check_digit(line[f->line] + f->at, f->len);
+			map_set_str(d, k, c);
+			ok &= *c == line[f->line][f->check];
+		}
+	}
+	/* the composite covers TD1 line 1 [5,30), line 2 [0,7) [8,15) [18,29); TD2/TD3 line 2 [0,10)
+	 * [13,20) [21,end) */
+	int cp = composite[type];
+	if (!type)
+		snprintf(comp, sizeof comp, "%.25s%.7s%.7s%.11s", line[0] + 5, line[1], line[1] + 8, line[1] + 18);
+	else
+		snprintf(comp, sizeof comp, "%.10s%.7s%.*s", line[1], line[1] + 13, cp - 21, line[1] + 21);
+	*c = line[1][cp];
+	map_set_str(d, "MrzCompositeChecksum", c);
+	*c = check_digit(comp, strlen(comp));
+	map_set_str(d, "MrzCompositeChecksumCalculated", c);
+	ok &= *c == line[1][cp];
+	/* names: primary and secondary identifier, divided by "<<" */
+	const char *name = type ? line[0] + 5 : line[2], *sep = strstr(name, "<<");
+	char primary[48], secondary[48], full[100];
+	unfill(name, sep ? sep - name : (int)strlen(name), primary);
+	unfill(sep ? sep + 2 : "", sep ? strlen(sep + 2) : 0, secondary);
+	snprintf(full, sizeof full, "%s%s%s", secondary, *secondary ? " " : "", primary);
+	map_set_str(d, "PrimaryName", primary);
+	map_set_str(d, "SecondaryName", secondary);
+	map_set_str(d, "FullName", full);
+	/* dates with their century: birth dates not in the future, expiry dates in this century */
+	char birth[8], now[8];
+	time_t t = time(NULL);
+	strftime(now, sizeof now, "%y%m%d", gmtime(&t));
+	snprintf(birth, sizeof birth, "%s", map_get(d, "BirthDate")->s);
+	iso(d, "BirthDate", birth, strcmp(birth, now) > 0 ? "19" : "20");
+	iso(d, "ExpiryDate", map_get(d, "ExpiryDate")->s, "20");
+	result(pm, p, "CountryCode", node_ref(map_get(d, "IssuerCountryCode")));
+	*digits_ok = ok;
+	return OK;
+}
+
+/* Data group fields (chip.c's tag tables) under the keys given in the same order, the names list
+ * of the A0 template under listkey; dates also as ISO when isodates is set. */
+static void fields(node *m, const buf *dg, const struct field *f, const char *const *keys, unsigned listtag, const char *listkey, int isodates)
+{
+	const uint8_t *p = dg->d, *g, *v, *q, *item;
+	size_t n, l, il;
+	if (!tlv_next(&p, dg->d + dg->n, &g, &n))
+		return;
+	for (int i = 0; f[i].name; i++)
+		if (keys[i] && (v = tlv_find(g, n, f[i].tag, &l))) {
+			text(m, keys[i], v, l);
+			if (isodates && !strncmp(keys[i], "DateOf", 6) && l == 8)
+				iso(m, keys[i], map_get(m, keys[i])->s, NULL);
+		}
+	if ((q = tlv_find(g, n, 0xA0, &l))) {
+		node *list = map_set_node(m, listkey, list_new());
+		unsigned t;
+		for (v = q + l; (t = tlv_next(&q, v, &item, &il));)
+			if (t == listtag)
+				list_add_node(list, str(item, il));
+	}
+}
+
+/* DG11, DG12 and the driving licence's DG1: keys in the order of chip.c's tables. */
+static const char *const dg11_keys[] = { "FullName", "PersonalNumber", "BirthDate", "BirthPlace", "PermanentAddress",
+	"Telephone", "Profession", "Title", "PersonalSummary", "OtherValidTDnumbers", "CustodyInformation" };
+static const char *const dg12_keys[] = { "IssuingAuthority", "DateOfIssue", "Endorsements", "TaxExitRequirements",
+	"PersonalizationTime", "PersonalizationDeviceSN" };
+static const char *const dl_keys[] = { NULL, "IssuingCountry", "FamilyName", "GivenNames", "DateOfBirth", NULL, NULL,
+	NULL, "DateOfIssue", "DateOfExpiry", "IssuingAuthority", NULL, "LicenseNumber", NULL };
+
+/* The first face of a biometric group, converted to the TargetImageFormat setting when asked. */
+static void face(node *pm, proc *p, const buf *dg)
+{
+	const uint8_t *data;
+	uint8_t *conv;
+	const char *ts;
+	void *h, *ch;
+	int count = 0, size, format, subtype, csize;
+	if (EPassGetImage(dg->n, dg->d, &count, &data, &size, &format, &subtype, &ts, &h) || !count)
+		return;
+	node *f = section(pm, p, "BiometricFace");
+	map_set_int(f, "ImageFormat", format);
+	map_set_blob(f, "Image", data, size);
+	map_set_int(f, "FaceImageType", subtype);
+	if (p->convert && !EPassConvertImage(format, size, data, setting_num(pm, "TargetImageFormat", 2), &csize, &conv, &ch)) {
+		map_set_blob(f, "ConvertedImage", conv, csize);
+		free(ch);
+	}
+	free(h);
+}
+
+static void name_text(node *m, const char *k, X509_NAME *name)
+{
+	BIO *b = BIO_new(BIO_s_mem());
+	char *s;
+	X509_NAME_print_ex(b, name, 0, XN_FLAG_RFC2253);
+	text(m, k, s, BIO_get_mem_data(b, &s));
+	BIO_free(b);
+}
+
+static void time_text(node *m, const char *k, const ASN1_TIME *t)
+{
+	struct tm tm;
+	char s[32];
+	ASN1_TIME_to_tm(t, &tm);
+	strftime(s, sizeof s, "%Y-%m-%dT%H:%M:%SZ", &tm);
+	map_set_str(m, k, s);
+}
+
+static void certificate(node *m, X509 *x)
+{
+	char cc[8];
+	uint8_t *der = NULL;
+	int n = i2d_X509(x, &der);
+	const ASN1_INTEGER *serial = X509_get0_serialNumber(x);
+	name_text(m, "Subject", X509_get_subject_name(x));
+	name_text(m, "Issuer", X509_get_issuer_name(x));
+	if (X509_NAME_get_text_by_NID(X509_get_subject_name(x), NID_countryName, cc, sizeof cc) > 0)
+		map_set_str(m, "CountryCode", cc);
+	map_set_blob(m, "SerialNumber", serial->data, serial->length);
+	map_set_str(m, "SignatureAlgorithm", OBJ_nid2ln(X509_get_signature_nid(x)));
+	time_text(m, "ValidFrom", X509_get0_notBefore(x));
+	time_text(m, "ValidUntil", X509_get0_notAfter(x));
+	map_set_blob(m, "Data", der, n);
+	OPENSSL_free(der);
+}
+
+/* DocumentSecurity from EF.SOD: the data group hashes against the groups read, the signature
+ * with the document signer certificate it holds, and their validity; passive authentication when
+ * allowed. Returns the first group whose hash differs (0: none), or -1 when the SOD is not valid. */
+static int security(node *pm, proc *p)
+{
+	const buf *sod = &p->f[SOD];
+	buf lds = { 0 };
+	const EVP_MD *md = NULL;
+	const uint8_t *v, *q, *e, *num, *h, *c;
+	size_t n, en, nn, hn, cn;
+	uint8_t d[EVP_MAX_MD_SIZE];
+	unsigned dn;
+	char list[64] = "", oid[64];
+	int count = 0, suspicious = 0, sig, period = 0;
+	node *ds = section(pm, p, "DocumentSecurity"), *hashes = map_set_node(ds, "DatagroupHashes", list_new()), *val;
+	v = sod_hashes(sod, &lds, &n, &md);
+	for (q = v; v && tlv_next(&q, v + n, &e, &en);) {
+		if (!(num = tlv_find(e, en, 0x02, &nn)) || nn != 1 || *num >= MAXDG || !(h = tlv_find(e, en, 0x04, &hn)))
+			continue;
+		node *item = list_add_node(hashes, map_new());
+		map_set_int(item, "Datagroup", *num);
+		map_set_blob(item, "HashStored", h, hn);
+		sprintf(list + strlen(list), "%s%d", count++ ? "," : "", *num);
+		if (p->f[*num].n && md) {
+			EVP_Digest(p->f[*num].d, p->f[*num].n, d, &dn, md, NULL);
+			map_set_blob(item, "HashComputed", d, dn);
+			map_set_int(item, "Match", dn == hn && !memcmp(d, h, dn));
+			if (!map_get(item, "Match")->v.i && !suspicious)
+				suspicious = *num;
+		}
+	}
+	map_set_int(ds, "Datagroups", count);
+	map_set_str(ds, "DatagroupList", list);
+	if (md)
+		map_set_str(ds, "HashAlgorithm", EVP_MD_get0_name(md));
+	if (lds.n)
+		map_set_blob(ds, "Content", lds.d, lds.n);
+	free(lds.d);
+
+	c = tlv_find(sod->d, sod->n, 0x77, &cn);
+	CMS_ContentInfo *cms = c ? d2i_CMS_ContentInfo(NULL, &c, cn) : NULL;
+	STACK_OF(X509) *certs = cms ? CMS_get1_certs(cms) : NULL;
+	X509 *x = certs && sk_X509_num(certs) ? sk_X509_value(certs, 0) : NULL;
+	sig = cms && CMS_verify(cms, NULL, NULL, NULL, NULL, CMS_NO_SIGNER_CERT_VERIFY | CMS_BINARY) == 1;
+	if (cms && OBJ_obj2txt(oid, sizeof oid, CMS_get0_eContentType(cms), 1) > 0)
+		map_set_str(ds, "ContentType", oid);
+	if (x) {
+		certificate(map_set_node(ds, "DSCertificate", map_new()), x);
+		period = X509_cmp_current_time(X509_get0_notBefore(x)) < 0 ? X509_cmp_current_time(X509_get0_notAfter(x)) > 0 : 2;
+	}
+	val = map_set_node(ds, "Validity", map_new());
+	map_set_int(val, "FileSignatureCheck", sig);
+	map_set_int(val, "DigestCheckEnum", !suspicious);
+	map_set_int(val, "DSPeriodCheckEnum", period);
+	map_set_int(val, "ResultEnum", sig && !suspicious && period == 1);
+	sk_X509_pop_free(certs, X509_free);
+	CMS_ContentInfo_free(cms);
+	if (setting_num(pm, "DoAuthentications", -1) & AuthPA)
+		auth_result(pm, p, "PA", AuthPA, map_get(val, "ResultEnum")->v.i);
+	return sig ? suspicious : -1;
+}
+
+/* CommonData and ChipInfo from EF.COM. */
+static void common(node *pm, proc *p, int app)
+{
+	size_t n, l;
+	const uint8_t *com = tlv_find(p->f[0].d, p->f[0].n, 0x60, &n), *v;
+	char list[64] = "";
+	int count = 0, mask = 0;
+	if (!com)
+		return;
+	node *cd = section(pm, p, "CommonData"), *s = section(pm, p, "Session"), *ci = section(pm, p, "ChipInfo");
+	if ((v = tlv_find(com, n, 0x5F01, &l)) && l == 4) {
+		char ver[8];
+		snprintf(ver, sizeof ver, "%d.%d", atoi((char[]) { v[0], v[1], 0 }), atoi((char[]) { v[2], v[3], 0 }));
+		map_set_str(cd, "LDSVersion", ver);
+	}
+	if ((v = tlv_find(com, n, 0x5F36, &l)) && l == 6) {
+		char ver[12];
+		snprintf(ver, sizeof ver, "%d.%d.%d", atoi((char[]) { v[0], v[1], 0 }), atoi((char[]) { v[2], v[3], 0 }), atoi((char[]) { v[4], v[5], 0 }));
+		map_set_str(cd, "UnicodeVersion", ver);
+	}
+	if ((v = tlv_find(com, n, 0x5C, &l)))
+		for (int dg = 1; dg < MAXDG; dg++)
+			if (memchr(v, dg_tags[app][dg], l)) {
+				sprintf(list + strlen(list), "%s%d", count++ ? "," : "", dg);
+				mask |= 1 << dg;
+			}
+	map_set_int(cd, "Datagroups", count);
+	map_set_str(cd, "DatagroupList", list);
+	map_set_int(s, "PresentDatagroups", count);
+	map_set_str(s, "PresentDatagroupList", list);
+	map_set_int(ci, "AAAvailable", !app && mask >> 15 & 1);
+	map_set_int(ci, "EACVersion", !app && mask >> 14 & 1);
+}
+
+/* The sections parsed from the files read. */
+static int sections(node *pm, proc *p, int app)
+{
+	const char *eu_keys[16];
+	char k[8];
+	int digits = 1, suspicious = 0, r = OK;
+	node *ef = section(pm, p, "EF"), *v;
+	for (int i = 0; i <= MAXDG; i++)
+		if (p->f[i].n) {
+			snprintf(k, sizeof k, i == 0 ? "COM" : i == SOD ? "SOD" : "DG%02d", i);
+			map_set_blob(ef, k, p->f[i].d, p->f[i].n);
+		}
+	if (p->f[0].n)
+		common(pm, p, app);
+	if (p->f[SOD].n)
+		suspicious = security(pm, p);
+	if (!app && p->f[1].n)
+		r = mrz(pm, p, &p->f[1], &digits);
+	if (p->f[app ? 6 : 2].n)
+		face(pm, p, &p->f[app ? 6 : 2]);
+	if (!app && p->f[11].n)
+		fields(section(pm, p, "PersonalDetails"), &p->f[11], dg11_fields, dg11_keys, 0x5F0F, "OtherNames", 0);
+	if (!app && p->f[12].n)
+		fields(section(pm, p, "DocumentDetails"), &p->f[12], dg12_fields, dg12_keys, 0x5F1A, "OtherPersons", 0);
+	if (app && p->f[1].n) {
+		fields(section(pm, p, "DLData"), &p->f[1], idl_fields, dl_keys, 0x87, "Categories", 1);
+		for (int i = 0; i < 16; i++)
+			eu_keys[i] = idl_fields[i].name;
+		if (p->app == AppEUDL)
+			fields(section(pm, p, "EUDLTextElements"), &p->f[1], idl_fields, eu_keys, 0x87, "Categories", 1);
+	}
+	v = section(pm, p, "Validations");
+	map_set_int(v, "ChipPresentEnum", Valid);
+	map_set_int(v, "ChipAccessEnum", Valid);
+	if (p->f[SOD].n)
+		map_set_int(v, "ChipDataAuthenticityEnum", suspicious ? Suspicious : Valid);
+	if (suspicious > 0)
+		map_set_int(v, "SupiciousDG", suspicious);
+	if (map_get(pm, "MRZData"))
+		map_set_int(v, "CrossCheckMRZEnum", digits ? Valid : Suspicious);
+	return r;
+}
+
+/* The files asked for (MRTDFileFlag) that the opened application lists in its EF.COM. */
+static int read_files(node *pm, proc *p, uint64_t files)
+{
+	int app, mask = 0, size, r;
+	uint8_t *data;
+	void *h;
+	if (!p->c || !p->c->auth)
+		return fail(CardErrorAccessDenied, "files: access denied before authentication");
+	app = p->c->app;
+	if ((r = EPassGetDatagroups(p->c, app ? 7 : 2, &mask)))
+		return r;
+	for (int i = 0; i <= MAXDG; i++) {
+		if (!(i == 0 ? files & EF_COM : i == SOD ? files & EF_SOD : (mask >> i & 1) && (files >> (i - 1) & 1)))
+			continue;
+		if ((r = i == 0 || i == SOD ? EPassGetFile(p->c, app ? 7 + (i == SOD) : 2 - (i == SOD), &size, &data, &h) :
+				EPassGetDatagroup(p->c, i, &size, &data, &h)))
+			return r;
+		p->f[i].n = 0;
+		put(&p->f[i], data, size);
+		free(h);
+	}
+	return sections(pm, p, app);
+}
+
+/* SimpleProcessor: the flat keys from the sections, which then go. */
+static const char *const flat[][2] = { { "Session/AppSelected" }, { "Session/AuthFailed" }, { "Session/AuthSucceeded" },
+	{ "Session/ReaderConnected" }, { "Session/UsedKey" }, { "Session/BAC" }, { "Session/BAP" }, { "Session/PACE" },
+	{ "Session/PA" }, { "ChipInfo/AAAvailable" }, { "ChipInfo/EACVersion" }, { "CommonData/LDSVersion" },
+	{ "CommonData/Datagroups", "DatagroupsCOM" }, { "DocumentSecurity/Datagroups", "DatagroupsSOD" },
+	{ "DocumentSecurity/DSCertificate/Data", "DSCertificate" }, { "MRZData/Mrz", "MRZ" },
+	{ "BiometricFace/Image", "BiometricFace0ImgData" }, { "BiometricFace/ConvertedImage", "BiometricFace0ImgConverted" },
+	{ "BiometricFace/ImageFormat", "BiometricFace0ImgFormat" } };
+static const char *const section_names[] = { "Session", "ChipInfo", "CommonData", "DocumentSecurity", "EF", "MRZData",
+	"BiometricFace", "PersonalDetails", "DocumentDetails", "DLData", "EUDLTextElements", "Validations" };
+
+static void flatten(node *pm, proc *p)
+{
+	char k[64];
+	node *v, *ef = map_get(pm, "EF"), *ds = map_get(pm, "DocumentSecurity"), *hashes = ds ? map_get(ds, "DatagroupHashes") : NULL;
+	for (size_t i = 0; i < sizeof flat / sizeof *flat; i++) {
+		const char *path = flat[i][0], *sl;
+		for (v = pm; v && v->type == T_MAP && (sl = strchr(path, '/')); path = sl + 1) {
+			snprintf(k, sizeof k, "%.*s", (int)(sl - path), path);
+			v = map_get(v, k);
+		}
+		if (v && v->type == T_MAP && (v = map_get(v, path)))
+			result(pm, p, flat[i][1] ? flat[i][1] : path, node_ref(v));
+	}
+	for (int i = 0; ef && i < ef->count; i++) {
+		snprintf(k, sizeof k, "EF_%s", ef->keys[i]);
+		result(pm, p, k, node_ref(ef->items[i]));
+	}
+	for (int i = 0; hashes && i < hashes->count; i++) {
+		static const char *const what[] = { "HashStored", "HashComputed", "Match" };
+		node *item = hashes->items[i];
+		for (int w = 0; w < 3; w++)
+			if ((v = map_get(item, what[w]))) {
+				snprintf(k, sizeof k, "DG%02d_Hash%s", map_get(item, "Datagroup")->v.i, w < 2 ? what[w] + 4 : what[w]);
+				result(pm, p, k, node_ref(v));
+			}
+	}
+	for (size_t i = 0; i < sizeof section_names / sizeof *section_names; i++)
+		map_remove(pm, section_names[i]);
+}
+
+/* Entry points */
+
+static proc *processor(void *h, node **pm)
+{
+	*pm = h ? node_from_handle(h) : NULL;
+	return *pm && (*pm)->ext_free == proc_free ? (*pm)->ext : NULL;
+}
+
+#define PROC node *pm; proc *p = processor(h, &pm); if (!p) return fail(InvalidReference, "invalid processor handle")
+
+static int done(node *pm, proc *p, int r)
+{
+	if (p->options & SimpleTree)
+		flatten(pm, p);
+	return r;
+}
+
+/* Default reads the passport application, MRTD_DL the passport or else the driving licence
+ * application, whichever the key opens. */
+EXPORT int ePassPerformEx(void *h, uint64_t scenario, uint64_t options, const char *k, uint64_t type)
+{
+	static const uint64_t apps[] = { AppMRTD, AppIDL | AppEUDL };
+	int r, first = OK;
+	PROC;
+	if (scenario > 1)
+		return fail(NotSupported, "scenario %llu not supported", (unsigned long long)scenario);
+	reset(pm, p);
+	p->convert = !!(options & ImgConversion);
+	if ((r = connect(pm, p)))
+		return done(pm, p, r);
+	for (int i = 0; i <= (int)scenario; i++) {
+		if (!(r = select_app(pm, p, apps[i])) && !(r = authenticate(pm, p, setting_num(pm, "DoAuthentications", -1), k, type)))
+			break;
+		if (!i)
+			first = r;
+	}
+	r = r ? first : read_files(pm, p, setting_num(pm, "ReadFiles", -1));
+	if (!(options & NoDisconnect))
+		disconnect(p);
+	return done(pm, p, r);
+}
+
+EXPORT int ePassPerform(void *h, uint64_t scenario, uint64_t options)
+{
+	return ePassPerformEx(h, scenario, options, NULL, KeyAuto);
+}
+
+EXPORT int ePassConnection(void *h, uint64_t type)
+{
+	PROC;
+	if (type & Disconnect) {
+		disconnect(p);
+		return OK;
+	}
+	reset(pm, p);
+	p->convert = 0;
+	return done(pm, p, connect(pm, p));
+}
+
+EXPORT int ePassSelectApp(void *h, uint64_t apps)
+{
+	PROC;
+	return done(pm, p, select_app(pm, p, apps));
+}
+
+EXPORT int ePassAuthenticateEx(void *h, uint64_t allowed, const char *k, uint64_t type)
+{
+	PROC;
+	return done(pm, p, authenticate(pm, p, allowed, k, type));
+}
+
+EXPORT int ePassAuthenticate(void *h, uint64_t allowed)
+{
+	return ePassAuthenticateEx(h, allowed, NULL, KeyAuto);
+}
+
+EXPORT int ePassReadFiles(void *h, uint64_t files)
+{
+	PROC;
+	return done(pm, p, read_files(pm, p, files));
+}
+
+/* An APDU to the connected chip; succeeds when it answers 9000. */
+EXPORT int ePassSendAPDU(void *h, const uint8_t *apdu, int size)
+{
+	uint8_t r[258];
+	int n;
+	PROC;
+	if (!p->c)
+		return fail(InvalidReference, "no document connected");
+	if (!apdu || size < 0)
+		return fail(InvalidParameter, "no APDU");
+	n = chip_apdu(p->c, apdu, size, r);
+	return r[n - 2] == 0x90 && !r[n - 1] ? OK : fail(20, "the chip answered %02X%02X", r[n - 2], r[n - 1]);
+}
