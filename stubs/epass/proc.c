@@ -309,7 +309,8 @@ static int mrz(node *pm, proc *p, const buf *dg1, int *digits_ok)
 	}
 	for (const struct mrz_field *f = layouts[type]; f->key; f++) {
 		unfill(line[f->line] + f->at, f->len, v);
-		map_set_str(d, f->key, v);
+		if (*v)
+			map_set_str(d, f->key, v);
 		if (f->check) {
 			sprintf(k, "%sChecksum", f->key);
 			*c = line[f->line][f->check];
