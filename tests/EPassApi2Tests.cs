@@ -21,8 +21,9 @@ namespace Calrefen.Tests
     [Collection("ePass")]
     public class EPassApi2Tests : IDisposable
     {
-        const string Eac = "EAC Reader", Tampered = "Tampered Reader", Can = "123456";
-        static readonly string Readers = Path.Combine(Path.GetTempPath(), "epass-api2-" + Guid.NewGuid());
+        internal const string Eac = "EAC Reader";
+        const string Tampered = "Tampered Reader", Can = "123456";
+        internal static readonly string Readers = Path.Combine(Path.GetTempPath(), "epass-api2-" + Guid.NewGuid());
         static readonly string Pki = Path.Combine(Readers, Eac);
         static readonly RSA CvcaKey = RSA.Create(1024), DvKey = RSA.Create(1024), IsKey = RSA.Create(1024);
         static readonly byte[] Cvca = Cv("UTCVCA00001", "UTCVCA00001", 3, CvcaKey, CvcaKey);

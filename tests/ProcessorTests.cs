@@ -108,6 +108,23 @@ namespace Calrefen.Tests
         }
 
         [Fact]
+        public void ChipAndActiveAuthenticationFollowTheAccessProtocol()
+        {
+            Environment.SetEnvironmentVariable("EPASS_READERS", EPassApi2Tests.Readers);
+            using (var p = new Processor(EPassApi2Tests.Eac))
+            {
+                p.DoAuthentications = AuthenticationType.BAC | AuthenticationType.AA | AuthenticationType.CA;
+                Assert.True(p.Perform(PerformScenario.Default, Mrz));
+                Assert.Equal(PerformResult.Succeeded, p.Session.ActiveAuthentication);
+                Assert.Equal(PerformResult.Succeeded, p.Session.ChipAuthentication);
+                Assert.Equal(PerformResult.NotPerformed, p.Session.TerminalAuthentication);
+                Assert.Equal(EACVersion.Version1, p.ChipInfo.ChipAuthenticationVersion);
+                Assert.Equal(EACVersion.Version1, p.ChipInfo.TerminalAuthenticationVersion);
+                Assert.Equal("3B8C80015055534D4F4E4550415353AB", BitConverter.ToString(p.ATR).Replace("-", ""));
+            }
+        }
+
+        [Fact]
         public void StepCommandsConnectSelectAuthenticateReadAndSendApdus()
         {
             using (var p = new Processor(Reader))

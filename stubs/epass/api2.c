@@ -601,7 +601,7 @@ static entry *terminal_below(entry *e, cvcert *chain, int *depth)
 
 /* The chain from the CVCA the chip trusts (TA.CVCA) down to a terminal certificate of the store
  * with a private key: each link verified by the chip, then the terminal signs its challenge. */
-EXPORT int EPassPerformTerminalAuthentication(void *passport)
+int terminal_authentication(void *passport)
 {
 	buf trusted = { 0 }, sig = { 0 };
 	cvcert chain[8], cvca, root;
@@ -610,8 +610,6 @@ EXPORT int EPassPerformTerminalAuthentication(void *passport)
 	time_t now = time(NULL);
 	entry *e, *t = NULL;
 	int depth = 0, r;
-	NEED(passport, InvalidReference, "no passport");
-	NEED(terminal_local, NotSupported, "terminal authentication is disabled");
 	NEED(key(CHIP, "TA.CVCA"), NotSupported, "the document has no terminal authentication");
 	NEED(state_of(CHIP)->ca, FunctionFailed, "terminal authentication needs chip authentication first");
 	if ((r = read_file(CHIP, key(CHIP, "TA.CVCA"), &trusted)) || (r = cv_parse(trusted.d, trusted.n, &cvca))) {
@@ -644,6 +642,14 @@ EXPORT int EPassPerformTerminalAuthentication(void *passport)
 		log_msg("terminal authentication succeeded with %s", chain[depth - 1].chr);
 	}
 	return r;
+}
+
+/* In LocalStorage mode only. */
+EXPORT int EPassPerformTerminalAuthentication(void *passport)
+{
+	NEED(passport, InvalidReference, "no passport");
+	NEED(terminal_local, NotSupported, "terminal authentication is disabled");
+	return terminal_authentication(passport);
 }
 
 /* The SignedData of EF.SOD or EF.SOD of the IDL, its signer information and the document signer

@@ -304,7 +304,8 @@ static int encode_sod(chip *c, int app, X509 *cert, EVP_PKEY *pkey, buf *out)
 
 	BIO *in = BIO_new_mem_buf(lds.d, lds.n);
 	CMS_ContentInfo *cms = CMS_sign(cert, pkey, NULL, in, CMS_BINARY | CMS_PARTIAL | CMS_NOSMIMECAP);
-	if (!cms || !CMS_set1_eContentType(cms, OBJ_txt2obj("2.23.136.1.1.1", 1)) || !CMS_final(cms, in, NULL, CMS_BINARY)
+	ASN1_OBJECT *type = OBJ_txt2obj("2.23.136.1.1.1", 1);
+	if (!cms || !CMS_set1_eContentType(cms, type) || !CMS_final(cms, in, NULL, CMS_BINARY)
 			|| (len = i2d_CMS_ContentInfo(cms, &der)) <= 0)
 		r = fail(EncodingFailed, "cannot sign the SOD");
 	else {
@@ -314,6 +315,7 @@ static int encode_sod(chip *c, int app, X509 *cert, EVP_PKEY *pkey, buf *out)
 		put_tlv(out, 0x77, der, len);
 	}
 	CMS_ContentInfo_free(cms);
+	ASN1_OBJECT_free(type);
 	BIO_free(in);
 	OPENSSL_free(der);
 	free(hashes.d); free(lds.d); free(body.d);

@@ -103,6 +103,8 @@ int store_load(const char *file);
 struct stack_st_X509 *store_cscas(void);
 /* True when a revocation list of the store, signed by the issuer, lists the certificate. */
 int store_revoked(struct x509_st *cert, struct x509_st *issuer);
+/* Terminal authentication with the CV certificates of the store (api2.c), whatever the mode. */
+int terminal_authentication(void *passport);
 /* API 3 (api3.c): a second receiver of log_msg's messages. */
 extern void (*log_hook)(const char *);
 /* The chip's answer to an APDU outside secure messaging, data and status word, into r (258 bytes);

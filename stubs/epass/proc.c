@@ -24,11 +24,15 @@ int EPassGetDatagroups(void *passport, int source, int *mask);
 int EPassGetImage(int size, const uint8_t *raw, int *count, const uint8_t **data, int *dsize, int *format, int *subtype, const char **timestamp, void **handle);
 int EPassConvertImage(int sourceFormat, int size, const uint8_t *data, int targetFormat, int *targetSize, uint8_t **target, void **handle);
 int ePassWaitForPassport(const char *filter, int timeout, char *reader, int *size);
+int EPassFreePassport(void *passport, int disconnectMode);
+int EPassGetATR(void *passport, const char **atr);
+int EPassPerformActiveAuthentication(void *passport);
+int EPassPerformChipAuthentication(void *passport);
 
 /* Flags of Calrefen.ePass: ApplicationType, AuthenticationType, KeyType, ProcessorOptionType,
  * PerformOptionType, ConnectionType, MRTDFileFlag; ValidationResult. */
 enum { AppMRTD = 2, AppIDL = 4, AppEUDL = 8 };
-enum { AuthBAC = 1, AuthBAP = 2, AuthPACE = 4, AuthPA = 32 };
+enum { AuthBAC = 1, AuthBAP = 2, AuthPACE = 4, AuthAA = 16, AuthPA = 32, AuthCA = 256, AuthTA = 512 };
 enum { KeyMRZ = 1, KeyCAN = 2, KeyAuto = 255 };
 enum { SimpleTree = 1 << 8, NoDisconnect = 1 << 12, ImgConversion = 1 << 20 };
 enum { Connect = 1 << 20, Disconnect = 1 << 21 };
@@ -59,7 +63,7 @@ static void drop_files(proc *p)
 static void disconnect(proc *p)
 {
 	if (p->c)
-		chip_free(p->c);
+		EPassFreePassport(p->c, 0);
 	p->c = NULL;
 }
 
@@ -138,10 +142,16 @@ static void iso(node *m, const char *k, const char *d, const char *century)
 static int connect(node *pm, proc *p)
 {
 	int size = sizeof p->reader, r;
+	const char *atr;
+	long n;
 	disconnect(p);
 	if ((r = ePassWaitForPassport(p->ident, setting_num(pm, "WaitForChipTimeout", 0), p->reader, &size)) || (r = chip_open(p->reader, &p->c)))
 		return r;
 	result(pm, p, "Readername", val_str(p->reader));
+	uint8_t *bytes = !EPassGetATR(p->c, &atr) ? OPENSSL_hexstr2buf(atr, &n) : NULL;
+	if (bytes)
+		result(pm, p, "ATR", val_blob(bytes, n));
+	OPENSSL_free(bytes);
 	map_set_str(section(pm, p, "Session"), "ReaderConnected", p->reader);
 	return OK;
 }
@@ -171,6 +181,11 @@ static void auth_result(node *pm, proc *p, const char *name, int flag, int ok)
 	map_set_int(s, "AuthFailed", p->failed);
 }
 
+/* After the access protocol: chip authentication, terminal authentication (after CA, with the CV
+ * certificates of the store) and active authentication, those allowed that the chip supports. */
+static const struct { const char *name; int flag; int (*perform)(void *); } protocols[] = { { "CA", AuthCA,
+	EPassPerformChipAuthentication }, { "TA", AuthTA, terminal_authentication }, { "AA", AuthAA, EPassPerformActiveAuthentication } };
+
 /* BAP for the driving licence; PACE (with the CAN, or with the MRZ when the chip has PACE, i.e. a
  * CAN) or BAC for the passport; among the protocols allowed. The key is the one given, else the
  * Key setting. */
@@ -197,6 +212,11 @@ static int authenticate(node *pm, proc *p, uint64_t allowed, const char *k, uint
 	auth_result(pm, p, names[proto], proto, !r);
 	if (!r)
 		map_set_str(section(pm, p, "Session"), "UsedKey", k);
+	for (int i = 0; !r && i < 3; i++) {
+		int e = allowed & protocols[i].flag ? protocols[i].perform(p->c) : NotSupported;
+		if (e != NotSupported)
+			auth_result(pm, p, protocols[i].name, protocols[i].flag, !e);
+	}
 	return r;
 }
 
@@ -536,6 +556,8 @@ static void common(node *pm, proc *p, int app)
 	map_set_str(s, "PresentDatagroupList", list);
 	map_set_int(ci, "AAAvailable", !app && mask >> 15 & 1);
 	map_set_int(ci, "EACVersion", !app && mask >> 14 & 1);
+	map_set_int(ci, "CAVersion", !app && mask >> 14 & 1);
+	map_set_int(ci, "TAVersion", !app && mask >> 14 & 1 && key(p->c, "TA.CVCA"));
 }
 
 /* The sections parsed from the files read. */
@@ -608,7 +630,8 @@ static int read_files(node *pm, proc *p, uint64_t files)
 /* SimpleProcessor: the flat keys from the sections, which then go. */
 static const char *const flat[][2] = { { "Session/AppSelected" }, { "Session/AuthFailed" }, { "Session/AuthSucceeded" },
 	{ "Session/ReaderConnected" }, { "Session/UsedKey" }, { "Session/BAC" }, { "Session/BAP" }, { "Session/PACE" },
-	{ "Session/PA" }, { "ChipInfo/AAAvailable" }, { "ChipInfo/EACVersion" }, { "CommonData/LDSVersion" },
+	{ "Session/PA" }, { "Session/AA" }, { "Session/CA" }, { "Session/TA" }, { "ChipInfo/AAAvailable" }, { "ChipInfo/EACVersion" },
+	{ "ChipInfo/CAVersion" }, { "ChipInfo/TAVersion" }, { "CommonData/LDSVersion" },
 	{ "CommonData/Datagroups", "DatagroupsCOM" }, { "DocumentSecurity/Datagroups", "DatagroupsSOD" },
 	{ "DocumentSecurity/DSCertificate/Data", "DSCertificate" }, { "MRZData/Mrz", "MRZ" },
 	{ "BiometricFace/Image", "BiometricFace0ImgData" }, { "BiometricFace/ConvertedImage", "BiometricFace0ImgConverted" },
