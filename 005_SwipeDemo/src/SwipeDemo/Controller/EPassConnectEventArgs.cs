@@ -4,7 +4,7 @@ using System.Text;
 using log4net;
 using SwipeDemo.Utils;
 
-using ePassApi3Net;
+using Calrefen.EPass;
 
 namespace SwipeDemo.Controller
 {

@@ -167,6 +167,7 @@ namespace SwipeDemo.Controller
                 case "ApiMrz":
                     break;
                 case "Mrz":
+                    RfidKey = _currentScanDataSet.Mrz;
                     break;
                 case "Barcode":
                     break;
@@ -575,7 +576,7 @@ namespace SwipeDemo.Controller
             // compare runs off the UI thread, before the marshalled update.
             if (e.ScannedData.ScanDataType == ScanDataTypes.Mrz)
             {
-                if (_currentScanDataSet.Mrz != _currentScanDataSet.RfidMrz)
+                if (e.ScannedData.Line != _currentScanDataSet.RfidMrz)
                 {
                     _currentScanDataSet.Delete(ScanDataTypes.RfidDg1);
                     _currentScanDataSet.Delete(ScanDataTypes.RfidDg2);
@@ -723,34 +724,36 @@ namespace SwipeDemo.Controller
         {
             get
             {
-                // A new DDABuzzer is created on every access, so each property set in
-                // UseBuzzerGood/UseBuzzerBad goes to a separate instance. It returns null when
-                // there is no device or the device has no buzzers.
+                // A new DDABuzzer is created on every access, so UseBuzzerGood/UseBuzzerBad take
+                // one and set its timings before sounding it. It returns null when there is no
+                // device or the device has no buzzers.
                 return (Instance?.Device?.NumberOfBuzzers ?? 0) > 0 ? new DDABuzzer(Instance?.Device, 0) : null;
             }
         }
 
         public void UseBuzzerGood()
         {
-            if (Buzzer != null)
+            DDABuzzer buzzer = Buzzer;
+            if (buzzer != null)
             {
                 // The good beep is a single 500 ms high with no low phase. The bad beep repeats
                 // 500 ms high and 100 ms low over 1700 ms.
-                Buzzer.HighTime = 500;
-                Buzzer.LowTime = 0;
-                Buzzer.Duration = 500;
-                Buzzer.UseBuzzer();
+                buzzer.HighTime = 500;
+                buzzer.LowTime = 0;
+                buzzer.Duration = 500;
+                buzzer.UseBuzzer();
             }
         }
 
         public void UseBuzzerBad()
         {
-            if (Buzzer != null)
+            DDABuzzer buzzer = Buzzer;
+            if (buzzer != null)
             {
-                Buzzer.HighTime = 500;
-                Buzzer.LowTime = 100;
-                Buzzer.Duration = 1700;
-                Buzzer.UseBuzzer();
+                buzzer.HighTime = 500;
+                buzzer.LowTime = 100;
+                buzzer.Duration = 1700;
+                buzzer.UseBuzzer();
             }
         }
 

@@ -2,9 +2,6 @@ using System;
 
 using log4net;
 
-using deskoparsenet;
-using DDevApiDotNet;
-
 using SwipeDemo.Utils;
 
 namespace SwipeDemo.Controller
