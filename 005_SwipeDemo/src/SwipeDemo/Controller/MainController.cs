@@ -724,35 +724,33 @@ namespace SwipeDemo.Controller
         {
             get
             {
-                // A new DDABuzzer is created on every access, so UseBuzzerGood/UseBuzzerBad take
-                // one and set its timings before sounding it. It returns null when there is no
-                // device or the device has no buzzers.
+                // A new DDABuzzer is created on every access, so UseBuzzer takes one per beep and
+                // sets the timings on that one before sounding it. It returns null when there is
+                // no device or the device has no buzzers.
                 return (Instance?.Device?.NumberOfBuzzers ?? 0) > 0 ? new DDABuzzer(Instance?.Device, 0) : null;
             }
         }
 
         public void UseBuzzerGood()
         {
-            DDABuzzer buzzer = Buzzer;
-            if (buzzer != null)
-            {
-                // The good beep is a single 500 ms high with no low phase. The bad beep repeats
-                // 500 ms high and 100 ms low over 1700 ms.
-                buzzer.HighTime = 500;
-                buzzer.LowTime = 0;
-                buzzer.Duration = 500;
-                buzzer.UseBuzzer();
-            }
+            // The good beep is a single 500 ms high with no low phase. The bad beep repeats
+            // 500 ms high and 100 ms low over 1700 ms.
+            UseBuzzer(500, 0, 500);
         }
 
         public void UseBuzzerBad()
         {
+            UseBuzzer(500, 100, 1700);
+        }
+
+        private void UseBuzzer(int highTime, int lowTime, int duration)
+        {
             DDABuzzer buzzer = Buzzer;
             if (buzzer != null)
             {
-                buzzer.HighTime = 500;
-                buzzer.LowTime = 100;
-                buzzer.Duration = 1700;
+                buzzer.HighTime = highTime;
+                buzzer.LowTime = lowTime;
+                buzzer.Duration = duration;
                 buzzer.UseBuzzer();
             }
         }
