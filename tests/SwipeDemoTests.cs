@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -16,15 +17,16 @@ namespace Calrefen.Tests
 {
     /// <summary>
     /// Starts SwipeDemo's MainController once, as the program does, on the stand-ins: EPassTests' copy of
-    /// the ePass readers, a copy of the VCOM sample device, a DDA device folder, and socat pseudo-terminal
-    /// pairs for the serial ports of tests/App.config; on a private Xvfb when there is no display. The
-    /// VCOM reader is one native state shared with VcomTests, so test collections run one at a time
-    /// (xunit.runner.json).
+    /// the ePass readers, a copy of the VCOM sample device, a DDA device folder, and socat pseudo-terminals
+    /// for the serial ports of tests/App.config, fed through socat's input; on a private Xvfb when there
+    /// is no display. The VCOM reader is one native state shared with VcomTests, so test collections run
+    /// one at a time (xunit.runner.json).
     /// </summary>
     public class SwipeDemoFixture : IDisposable
     {
         internal readonly string Dir = Path.Combine(Path.GetTempPath(), "swipedemo-" + Guid.NewGuid().ToString("N"));
-        private readonly Process[] socats;
+        /// <summary>Per port's config key, the socat whose input goes to the port.</summary>
+        internal readonly Dictionary<string, Process> Ports = new Dictionary<string, Process>();
 
         public SwipeDemoFixture()
         {
@@ -40,9 +42,12 @@ namespace Calrefen.Tests
                 var xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -nolisten tcp 2>/dev/null & read _; kill $!\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
                 Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
             }
-            socats = new[] { "ScannerPort", "BarcodeGunPort" }.Select(key => Config.GetConfig(key))
-                .Select(port => Process.Start("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={port}-in")).ToArray();
-            SwipeDemoTests.WaitFor(() => File.Exists(Config.GetConfig("ScannerPort") + "-in") && File.Exists(Config.GetConfig("BarcodeGunPort") + "-in"));
+            foreach (string key in new[] { "ScannerPort", "BarcodeGunPort" })
+            {
+                File.Delete(Config.GetConfig(key));
+                Ports[key] = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,wait-slave,link={Config.GetConfig(key)} stdio") { UseShellExecute = false, RedirectStandardInput = true });
+                SwipeDemoTests.WaitFor(() => File.Exists(Config.GetConfig(key)));
+            }
 
             MainController.MainForm = new formMain();
             Assert.NotNull(MainController.Instance);
@@ -52,7 +57,7 @@ namespace Calrefen.Tests
         {
             MainController.Instance.Dispose();
             RfidThread.Instance.Stop();
-            foreach (Process socat in socats)
+            foreach (Process socat in Ports.Values)
                 socat.Kill();
             Directory.Delete(Dir, true);
         }
@@ -80,10 +85,10 @@ namespace Calrefen.Tests
             Assert.True(condition());
         }
 
-        private static void Write(string portKey, string frame)
+        private void Write(string portKey, string frame)
         {
-            using (var port = new FileStream(Config.GetConfig(portKey) + "-in", FileMode.Open, FileAccess.Write))
-                port.Write(Encoding.ASCII.GetBytes(frame), 0, frame.Length);
+            fixture.Ports[portKey].StandardInput.Write(frame);
+            fixture.Ports[portKey].StandardInput.Flush();
         }
 
         private void ScanMrz(string mrz)
@@ -94,9 +99,10 @@ namespace Calrefen.Tests
         [Fact]
         public void WindowShowsTheReaderStatesAndTheFirmware()
         {
+            // The firmware label is set just after the connected state.
+            WaitFor(() => form.Firmware == "Firmware VCOM-SIM 2.4.1");
             Assert.True(form.DeviceConnected);
             Assert.True(form.DeviceSupportsEpass);
-            Assert.Equal("Firmware VCOM-SIM 2.4.1", form.Firmware);
         }
 
         [Fact]
