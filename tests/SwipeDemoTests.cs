@@ -57,8 +57,9 @@ namespace Calrefen.Tests
         {
             MainController.Instance.Dispose();
             RfidThread.Instance.Stop();
+            // socat ends at the end of its input (it may already have ended with the closed port).
             foreach (Process socat in Ports.Values)
-                socat.Kill();
+                socat.StandardInput.Close();
             Directory.Delete(Dir, true);
         }
     }
