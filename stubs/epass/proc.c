@@ -363,13 +363,16 @@ static int mrz(node *pm, proc *p, const buf *dg1, int *digits_ok)
 	map_set_str(d, "SecondaryName", secondary);
 	map_set_str(d, "FullName", full);
 	/* dates with their century: birth dates not in the future, expiry dates in this century */
-	char birth[8], now[8];
+	char now[8];
+	node *birth = map_get(d, "BirthDate"), *expiry = map_get(d, "ExpiryDate"), *issuer = map_get(d, "IssuerCountryCode");
 	time_t t = time(NULL);
 	strftime(now, sizeof now, "%y%m%d", gmtime(&t));
-	snprintf(birth, sizeof birth, "%s", map_get(d, "BirthDate")->s);
-	iso(d, "BirthDate", birth, strcmp(birth, now) > 0 ? "19" : "20");
-	iso(d, "ExpiryDate", map_get(d, "ExpiryDate")->s, "20");
-	result(pm, p, "CountryCode", node_ref(map_get(d, "IssuerCountryCode")));
+	if (birth)
+		iso(d, "BirthDate", birth->s, strcmp(birth->s, now) > 0 ? "19" : "20");
+	if (expiry)
+		iso(d, "ExpiryDate", expiry->s, "20");
+	if (issuer)
+		result(pm, p, "CountryCode", node_ref(issuer));
 	*digits_ok = ok;
 	return OK;
 }
