@@ -527,13 +527,13 @@ static int security(node *pm, proc *p)
 	return sig ? suspicious : -1;
 }
 
-/* CommonData and ChipInfo from EF.COM. */
-static void common(node *pm, proc *p, int app)
+/* CommonData and ChipInfo from EF.COM and the groups it lists (mask, bit n for DGn). */
+static void common(node *pm, proc *p, int app, int mask)
 {
 	size_t n, l;
 	const uint8_t *com = tlv_find(p->f[0].d, p->f[0].n, 0x60, &n), *v;
 	char list[64] = "";
-	int count = 0, mask = 0;
+	int count = 0;
 	if (!com)
 		return;
 	node *cd = section(pm, p, "CommonData"), *s = section(pm, p, "Session"), *ci = section(pm, p, "ChipInfo");
@@ -547,12 +547,9 @@ static void common(node *pm, proc *p, int app)
 		snprintf(ver, sizeof ver, "%d.%d.%d", atoi((char[]) { v[0], v[1], 0 }), atoi((char[]) { v[2], v[3], 0 }), atoi((char[]) { v[4], v[5], 0 }));
 		map_set_str(cd, "UnicodeVersion", ver);
 	}
-	if ((v = tlv_find(com, n, 0x5C, &l)))
-		for (int dg = 1; dg < MAXDG; dg++)
-			if (memchr(v, dg_tags[app][dg], l)) {
-				sprintf(list + strlen(list), "%s%d", count++ ? "," : "", dg);
-				mask |= 1 << dg;
-			}
+	for (int dg = 1; dg < MAXDG; dg++)
+		if (mask >> dg & 1)
+			sprintf(list + strlen(list), "%s%d", count++ ? "," : "", dg);
 	map_set_int(cd, "Datagroups", count);
 	map_set_str(cd, "DatagroupList", list);
 	map_set_int(s, "PresentDatagroups", count);
@@ -563,8 +560,8 @@ static void common(node *pm, proc *p, int app)
 	map_set_int(ci, "TAVersion", !app && mask >> 14 & 1 && key(p->c, "TA.CVCA"));
 }
 
-/* The sections parsed from the files read. */
-static int sections(node *pm, proc *p, int app)
+/* The sections parsed from the files read; mask holds the groups EF.COM lists. */
+static int sections(node *pm, proc *p, int app, int mask)
 {
 	const char *eu_keys[16];
 	char k[8];
@@ -576,7 +573,7 @@ static int sections(node *pm, proc *p, int app)
 			map_set_blob(ef, k, p->f[i].d, p->f[i].n);
 		}
 	if (p->f[0].n)
-		common(pm, p, app);
+		common(pm, p, app, mask);
 	if (p->f[SOD].n)
 		suspicious = security(pm, p);
 	if (!app && p->f[1].n)
@@ -627,7 +624,7 @@ static int read_files(node *pm, proc *p, uint64_t files)
 		put(&p->f[i], data, size);
 		free(h);
 	}
-	return sections(pm, p, app);
+	return sections(pm, p, app, mask);
 }
 
 /* SimpleProcessor: the flat keys from the sections, which then go. */
