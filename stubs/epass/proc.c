@@ -28,6 +28,7 @@ int EPassFreePassport(void *passport, int disconnectMode);
 int EPassGetATR(void *passport, const char **atr);
 int EPassPerformActiveAuthentication(void *passport);
 int EPassPerformChipAuthentication(void *passport);
+int EPassGetX509CertificateInfo(const uint8_t *d, int n, const char **subject, const char **issuer, const char **country);
 
 /* Flags of Calrefen.ePass: ApplicationType, AuthenticationType, KeyType, ProcessorOptionType,
  * PerformOptionType, ConnectionType, MRTDFileFlag; ValidationResult. */
@@ -429,15 +430,6 @@ static void face(node *pm, proc *p, const buf *dg)
 	free(h);
 }
 
-static void name_text(node *m, const char *k, X509_NAME *name)
-{
-	BIO *b = BIO_new(BIO_s_mem());
-	char *s;
-	X509_NAME_print_ex(b, name, 0, XN_FLAG_RFC2253);
-	text(m, k, s, BIO_get_mem_data(b, &s));
-	BIO_free(b);
-}
-
 static void time_text(node *m, const char *k, const ASN1_TIME *t)
 {
 	struct tm tm;
@@ -449,13 +441,14 @@ static void time_text(node *m, const char *k, const ASN1_TIME *t)
 
 static void certificate(node *m, X509 *x)
 {
-	char cc[8];
+	const char *subject, *issuer, *cc;
 	uint8_t *der = NULL;
 	int n = i2d_X509(x, &der);
 	const ASN1_INTEGER *serial = X509_get0_serialNumber(x);
-	name_text(m, "Subject", X509_get_subject_name(x));
-	name_text(m, "Issuer", X509_get_issuer_name(x));
-	if (X509_NAME_get_text_by_NID(X509_get_subject_name(x), NID_countryName, cc, sizeof cc) > 0)
+	EPassGetX509CertificateInfo(der, n, &subject, &issuer, &cc);
+	map_set_str(m, "Subject", subject);
+	map_set_str(m, "Issuer", issuer);
+	if (*cc)
 		map_set_str(m, "CountryCode", cc);
 	map_set_blob(m, "SerialNumber", serial->data, serial->length);
 	map_set_str(m, "SignatureAlgorithm", OBJ_nid2ln(X509_get_signature_nid(x)));
