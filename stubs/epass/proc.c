@@ -378,20 +378,23 @@ static int mrz(node *pm, proc *p, const buf *dg1, int *digits_ok)
 	return OK;
 }
 
-/* Data group fields (chip.c's tag tables) under the keys given in the same order, the names list
- * of the A0 template under listkey; dates also as ISO when isodates is set. */
+/* Data group fields (chip.c's tag tables) under the keys given in the same order (NULL: the
+ * tables' names), the names list of the A0 template under listkey; dates also as ISO when
+ * isodates is set. */
 static void fields(node *m, const buf *dg, const struct field *f, const char *const *keys, unsigned listtag, const char *listkey, int isodates)
 {
 	const uint8_t *p = dg->d, *g, *v, *q, *item;
 	size_t n, l, il;
 	if (!tlv_next(&p, dg->d + dg->n, &g, &n))
 		return;
-	for (int i = 0; f[i].name; i++)
-		if (keys[i] && (v = tlv_find(g, n, f[i].tag, &l))) {
-			text(m, keys[i], v, l);
-			if (isodates && !strncmp(keys[i], "DateOf", 6) && l == 8)
-				iso(m, keys[i], map_get(m, keys[i])->s, NULL);
+	for (int i = 0; f[i].name; i++) {
+		const char *k = keys ? keys[i] : f[i].name;
+		if (k && (v = tlv_find(g, n, f[i].tag, &l))) {
+			text(m, k, v, l);
+			if (isodates && !strncmp(k, "DateOf", 6) && l == 8)
+				iso(m, k, map_get(m, k)->s, NULL);
 		}
+	}
 	if ((q = tlv_find(g, n, 0xA0, &l))) {
 		node *list = map_set_node(m, listkey, list_new());
 		unsigned t;
@@ -556,7 +559,6 @@ static void common(node *pm, proc *p, int app, int mask)
 /* The sections parsed from the files read; mask holds the groups EF.COM lists. */
 static int sections(node *pm, proc *p, int app, int mask)
 {
-	const char *eu_keys[16];
 	char k[8];
 	int digits = 1, suspicious = 0, r = OK;
 	node *ef = section(pm, p, "EF"), *v;
@@ -579,10 +581,8 @@ static int sections(node *pm, proc *p, int app, int mask)
 		fields(section(pm, p, "DocumentDetails"), &p->f[12], dg12_fields, dg12_keys, 0x5F1A, "OtherPersons", 0);
 	if (app && p->f[1].n) {
 		fields(section(pm, p, "DLData"), &p->f[1], idl_fields, dl_keys, 0x87, "Categories", 1);
-		for (int i = 0; i < 16; i++)
-			eu_keys[i] = idl_fields[i].name;
 		if (p->app == AppEUDL)
-			fields(section(pm, p, "EUDLTextElements"), &p->f[1], idl_fields, eu_keys, 0x87, "Categories", 1);
+			fields(section(pm, p, "EUDLTextElements"), &p->f[1], idl_fields, NULL, 0x87, "Categories", 1);
 	}
 	v = section(pm, p, "Validations");
 	map_set_int(v, "ChipPresentEnum", Valid);
