@@ -28,6 +28,7 @@ int EPassFreePassport(void *passport, int disconnectMode);
 int EPassGetATR(void *passport, const char **atr);
 int EPassPerformActiveAuthentication(void *passport);
 int EPassPerformChipAuthentication(void *passport);
+int EPassGetX509CertificateInfo(const uint8_t *d, int n, const char **subject, const char **issuer, const char **country);
 
 /* Flags of Calrefen.ePass: ApplicationType, AuthenticationType, KeyType, ProcessorOptionType,
  * PerformOptionType, ConnectionType, MRTDFileFlag; ValidationResult. */
@@ -363,31 +364,37 @@ static int mrz(node *pm, proc *p, const buf *dg1, int *digits_ok)
 	map_set_str(d, "SecondaryName", secondary);
 	map_set_str(d, "FullName", full);
 	/* dates with their century: birth dates not in the future, expiry dates in this century */
-	char birth[8], now[8];
+	char now[8];
+	node *birth = map_get(d, "BirthDate"), *expiry = map_get(d, "ExpiryDate"), *issuer = map_get(d, "IssuerCountryCode");
 	time_t t = time(NULL);
 	strftime(now, sizeof now, "%y%m%d", gmtime(&t));
-	snprintf(birth, sizeof birth, "%s", map_get(d, "BirthDate")->s);
-	iso(d, "BirthDate", birth, strcmp(birth, now) > 0 ? "19" : "20");
-	iso(d, "ExpiryDate", map_get(d, "ExpiryDate")->s, "20");
-	result(pm, p, "CountryCode", node_ref(map_get(d, "IssuerCountryCode")));
+	if (birth)
+		iso(d, "BirthDate", birth->s, strcmp(birth->s, now) > 0 ? "19" : "20");
+	if (expiry)
+		iso(d, "ExpiryDate", expiry->s, "20");
+	if (issuer)
+		result(pm, p, "CountryCode", node_ref(issuer));
 	*digits_ok = ok;
 	return OK;
 }
 
-/* Data group fields (chip.c's tag tables) under the keys given in the same order, the names list
- * of the A0 template under listkey; dates also as ISO when isodates is set. */
+/* Data group fields (chip.c's tag tables) under the keys given in the same order (NULL: the
+ * tables' names), the names list of the A0 template under listkey; dates also as ISO when
+ * isodates is set. */
 static void fields(node *m, const buf *dg, const struct field *f, const char *const *keys, unsigned listtag, const char *listkey, int isodates)
 {
 	const uint8_t *p = dg->d, *g, *v, *q, *item;
 	size_t n, l, il;
 	if (!tlv_next(&p, dg->d + dg->n, &g, &n))
 		return;
-	for (int i = 0; f[i].name; i++)
-		if (keys[i] && (v = tlv_find(g, n, f[i].tag, &l))) {
-			text(m, keys[i], v, l);
-			if (isodates && !strncmp(keys[i], "DateOf", 6) && l == 8)
-				iso(m, keys[i], map_get(m, keys[i])->s, NULL);
+	for (int i = 0; f[i].name; i++) {
+		const char *k = keys ? keys[i] : f[i].name;
+		if (k && (v = tlv_find(g, n, f[i].tag, &l))) {
+			text(m, k, v, l);
+			if (isodates && !strncmp(k, "DateOf", 6) && l == 8)
+				iso(m, k, map_get(m, k)->s, NULL);
 		}
+	}
 	if ((q = tlv_find(g, n, 0xA0, &l))) {
 		node *list = map_set_node(m, listkey, list_new());
 		unsigned t;
@@ -426,15 +433,6 @@ static void face(node *pm, proc *p, const buf *dg)
 	free(h);
 }
 
-static void name_text(node *m, const char *k, X509_NAME *name)
-{
-	BIO *b = BIO_new(BIO_s_mem());
-	char *s;
-	X509_NAME_print_ex(b, name, 0, XN_FLAG_RFC2253);
-	text(m, k, s, BIO_get_mem_data(b, &s));
-	BIO_free(b);
-}
-
 static void time_text(node *m, const char *k, const ASN1_TIME *t)
 {
 	struct tm tm;
@@ -446,13 +444,14 @@ static void time_text(node *m, const char *k, const ASN1_TIME *t)
 
 static void certificate(node *m, X509 *x)
 {
-	char cc[8];
+	const char *subject, *issuer, *cc;
 	uint8_t *der = NULL;
 	int n = i2d_X509(x, &der);
 	const ASN1_INTEGER *serial = X509_get0_serialNumber(x);
-	name_text(m, "Subject", X509_get_subject_name(x));
-	name_text(m, "Issuer", X509_get_issuer_name(x));
-	if (X509_NAME_get_text_by_NID(X509_get_subject_name(x), NID_countryName, cc, sizeof cc) > 0)
+	EPassGetX509CertificateInfo(der, n, &subject, &issuer, &cc);
+	map_set_str(m, "Subject", subject);
+	map_set_str(m, "Issuer", issuer);
+	if (*cc)
 		map_set_str(m, "CountryCode", cc);
 	map_set_blob(m, "SerialNumber", serial->data, serial->length);
 	map_set_str(m, "SignatureAlgorithm", OBJ_nid2ln(X509_get_signature_nid(x)));
@@ -524,13 +523,13 @@ static int security(node *pm, proc *p)
 	return sig ? suspicious : -1;
 }
 
-/* CommonData and ChipInfo from EF.COM. */
-static void common(node *pm, proc *p, int app)
+/* CommonData and ChipInfo from EF.COM and the groups it lists (mask, bit n for DGn). */
+static void common(node *pm, proc *p, int app, int mask)
 {
 	size_t n, l;
 	const uint8_t *com = tlv_find(p->f[0].d, p->f[0].n, 0x60, &n), *v;
 	char list[64] = "";
-	int count = 0, mask = 0;
+	int count = 0;
 	if (!com)
 		return;
 	node *cd = section(pm, p, "CommonData"), *s = section(pm, p, "Session"), *ci = section(pm, p, "ChipInfo");
@@ -544,12 +543,9 @@ static void common(node *pm, proc *p, int app)
 		snprintf(ver, sizeof ver, "%d.%d.%d", atoi((char[]) { v[0], v[1], 0 }), atoi((char[]) { v[2], v[3], 0 }), atoi((char[]) { v[4], v[5], 0 }));
 		map_set_str(cd, "UnicodeVersion", ver);
 	}
-	if ((v = tlv_find(com, n, 0x5C, &l)))
-		for (int dg = 1; dg < MAXDG; dg++)
-			if (memchr(v, dg_tags[app][dg], l)) {
-				sprintf(list + strlen(list), "%s%d", count++ ? "," : "", dg);
-				mask |= 1 << dg;
-			}
+	for (int dg = 1; dg < MAXDG; dg++)
+		if (mask >> dg & 1)
+			sprintf(list + strlen(list), "%s%d", count++ ? "," : "", dg);
 	map_set_int(cd, "Datagroups", count);
 	map_set_str(cd, "DatagroupList", list);
 	map_set_int(s, "PresentDatagroups", count);
@@ -560,10 +556,9 @@ static void common(node *pm, proc *p, int app)
 	map_set_int(ci, "TAVersion", !app && mask >> 14 & 1 && key(p->c, "TA.CVCA"));
 }
 
-/* The sections parsed from the files read. */
-static int sections(node *pm, proc *p, int app)
+/* The sections parsed from the files read; mask holds the groups EF.COM lists. */
+static int sections(node *pm, proc *p, int app, int mask)
 {
-	const char *eu_keys[16];
 	char k[8];
 	int digits = 1, suspicious = 0, r = OK;
 	node *ef = section(pm, p, "EF"), *v;
@@ -573,7 +568,7 @@ static int sections(node *pm, proc *p, int app)
 			map_set_blob(ef, k, p->f[i].d, p->f[i].n);
 		}
 	if (p->f[0].n)
-		common(pm, p, app);
+		common(pm, p, app, mask);
 	if (p->f[SOD].n)
 		suspicious = security(pm, p);
 	if (!app && p->f[1].n)
@@ -586,10 +581,8 @@ static int sections(node *pm, proc *p, int app)
 		fields(section(pm, p, "DocumentDetails"), &p->f[12], dg12_fields, dg12_keys, 0x5F1A, "OtherPersons", 0);
 	if (app && p->f[1].n) {
 		fields(section(pm, p, "DLData"), &p->f[1], idl_fields, dl_keys, 0x87, "Categories", 1);
-		for (int i = 0; i < 16; i++)
-			eu_keys[i] = idl_fields[i].name;
 		if (p->app == AppEUDL)
-			fields(section(pm, p, "EUDLTextElements"), &p->f[1], idl_fields, eu_keys, 0x87, "Categories", 1);
+			fields(section(pm, p, "EUDLTextElements"), &p->f[1], idl_fields, NULL, 0x87, "Categories", 1);
 	}
 	v = section(pm, p, "Validations");
 	map_set_int(v, "ChipPresentEnum", Valid);
@@ -624,7 +617,7 @@ static int read_files(node *pm, proc *p, uint64_t files)
 		put(&p->f[i], data, size);
 		free(h);
 	}
-	return sections(pm, p, app);
+	return sections(pm, p, app, mask);
 }
 
 /* SimpleProcessor: the flat keys from the sections, which then go. */
