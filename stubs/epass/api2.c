@@ -19,24 +19,6 @@
 static int initialized;
 int passive_local, terminal_local;	/* LocalStorage modes of passive and terminal authentication */
 
-/* What the security protocols left on an opened chip. */
-typedef struct { chip *c; int apdu, ca, ta; } chip_state;
-static chip_state states[32];
-
-static chip_state *state_of(chip *c)
-{
-	chip_state *s = NULL;
-	for (int i = 0; i < 32; i++)
-		if (states[i].c == c)
-			return &states[i];
-		else if (!s && !states[i].c)
-			s = &states[i];
-	s = s ? s : &states[0];
-	memset(s, 0, sizeof *s);
-	s->c = c;
-	return s;
-}
-
 EXPORT int EPassFrameworkInit(void (*logging)(const char *), int loggingOptions, int settings)
 {
 	set_logger(logging);
@@ -139,17 +121,13 @@ EXPORT int EPassGetPassports(const char *reader, int shareMode, int useShortFiel
 EXPORT int EPassInitPassport(const char *passportID, int shareMode, int useShortFieldIdentifiers, void **passport)
 {
 	NEED(initialized, NotInitialized, "framework not initialized");
-	int r = chip_open(passportID, (chip **)passport);
-	if (!r)
-		memset(state_of(*passport), 0, sizeof(chip_state));
-	return r;
+	return chip_open(passportID, (chip **)passport);
 }
 
 EXPORT int EPassFreePassport(void *passport, int disconnectMode)
 {
 	NEED(passport, InvalidReference, "no passport");
 	log_msg("passport released (disconnect mode %d)", disconnectMode);
-	state_of(CHIP)->c = NULL;
 	chip_free(CHIP);
 	return OK;
 }
@@ -478,8 +456,8 @@ EXPORT int EPassGetPassportInfo(void *passport, int *flags, int *eacVersion, int
 	*flags = (CHIP->dg[0][15].n > 0) | eac << 1;
 	*eacVersion = !eac ? 0 : CHIP->auth == 2 ? 2 : 1;
 	*accessProtocol = CHIP->auth;
-	*handle = block(sizeof(chip_state));
-	memcpy(*handle, state_of(CHIP), sizeof(chip_state));
+	*handle = block(sizeof CHIP->state);
+	memcpy(*handle, &CHIP->state, sizeof CHIP->state);
 	return OK;
 }
 
@@ -500,14 +478,14 @@ EXPORT int EPassSetMaxAPDUSize(void *passport, int size)
 {
 	NEED(passport, InvalidReference, "no passport");
 	NEED(size >= 16 && size <= max_apdu(CHIP), InvalidParameter, "APDU size %d: the chip takes 16 to %d", size, max_apdu(CHIP));
-	state_of(CHIP)->apdu = size;
+	CHIP->state.apdu = size;
 	return OK;
 }
 
 EXPORT int EPassGetMaxAPDUSize(void *passport, int *size)
 {
 	NEED(passport, InvalidReference, "no passport");
-	*size = state_of(CHIP)->apdu ? state_of(CHIP)->apdu : max_apdu(CHIP);
+	*size = CHIP->state.apdu ? CHIP->state.apdu : max_apdu(CHIP);
 	return OK;
 }
 
@@ -578,7 +556,7 @@ EXPORT int EPassPerformChipAuthentication(void *passport)
 	EVP_PKEY_free(pub);
 	EVP_PKEY_free(chipkey);
 	NEED(ok, FunctionFailed, "chip authentication failed: no shared secret with the DG14 key");
-	state_of(CHIP)->ca = 1;
+	CHIP->state.ca = 1;
 	log_msg("chip authentication succeeded");
 	return OK;
 }
@@ -611,7 +589,7 @@ int terminal_authentication(void *passport)
 	entry *e, *t = NULL;
 	int depth = 0, r;
 	NEED(key(CHIP, "TA.CVCA"), NotSupported, "the document has no terminal authentication");
-	NEED(state_of(CHIP)->ca, FunctionFailed, "terminal authentication needs chip authentication first");
+	NEED(CHIP->state.ca, FunctionFailed, "terminal authentication needs chip authentication first");
 	if ((r = read_file(CHIP, key(CHIP, "TA.CVCA"), &trusted)) || (r = cv_parse(trusted.d, trusted.n, &cvca))) {
 		free(trusted.d);
 		return r;
@@ -638,7 +616,7 @@ int terminal_authentication(void *passport)
 	if (!t)
 		return fail(BuildCertificateChainFailed, "no terminal certificate with a key below the CVCA %s in the store", cvca.chr);
 	if (!r) {
-		state_of(CHIP)->ta = 1;
+		CHIP->state.ta = 1;
 		log_msg("terminal authentication succeeded with %s", chain[depth - 1].chr);
 	}
 	return r;

@@ -32,6 +32,7 @@ typedef struct {
 	buf com[2], sod[2];
 	int auth;		/* access protocol used: 0 none, 1 BAC, 2 PACE, 3 BAP */
 	int app;		/* application opened by the authentication */
+	struct { int apdu, ca, ta; } state;	/* what the security protocols left (api2.c) */
 } chip;
 
 struct field { const char *name; unsigned tag; };
