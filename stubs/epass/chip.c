@@ -368,8 +368,10 @@ static int encode_keys(chip *c)
 		wrap(c, 0, 15, &b);
 	if (!r && key(c, "CA.Key")) {
 		put(&info, oid_pk_ecdh, sizeof oid_pk_ecdh);
-		if ((r = put_pubkey(c, "CA.Key", &info)))
+		if ((r = put_pubkey(c, "CA.Key", &info))) {
+			free(info.d);
 			return r;
+		}
 		put_tlv(&set, 0x30, info.d, info.n);
 		info.n = 0;
 		put(&info, oid_ca, sizeof oid_ca);
