@@ -80,12 +80,14 @@ int cv_parse(const uint8_t *d, size_t n, cvcert *cv)
 					cv->e = v, cv->en = len;
 		}
 	/* id-TA-RSA-v1-5-SHA-1, -SHA-256, -SHA-512 (0.4.0.127.0.7.2.2.2.1.x) */
-	if (oid && on == 10 && !memcmp(oid, "\x04\x00\x7F\x00\x07\x02\x02\x02\x01", 9) && oid[9] == 1)
-		cv->md = EVP_sha1(), cv->hash = "SHA-1";
-	else if (oid && on == 10 && !memcmp(oid, "\x04\x00\x7F\x00\x07\x02\x02\x02\x01", 9) && oid[9] == 2)
-		cv->md = EVP_sha256(), cv->hash = "SHA-256";
-	else if (oid && on == 10 && !memcmp(oid, "\x04\x00\x7F\x00\x07\x02\x02\x02\x01", 9) && oid[9] == 5)
-		cv->md = EVP_sha512(), cv->hash = "SHA-512";
+	if (oid && on == 10 && !memcmp(oid, "\x04\x00\x7F\x00\x07\x02\x02\x02\x01", 9)) {
+		if (oid[9] == 1)
+			cv->md = EVP_sha1(), cv->hash = "SHA-1";
+		else if (oid[9] == 2)
+			cv->md = EVP_sha256(), cv->hash = "SHA-256";
+		else if (oid[9] == 5)
+			cv->md = EVP_sha512(), cv->hash = "SHA-512";
+	}
 	if (!*cv->car || !*cv->chr || !*cv->exp || !cv->md || !cv->n || !cv->e)
 		return fail(DecodingFailed, "CV certificate without references, dates or an RSA key");
 	while (cv->nn > 1 && !cv->n[0])
