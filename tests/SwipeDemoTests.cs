@@ -27,6 +27,8 @@ namespace Calrefen.Tests
         internal readonly string Dir = Path.Combine(Path.GetTempPath(), "swipedemo-" + Guid.NewGuid().ToString("N"));
         /// <summary>Per port's config key, the socat whose input goes to the port.</summary>
         internal readonly Dictionary<string, Process> Ports = new Dictionary<string, Process>();
+        /// <summary>The private Xvfb's shell, held so that its input is not closed by the finalizer.</summary>
+        private readonly Process xvfb;
 
         public SwipeDemoFixture()
         {
@@ -39,7 +41,8 @@ namespace Calrefen.Tests
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
             {
                 // Xvfb picks a free display and prints its number; it is ended when this process ends (closing the shell's input).
-                var xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -nolisten tcp 2>/dev/null & read _; kill $!\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+                // -noreset: a server that resets when its last client leaves drops the connections made meanwhile.
+                xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -nolisten tcp -noreset 2>/dev/null & read _; kill $!\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
                 Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
             }
             foreach (string key in new[] { "ScannerPort", "BarcodeGunPort" })
