@@ -359,51 +359,52 @@ namespace Calrefen.ePass
 
 		private static void _SetCustomInterface(CustomInterfaceType type, ProxyItemBase proxyitem)
 		{
-			// Replaces a callback type, disposing the previous proxy first.
+			// Sets a callback type; the Set methods clear it first, since a new proxy registers
+			// itself natively when it is made and the old one's Dispose would clear that.
 			if (_CustInterfaceStore.ContainsKey(type)) _CustInterfaceStore[type].Dispose();
 			_CustInterfaceStore[type] = proxyitem;
 		}
 
 		public static void SetCustomDataGrabber(CustomDataGrabber function)
 		{
-			if (function == null) _SetCustomInterface(CustomInterfaceType.Grabber_Data);
-			else _SetCustomInterface(CustomInterfaceType.Grabber_Data, new DataGrabberProxyItem(IntPtr.Zero, function));
+			_SetCustomInterface(CustomInterfaceType.Grabber_Data);
+			if (function != null) _SetCustomInterface(CustomInterfaceType.Grabber_Data, new DataGrabberProxyItem(IntPtr.Zero, function));
 		}
 
 		public static void SetCustomValidationGrabber(CustomValidationGrabber function)
 		{
-			if (function == null) _SetCustomInterface(CustomInterfaceType.Grabber_Validation);
-			else _SetCustomInterface(CustomInterfaceType.Grabber_Validation, new ValidationGrabberProxyItem(IntPtr.Zero, function));
+			_SetCustomInterface(CustomInterfaceType.Grabber_Validation);
+			if (function != null) _SetCustomInterface(CustomInterfaceType.Grabber_Validation, new ValidationGrabberProxyItem(IntPtr.Zero, function));
 		}
 
 		public static void SetCustomProgressReporter(CustomProgressReporter function)
 		{
-			if (function == null) _SetCustomInterface(CustomInterfaceType.Perform_Progress);
-			else _SetCustomInterface(CustomInterfaceType.Perform_Progress, new PerformProgressProxyItem(IntPtr.Zero, function));
+			_SetCustomInterface(CustomInterfaceType.Perform_Progress);
+			if (function != null) _SetCustomInterface(CustomInterfaceType.Perform_Progress, new PerformProgressProxyItem(IntPtr.Zero, function));
 		}
 
 		public static void SetCustomPACESelectHandler(CustomPACESelectHandler function)
 		{
-			if (function == null) _SetCustomInterface(CustomInterfaceType.PACE_Select);
-			else _SetCustomInterface(CustomInterfaceType.PACE_Select, new PACESelectProxyItem(IntPtr.Zero, function));
+			_SetCustomInterface(CustomInterfaceType.PACE_Select);
+			if (function != null) _SetCustomInterface(CustomInterfaceType.PACE_Select, new PACESelectProxyItem(IntPtr.Zero, function));
 		}
 
 		public static void SetCustomCASelectHandler(CustomCASelectHandler function)
 		{
-			if (function == null) _SetCustomInterface(CustomInterfaceType.CA_Select);
-			else _SetCustomInterface(CustomInterfaceType.CA_Select, new CASelectProxyItem(IntPtr.Zero, function));
+			_SetCustomInterface(CustomInterfaceType.CA_Select);
+			if (function != null) _SetCustomInterface(CustomInterfaceType.CA_Select, new CASelectProxyItem(IntPtr.Zero, function));
 		}
 
 		public static void SetCustomTAGetCertChainHandler(CustomTAGetCertChainHandler function)
 		{
-			if (function == null) _SetCustomInterface(CustomInterfaceType.TA_GetCertChain);
-			else _SetCustomInterface(CustomInterfaceType.TA_GetCertChain, new TAGetCertChainProxyItem(IntPtr.Zero, function));
+			_SetCustomInterface(CustomInterfaceType.TA_GetCertChain);
+			if (function != null) _SetCustomInterface(CustomInterfaceType.TA_GetCertChain, new TAGetCertChainProxyItem(IntPtr.Zero, function));
 		}
 
 		public static void SetCustomTASignChallengeHandler(CustomTASignChallengeHandler function)
 		{
-			if (function == null) _SetCustomInterface(CustomInterfaceType.TA_SignChallenge);
-			else _SetCustomInterface(CustomInterfaceType.TA_SignChallenge, new TASignChallengeProxyItem(IntPtr.Zero, function));
+			_SetCustomInterface(CustomInterfaceType.TA_SignChallenge);
+			if (function != null) _SetCustomInterface(CustomInterfaceType.TA_SignChallenge, new TASignChallengeProxyItem(IntPtr.Zero, function));
 		}
 
 		public static bool HasCustomFunction(CustomInterfaceType type)

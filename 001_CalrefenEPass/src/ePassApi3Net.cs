@@ -195,8 +195,8 @@ namespace Calrefen.ePass
         }
 
         /// <summary>
-        /// Replaces a callback slot. The old proxy is disposed first so that only one proxy per
-        /// type stays live, and then the new proxy takes over the slot.
+        /// Fills a callback slot. The Set methods clear the slot first, since a new proxy registers
+        /// itself natively when it is made and disposing the old one afterwards would clear that.
         /// </summary>
         private void _SetCustomInterface(CustomInterfaceType type, ProxyItemBase proxyitem)
         {
@@ -238,17 +238,15 @@ namespace Calrefen.ePass
         /// </summary>
         public void SetCustomDataGrabber(CustomDataGrabber function)
         {
-            if (function == null)
-                _SetCustomInterface(CustomInterfaceType.Grabber_Data);
-            else
+            _SetCustomInterface(CustomInterfaceType.Grabber_Data);
+            if (function != null)
                 _SetCustomInterface(CustomInterfaceType.Grabber_Data, new DataGrabberProxyItem(Handle, function));
         }
 
         public void SetCustomValidationGrabber(CustomValidationGrabber function)
         {
-            if (function == null)
-                _SetCustomInterface(CustomInterfaceType.Grabber_Validation);
-            else
+            _SetCustomInterface(CustomInterfaceType.Grabber_Validation);
+            if (function != null)
                 _SetCustomInterface(CustomInterfaceType.Grabber_Validation, new ValidationGrabberProxyItem(Handle, function));
         }
 
@@ -258,9 +256,8 @@ namespace Calrefen.ePass
 
         public void SetCustomProgressReporter(CustomProgressReporter function)
         {
-            if (function == null)
-                _SetCustomInterface(CustomInterfaceType.Perform_Progress);
-            else
+            _SetCustomInterface(CustomInterfaceType.Perform_Progress);
+            if (function != null)
                 _SetCustomInterface(CustomInterfaceType.Perform_Progress, new PerformProgressProxyItem(Handle, function));
         }
 
@@ -270,17 +267,15 @@ namespace Calrefen.ePass
 
         public void SetCustomPACESelectHandler(CustomPACESelectHandler function)
         {
-            if (function == null)
-                _SetCustomInterface(CustomInterfaceType.PACE_Select);
-            else
+            _SetCustomInterface(CustomInterfaceType.PACE_Select);
+            if (function != null)
                 _SetCustomInterface(CustomInterfaceType.PACE_Select, new PACESelectProxyItem(Handle, function));
         }
 
         public void SetCustomCASelectHandler(CustomCASelectHandler function)
         {
-            if (function == null)
-                _SetCustomInterface(CustomInterfaceType.CA_Select);
-            else
+            _SetCustomInterface(CustomInterfaceType.CA_Select);
+            if (function != null)
                 _SetCustomInterface(CustomInterfaceType.CA_Select, new CASelectProxyItem(Handle, function));
         }
 
@@ -290,17 +285,15 @@ namespace Calrefen.ePass
 
         public void SetCustomTAGetCertChainHandler(CustomTAGetCertChainHandler function)
         {
-            if (function == null)
-                _SetCustomInterface(CustomInterfaceType.TA_GetCertChain);
-            else
+            _SetCustomInterface(CustomInterfaceType.TA_GetCertChain);
+            if (function != null)
                 _SetCustomInterface(CustomInterfaceType.TA_GetCertChain, new TAGetCertChainProxyItem(Handle, function));
         }
 
         public void SetCustomTASignChallengeHandler(CustomTASignChallengeHandler function)
         {
-            if (function == null)
-                _SetCustomInterface(CustomInterfaceType.TA_SignChallenge);
-            else
+            _SetCustomInterface(CustomInterfaceType.TA_SignChallenge);
+            if (function != null)
                 _SetCustomInterface(CustomInterfaceType.TA_SignChallenge, new TASignChallengeProxyItem(Handle, function));
         }
 

@@ -578,10 +578,11 @@ static entry *terminal_below(entry *e, cvcert *chain, int *depth)
 }
 
 /* The chain from the CVCA the chip trusts (TA.CVCA) down to a terminal certificate of the store
- * with a private key: each link verified by the chip, then the terminal signs its challenge. */
-int terminal_authentication(void *passport)
+ * with a private key, or the one the hook gives: each link verified by the chip, then the terminal
+ * (its key, or the hook) signs its challenge. */
+int terminal_authentication(void *passport, const ta_hooks *x)
 {
-	buf trusted = { 0 }, sig = { 0 };
+	buf trusted = { 0 }, sig = { 0 }, given = { 0 }, calc = { 0 };
 	cvcert chain[8], cvca, root;
 	uint8_t challenge[8];
 	char today[11];
@@ -597,23 +598,36 @@ int terminal_authentication(void *passport)
 	for (int i = 0; !t && (e = store_get(CV_ENTRY, NULL, i)); i++)
 		if (!cv_parse(e->data.d, e->data.n, &root) && !strcmp(root.chr, cvca.chr))
 			t = terminal_below(e, chain, &depth);
+	if (x && x->chain && !(r = x->chain(x->ctx, &cvca, chain, t ? depth : 0, &given))) {
+		const uint8_t *q = given.d, *s, *v;
+		size_t n;
+		for (depth = 0, t = NULL; !r && q < given.d + given.n; depth++)
+			r = depth == 8 || !tlv_next((s = q, &q), given.d + given.n, &v, &n) ?
+				fail(DecodingFailed, "terminal authentication: not a chain of CV certificates") : cv_parse(s, q - s, &chain[depth]);
+	}
 	strftime(today, sizeof today, "%Y-%m-%d", gmtime(&now));
-	for (int i = 0; t && !r && i < depth; i++)
+	for (int i = 0; !r && i < depth; i++)
 		if (!cv_verify(&chain[i], i ? &chain[i - 1] : &cvca) || strcmp(chain[i].exp, today) < 0 || strcmp(chain[i].eff, today) > 0)
 			r = fail(InvalidCertificate, "terminal authentication: %s does not verify or is not valid today", chain[i].chr);
-	if (t && !r) {
-		const uint8_t *p = t->key.d;
-		EVP_PKEY *k = d2i_AutoPrivateKey(NULL, &p, t->key.n), *pub = cv_key(&chain[depth - 1]);
+	if (depth && !r) {
+		const uint8_t *p = t ? t->key.d : NULL;
+		EVP_PKEY *k = t ? d2i_AutoPrivateKey(NULL, &p, t->key.n) : NULL, *pub = cv_key(&chain[depth - 1]);
 		RAND_bytes(challenge, sizeof challenge);
-		if (!sign_data(k, chain[depth - 1].md, challenge, sizeof challenge, &sig)
-				|| !verify_data(pub, chain[depth - 1].md, challenge, sizeof challenge, sig.d, sig.n))
+		sign_data(k, chain[depth - 1].md, challenge, sizeof challenge, &calc);
+		if (x && x->sign)
+			r = x->sign(x->ctx, &chain[depth - 1], challenge, sizeof challenge, &calc, &sig);
+		else
+			put(&sig, calc.d, calc.n);
+		if (!r && !verify_data(pub, chain[depth - 1].md, challenge, sizeof challenge, sig.d, sig.n))
 			r = fail(InvalidKeyReference, "terminal authentication: the key of %s does not sign for it", chain[depth - 1].chr);
 		EVP_PKEY_free(k);
 		EVP_PKEY_free(pub);
 	}
 	free(trusted.d);
 	free(sig.d);
-	if (!t)
+	free(calc.d);
+	free(given.d);
+	if (!depth && !r)
 		return fail(BuildCertificateChainFailed, "no terminal certificate with a key below the CVCA %s in the store", cvca.chr);
 	if (!r) {
 		CHIP->state.ta = 1;
@@ -627,7 +641,7 @@ EXPORT int EPassPerformTerminalAuthentication(void *passport)
 {
 	NEED(passport, InvalidReference, "no passport");
 	NEED(terminal_local, NotSupported, "terminal authentication is disabled");
-	return terminal_authentication(passport);
+	return terminal_authentication(passport, NULL);
 }
 
 /* The SignedData of EF.SOD or EF.SOD of the IDL, its signer information and the document signer

@@ -91,9 +91,10 @@ typedef struct entry {
 	int type;
 	buf data, key;		/* DER; the private key of a CV certificate */
 	char info[512];		/* master list description */
-	struct entry *next;
+	struct entry *next, *list;	/* list: the master list holding this certificate */
 } entry;
 int store_add(int type, const uint8_t *d, size_t n, entry **out);
+/* Entries of a type below parent (a certificate or master list; type 0: every entry). */
 int store_count(int type, entry *parent);
 entry *store_get(int type, entry *parent, int index);
 int store_find(entry *e, int type);	/* true when e is an entry of that type (0: a certificate) */
@@ -104,8 +105,16 @@ int store_load(const char *file);
 struct stack_st_X509 *store_cscas(void);
 /* True when a revocation list of the store, signed by the issuer, lists the certificate. */
 int store_revoked(struct x509_st *cert, struct x509_st *issuer);
-/* Terminal authentication with the CV certificates of the store (api2.c), whatever the mode. */
-int terminal_authentication(void *passport);
+/* Terminal authentication (api2.c), whatever the mode: with the CV certificates of the store, or
+ * with the hooks when given: chain gets the CVCA and the chain found in the store (depth 0: none)
+ * and gives the certificates below the CVCA one after the other; sign signs the challenge (calc:
+ * the signature with the store's key, if any). */
+typedef struct {
+	int (*chain)(void *ctx, const cvcert *cvca, const cvcert *found, int depth, buf *out);
+	int (*sign)(void *ctx, const cvcert *terminal, const uint8_t *challenge, size_t n, const buf *calc, buf *sig);
+	void *ctx;
+} ta_hooks;
+int terminal_authentication(void *passport, const ta_hooks *hooks);
 /* API 3 (api3.c): a second receiver of log_msg's messages. */
 extern void (*log_hook)(const char *);
 /* The chip's answer to an APDU outside secure messaging, data and status word, into r (258 bytes);

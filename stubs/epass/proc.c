@@ -29,6 +29,7 @@ int EPassGetATR(void *passport, const char **atr);
 int EPassPerformActiveAuthentication(void *passport);
 int EPassPerformChipAuthentication(void *passport);
 int EPassGetX509CertificateInfo(const uint8_t *d, int n, const char **subject, const char **issuer, const char **country);
+int ePassDestroyHandle(void *h);
 
 /* Flags of Calrefen.ePass: ApplicationType, AuthenticationType, KeyType, ProcessorOptionType,
  * PerformOptionType, ConnectionType, MRTDFileFlag; ValidationResult. */
@@ -42,6 +43,12 @@ enum { Valid = 1, Suspicious = 3 };
 #define EF_COM (1ULL << 45)
 #define SOD MAXDG		/* f[0] is EF.COM, f[1..16] the groups, f[SOD] EF.SOD */
 
+/* Custom interfaces (CustomInterfaceType) by slot; a processor's own come before the global ones. */
+typedef struct { int (*fn)(void *ctx, void *sender, void *data); void *ctx; } custom;
+static const uint64_t custom_types[] = { 1, 2, 3, 16, 256, 4096, 8192, 1048576 };
+enum { GrabData, GrabValidation, Progress, PaceSelect, CaSelect, TaChain, TaSign, NCUSTOM = 8 };
+static custom global_custom[NCUSTOM];
+
 typedef struct {
 	char ident[256], reader[256];
 	uint64_t options;
@@ -51,6 +58,8 @@ typedef struct {
 	int ok, failed;		/* AuthenticationType flags succeeded and failed */
 	buf f[MAXDG + 1];	/* files read */
 	node *set;		/* top-level keys of the results */
+	custom custom[NCUSTOM];
+	void *self;		/* the handle, the sender of its calls */
 } proc;
 
 static void drop_files(proc *p)
@@ -89,6 +98,88 @@ int processor_new(const char *identifier, uint64_t options, node **out)
 	return OK;
 }
 
+static node *section(node *pm, proc *p, const char *name);
+
+static custom *handler(proc *p, int i)
+{
+	custom *c = p->custom[i].fn ? &p->custom[i] : &global_custom[i];
+	return c->fn ? c : NULL;
+}
+
+/* Calls the interface, when set, with a handle to the data map; its result, or OK when none is set. */
+static int call(proc *p, int i, node *data)
+{
+	custom *c = handler(p, i);
+	void *h = c ? node_handle(data) : NULL;
+	int r = c ? c->fn(c->ctx, p->self, h) : OK;
+	if (h)
+		ePassDestroyHandle(h);
+	return r;
+}
+
+/* The progress reporter: PerformProgressState (its name, and a percentage of Finished). */
+static void progress(proc *p, int state)
+{
+	static const char *const names[] = { "SearchChip", "BasicAccess", "ReadingCommonFile", "ChipAuthentication",
+		"ActiveAuthentication", "PassiveAuthentication", "TerminalAuthentication" };
+	char s[32];
+	node *d = map_new();
+	if (state < 7)
+		snprintf(s, sizeof s, "%s", names[state]);
+	else
+		snprintf(s, sizeof s, state < 23 ? "ReadingDG%02d" : "Finished", state - 6);
+	map_set_int(d, "Percent", state * 4);
+	map_set_str(d, "State", s);
+	map_set_int(d, "StateEnum", state);
+	call(p, Progress, d);
+	node_free(d);
+}
+
+/* The data grabber: each value of the results with its top-level key (Source), key, list index
+ * and path. */
+static void grab(proc *p, node *v, const char *source, const char *path, const char *name, int index)
+{
+	char full[256], ix[12];
+	if (v && v->type < T_MAP) {
+		node *d = map_new();
+		map_set_str(d, "Source", source);
+		map_set_str(d, "Name", name);
+		if (index >= 0)
+			map_set_int(d, "Index", index);
+		map_set_str(d, "Fullname", path);
+		map_set_node(d, "Value", node_ref(v));
+		call(p, GrabData, d);
+		node_free(d);
+	}
+	for (int i = 0; v && v->type >= T_MAP && i < v->count; i++) {
+		snprintf(ix, sizeof ix, "%d", i);
+		snprintf(full, sizeof full, "%s/%s", path, v->keys ? v->keys[i] : ix);
+		grab(p, v->items[i], source, full, v->keys ? v->keys[i] : name, v->keys ? -1 : i);
+	}
+}
+
+/* A select handler gets the protocols (DER object identifiers) and the index Selected (0); the one
+ * it leaves selected goes under key in the Session. */
+static int select_protocol(node *pm, proc *p, int i, node *list, const char *key)
+{
+	node *d = map_new(), *sel;
+	char oid[64];
+	map_set_node(d, "Protocols", list);
+	map_set_int(d, "Selected", 0);
+	int r = call(p, i, d);
+	const uint8_t *q;
+	ASN1_OBJECT *o = NULL;
+	sel = map_get(d, "Selected");
+	list = map_get(d, "Protocols");
+	if (!r && sel && sel->type == T_INT && list->type == T_LIST && list_get(list, sel->v.i)
+			&& (q = (uint8_t *)list_get(list, sel->v.i)->s, o = d2i_ASN1_OBJECT(NULL, &q, list_get(list, sel->v.i)->n)))
+		OBJ_obj2txt(oid, sizeof oid, o, 1), map_set_str(section(pm, p, "Session"), key, oid);
+	else
+		r = fail(FunctionFailed, "%s: the protocol select handler failed", key);
+	ASN1_OBJECT_free(o);
+	node_free(d);
+	return r;
+}
 /* A result under a top-level key of the processor map: dropped when the next reading starts, so
  * that only what the chip gives is set. */
 static node *result(node *pm, proc *p, const char *k, node *v)
@@ -146,6 +237,7 @@ static int connect(node *pm, proc *p)
 	const char *atr;
 	long n;
 	disconnect(p);
+	progress(p, 0);
 	if ((r = ePassWaitForPassport(p->ident, setting_num(pm, "WaitForChipTimeout", 0), p->reader, &size)) || (r = chip_open(p->reader, &p->c)))
 		return r;
 	result(pm, p, "Readername", val_str(p->reader));
@@ -182,10 +274,82 @@ static void auth_result(node *pm, proc *p, const char *name, int flag, int ok)
 	map_set_int(s, "AuthFailed", p->failed);
 }
 
-/* After the access protocol: chip authentication, terminal authentication (after CA, with the CV
- * certificates of the store) and active authentication, those allowed that the chip supports. */
-static const struct { const char *name; int flag; int (*perform)(void *); } protocols[] = { { "CA", AuthCA,
-	EPassPerformChipAuthentication }, { "TA", AuthTA, terminal_authentication }, { "AA", AuthAA, EPassPerformActiveAuthentication } };
+/* Chip authentication with the protocol the CA select handler picks among those of DG14. */
+static int chip_auth(node *pm, proc *p)
+{
+	static const uint8_t id_ca[] = { 0x04, 0x00, 0x7F, 0x00, 0x07, 0x02, 0x02, 0x03 };
+	const buf *g = &p->c->dg[p->c->app][14];
+	const uint8_t *v, *q, *end, *e, *o;
+	size_t n, en, on;
+	node *list = list_new();
+	if ((v = tlv_find(g->d, g->n, dg_tags[0][14], &n)) && (v = tlv_find(v, n, 0x31, &n)))
+		for (q = v, end = v + n; tlv_next(&q, end, &e, &en) == 0x30;)
+			if ((o = tlv_find(e, en, 0x06, &on)) && on > sizeof id_ca && !memcmp(o, id_ca, sizeof id_ca))
+				list_add_blob(list, o - 2, on + 2);
+	int r = list->count ? select_protocol(pm, p, CaSelect, list, "CAProtocol") : (node_free(list), OK);
+	return r ? r : EPassPerformChipAuthentication(p->c);
+}
+
+/* The TA certificate chain handler gets the CVCA the chip trusts and the chain of the store, and
+ * fills CertificateChain. */
+static int ta_chain(void *ctx, const cvcert *cvca, const cvcert *found, int depth, buf *out)
+{
+	proc *p = ctx;
+	node *d = map_new(), *stored = map_set_node(d, "StoredCertificateChain", list_new()), *chain;
+	buf cert = { 0 };
+	list_add_str(map_set_node(d, "AuthorityReferences", list_new()), cvca->chr);
+	for (int i = 0; i < depth; i++, cert.n = 0) {
+		put_tlv(&cert, 0x7F21, found[i].body, found[i].sig + found[i].sign - found[i].body);
+		list_add_blob(stored, cert.d, cert.n);
+	}
+	free(cert.d);
+	map_set_node(d, "CertificateChain", list_new());
+	map_set_int(d, "SelectedAuthorityReference", 0);
+	int r = call(p, TaChain, d);
+	chain = map_get(d, "CertificateChain");
+	for (int i = 0; !r && chain && chain->type == T_LIST && i < chain->count; i++)
+		put(out, chain->items[i]->s, chain->items[i]->n);
+	node_free(d);
+	return r ? fail(FunctionFailed, "terminal authentication: the certificate chain handler failed") : OK;
+}
+
+/* The TA sign handler signs the challenge (Signature) for the terminal certificate. */
+static int ta_sign(void *ctx, const cvcert *t, const uint8_t *challenge, size_t n, const buf *calc, buf *sig)
+{
+	uint8_t h[EVP_MAX_MD_SIZE], alg[] = { 0x06, 0x0A, 0x04, 0x00, 0x7F, 0x00, 0x07, 0x02, 0x02, 0x02, 0x01,
+		t->md == EVP_sha1() ? 1 : t->md == EVP_sha256() ? 2 : 5 };	/* id-TA-RSA-v1-5-SHA-x */
+	unsigned hn;
+	node *d = map_new(), *s;
+	EVP_Digest(challenge, n, h, &hn, t->md, NULL);
+	map_set_blob(d, "HolderReference", t->chr, strlen(t->chr));
+	map_set_blob(d, "Challenge", challenge, n);
+	map_set_blob(d, "HashedChallenge", h, hn);
+	map_set_blob(d, "SignatureAlgorithmIdentifier", alg, sizeof alg);
+	if (calc->n)
+		map_set_blob(d, "CalculatedSignature", calc->d, calc->n);
+	int r = call(ctx, TaSign, d);
+	if (!r && (s = map_get(d, "Signature")) && s->type == T_BLOB)
+		put(sig, s->s, s->n);
+	node_free(d);
+	return r ? fail(FunctionFailed, "terminal authentication: the sign handler failed") : OK;
+}
+
+/* Terminal authentication (after CA) with the CV certificates of the store, or the handlers. */
+static int terminal_auth(node *pm, proc *p)
+{
+	ta_hooks x = { handler(p, TaChain) ? ta_chain : NULL, handler(p, TaSign) ? ta_sign : NULL, p };
+	return terminal_authentication(p->c, &x);
+}
+
+static int active_auth(node *pm, proc *p)
+{
+	return EPassPerformActiveAuthentication(p->c);
+}
+
+/* After the access protocol: chip authentication, terminal authentication and active
+ * authentication, those allowed that the chip supports; with their progress states. */
+static const struct { const char *name; int flag, state; int (*perform)(node *, proc *); } protocols[] = {
+	{ "CA", AuthCA, 3, chip_auth }, { "TA", AuthTA, 6, terminal_auth }, { "AA", AuthAA, 4, active_auth } };
 
 /* BAP for the driving licence; PACE (with the CAN, or with the MRZ when the chip has PACE, i.e. a
  * CAN) or BAC for the passport; among the protocols allowed. The key is the one given, else the
@@ -208,13 +372,23 @@ static int authenticate(node *pm, proc *p, uint64_t allowed, const char *k, uint
 	proto = p->app != AppMRTD ? AuthBAP : allowed & AuthPACE && (type == KeyCAN || key(p->c, "CAN")) ? AuthPACE : AuthBAC;
 	if (!(allowed & proto) || (type == KeyCAN && proto != AuthPACE))
 		return fail(NotSupported, "no allowed authentication for this key");
+	progress(p, 1);
+	if (proto == AuthPACE) {	/* the chip's PACE protocols: id-PACE-ECDH-GM-AES-CBC-CMAC-128, -192, -256 */
+		node *list = list_new();
+		for (uint8_t i = 2; i <= 4; i++)
+			list_add_blob(list, (uint8_t[]) { 0x06, 0x0A, 0x04, 0x00, 0x7F, 0x00, 0x07, 0x02, 0x02, 0x04, 0x02, i }, 12);
+		if ((r = select_protocol(pm, p, PaceSelect, list, "PACEProtocol"))) {
+			auth_result(pm, p, names[proto], proto, 0);
+			return r;
+		}
+	}
 	r = proto == AuthBAP ? EPassPerformBap(p->c, k, p->app == AppEUDL) :
 		proto == AuthPACE ? EPassPerformPace(p->c, k, type == KeyCAN) : EPassPerformBac(p->c, k);
 	auth_result(pm, p, names[proto], proto, !r);
 	if (!r)
 		map_set_str(section(pm, p, "Session"), "UsedKey", k);
 	for (int i = 0; !r && i < 3; i++) {
-		int e = allowed & protocols[i].flag ? protocols[i].perform(p->c) : NotSupported;
+		int e = allowed & protocols[i].flag ? (progress(p, protocols[i].state), protocols[i].perform(pm, p)) : NotSupported;
 		if (e != NotSupported)
 			auth_result(pm, p, protocols[i].name, protocols[i].flag, !e);
 	}
@@ -519,7 +693,7 @@ static int security(node *pm, proc *p)
 	sk_X509_pop_free(certs, X509_free);
 	CMS_ContentInfo_free(cms);
 	if (setting_num(pm, "DoAuthentications", -1) & AuthPA)
-		auth_result(pm, p, "PA", AuthPA, map_get(val, "ResultEnum")->v.i);
+		progress(p, 5), auth_result(pm, p, "PA", AuthPA, map_get(val, "ResultEnum")->v.i);
 	return sig ? suspicious : -1;
 }
 
@@ -593,6 +767,22 @@ static int sections(node *pm, proc *p, int app, int mask)
 		map_set_int(v, "SupiciousDG", suspicious);
 	if (map_get(pm, "MRZData"))
 		map_set_int(v, "CrossCheckMRZEnum", digits ? Valid : Suspicious);
+	for (int i = 0; handler(p, GrabValidation) && i < v->count; i++) {	/* the validation grabber: each *Enum */
+		static const char *const results[] = { "Unknown", "Valid", "Consistent", "Suspicious" };
+		size_t kn = strlen(v->keys[i]);
+		char full[64];
+		if (kn < 4 || strcmp(v->keys[i] + kn - 4, "Enum"))
+			continue;
+		node *d = map_new();
+		snprintf(full, sizeof full, "Validations/%s", v->keys[i]);
+		map_set_str(d, "ValidationType", "Validations");
+		map_set_node(d, "Validation", str(v->keys[i], kn - 4));
+		map_set_str(d, "Fullname", full);
+		map_set_str(d, "Result", results[v->items[i]->v.i & 3]);
+		map_set_int(d, "ResultEnum", v->items[i]->v.i);
+		call(p, GrabValidation, d);
+		node_free(d);
+	}
 	return r;
 }
 
@@ -610,6 +800,8 @@ static int read_files(node *pm, proc *p, uint64_t files)
 	for (int i = 0; i <= MAXDG; i++) {
 		if (!(i == 0 ? files & EF_COM : i == SOD ? files & EF_SOD : (mask >> i & 1) && (files >> (i - 1) & 1)))
 			continue;
+		if (i != SOD)
+			progress(p, i ? i + 6 : 2);
 		if ((r = i == 0 || i == SOD ? EPassGetFile(p->c, app ? 7 + (i == SOD) : 2 - (i == SOD), &size, &data, &h) :
 				EPassGetDatagroup(p->c, i, &size, &data, &h)))
 			return r;
@@ -667,15 +859,21 @@ static void flatten(node *pm, proc *p)
 static proc *processor(void *h, node **pm)
 {
 	*pm = h ? node_from_handle(h) : NULL;
-	return *pm && (*pm)->ext_free == proc_free ? (*pm)->ext : NULL;
+	if (!*pm || (*pm)->ext_free != proc_free)
+		return NULL;
+	((proc *)(*pm)->ext)->self = h;
+	return (*pm)->ext;
 }
 
 #define PROC node *pm; proc *p = processor(h, &pm); if (!p) return fail(InvalidReference, "invalid processor handle")
 
+/* The results, flat when asked, each to the data grabber. */
 static int done(node *pm, proc *p, int r)
 {
 	if (p->options & SimpleTree)
 		flatten(pm, p);
+	for (int i = 0; handler(p, GrabData) && i < p->set->count; i++)
+		grab(p, map_get(pm, p->set->items[i]->s), p->set->items[i]->s, p->set->items[i]->s, p->set->items[i]->s, -1);
 	return r;
 }
 
@@ -701,6 +899,7 @@ EXPORT int ePassPerformEx(void *h, uint64_t scenario, uint64_t options, const ch
 	r = r ? first : read_files(pm, p, setting_num(pm, "ReadFiles", -1));
 	if (!(options & NoDisconnect))
 		disconnect(p);
+	progress(p, 25);
 	return done(pm, p, r);
 }
 
@@ -756,4 +955,18 @@ EXPORT int ePassSendAPDU(void *h, const uint8_t *apdu, int size)
 		return fail(InvalidParameter, "no APDU");
 	n = chip_apdu(p->c, apdu, size, r);
 	return r[n - 2] == 0x90 && !r[n - 1] ? OK : fail(20, "the chip answered %02X%02X", r[n - 2], r[n - 1]);
+}
+
+/* Sets (fn) or clears (NULL) a custom interface of a processor, or the global one (scope 0). */
+EXPORT int ePassSetCustomInterface(void *scope, uint64_t type, int (*fn)(void *, void *, void *), void *ctx)
+{
+	node *pm;
+	proc *p = scope ? processor(scope, &pm) : NULL;
+	int i = 0;
+	while (i < NCUSTOM && custom_types[i] != type)
+		i++;
+	if (i == NCUSTOM || (scope && !p))
+		return fail(InvalidParameter, "custom interface %llu: unknown type or processor", (unsigned long long)type);
+	(p ? p->custom : global_custom)[i] = (custom) { fn, ctx };
+	return OK;
 }

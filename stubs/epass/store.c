@@ -147,7 +147,7 @@ static entry *issuer_of(const entry *e)
 	if (e->type == CV_ENTRY)
 		cv_parse(e->data.d, e->data.n, &a);
 	for (p = entries; p && !found; p = p->next) {
-		if (p == e || p->type != e->type)
+		if (p == e || p->type != e->type || p->list)
 			continue;
 		if (x) {
 			y = x509_of(p);
@@ -225,7 +225,7 @@ int store_add(int type, const uint8_t *d, size_t n, entry **out)
 	if (!d || !n || type < X509_ENTRY || type > REVOCATION_LIST)
 		return fail(InvalidParameter, "no data or an unknown type");
 	for (tail = &entries; *tail; tail = &(*tail)->next)
-		if ((*tail)->type == type && (*tail)->data.n == n && !memcmp((*tail)->data.d, d, n))
+		if ((*tail)->type == type && !(*tail)->list && (*tail)->data.n == n && !memcmp((*tail)->data.d, d, n))
 			return fail(ItemExists, "already in the certificate store");
 	e = calloc(1, sizeof *e);
 	if ((r = parse(type, d, n, e->info, sizeof e->info))) {
@@ -237,14 +237,29 @@ int store_add(int type, const uint8_t *d, size_t n, entry **out)
 	*tail = e;
 	if (out)
 		*out = e;
+	if (type == MASTER_LIST) {	/* its certificates follow it */
+		STACK_OF(X509) *sk = sk_X509_new_null();
+		master_list(d, n, sk, NULL, 0);
+		for (int i = 0; i < sk_X509_num(sk); i++, tail = &(*tail)->next) {
+			uint8_t *der = NULL;
+			int dn = i2d_X509(sk_X509_value(sk, i), &der);
+			entry *c = (*tail)->next = calloc(1, sizeof *c);
+			c->type = X509_ENTRY;
+			c->list = e;
+			put(&c->data, der, dn);
+			OPENSSL_free(der);
+		}
+		sk_X509_pop_free(sk, X509_free);
+	}
 	log_msg("certificate store: entry of type %d added", type);
 	return OK;
 }
 
 entry *store_get(int type, entry *parent, int index)
 {
+	entry *list = parent && parent->type == MASTER_LIST ? parent : NULL;
 	for (entry *e = entries; e; e = e->next)
-		if (e->type == type && (type > CV_ENTRY || issuer_of(e) == parent) && !index--)
+		if ((!type || (e->type == type && e->list == list && (type > CV_ENTRY || list || issuer_of(e) == parent))) && !index--)
 			return e;
 	return NULL;
 }
@@ -265,16 +280,17 @@ int store_find(entry *e, int type)
 	return 0;
 }
 
+/* Removes e and the certificates of a master list. */
 void store_remove(entry *e)
 {
-	for (entry **p = &entries; *p; p = &(*p)->next)
-		if (*p == e) {
-			*p = e->next;
-			free(e->data.d);
-			free(e->key.d);
-			free(e);
-			return;
-		}
+	for (entry **p = &entries, *x; (x = *p);)
+		if (x == e || x->list == e) {
+			*p = x->next;
+			free(x->data.d);
+			free(x->key.d);
+			free(x);
+		} else
+			p = &x->next;
 }
 
 static void put_len(buf *b, size_t n)
@@ -290,6 +306,8 @@ int store_save(const char *file)
 	FILE *f;
 	for (entry *e = entries; e; e = e->next) {
 		uint8_t t = e->type;
+		if (e->list)
+			continue;
 		put(&b, &t, 1);
 		put_len(&b, e->data.n);
 		put(&b, e->data.d, e->data.n);
@@ -345,7 +363,7 @@ STACK_OF(X509) *store_cscas(void)
 {
 	STACK_OF(X509) *sk = sk_X509_new_null();
 	for (entry *e = entries; e; e = e->next)
-		if (e->type == X509_ENTRY)
+		if (e->type == X509_ENTRY && !e->list)
 			sk_X509_push(sk, x509_of(e));
 		else if (e->type == MASTER_LIST)
 			master_list(e->data.d, e->data.n, sk, NULL, 0);

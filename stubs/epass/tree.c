@@ -360,9 +360,10 @@ static int pointer_out(node *v, int type, const void **data, int *size)
 static int set(void *h, const char *key, node *v)
 {
 	node *m = container(h, T_MAP);
-	if (!m || !key) {
+	int r = OK;
+	if (!m || !key || (m->ext_set && (r = m->ext_set(m, key, v)))) {
 		node_free(v);
-		return fail(InvalidReference, "invalid map handle");
+		return r ? r : fail(InvalidReference, "invalid map handle");
 	}
 	map_set_node(m, key, v);
 	return OK;

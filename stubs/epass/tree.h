@@ -23,6 +23,7 @@ struct node {
 	char *json;		/* last JSON text asked for */
 	void *ext;		/* owner data (e.g. a processor) freed with ext_free */
 	void (*ext_free)(void *);
+	int (*ext_set)(node *, const char *, node *);	/* owner's take on a value set (before it is) */
 };
 
 node *map_new(void);
