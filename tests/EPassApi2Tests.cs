@@ -25,10 +25,10 @@ namespace Calrefen.Tests
         const string Tampered = "Tampered Reader", Can = "123456";
         internal static readonly string Readers = Path.Combine(Path.GetTempPath(), "epass-api2-" + Guid.NewGuid());
         static readonly string Pki = Path.Combine(Readers, Eac);
-        static readonly RSA CvcaKey = RSA.Create(1024), DvKey = RSA.Create(1024), IsKey = RSA.Create(1024);
-        static readonly byte[] Cvca = Cv("UTCVCA00001", "UTCVCA00001", 3, CvcaKey, CvcaKey);
-        static readonly byte[] Dv = Cv("UTCVCA00001", "UTDV0000001", 2, DvKey, CvcaKey);
-        static readonly byte[] Is = Cv("UTDV0000001", "UTIS0000001", 0, IsKey, DvKey);
+        internal static readonly RSA CvcaKey = RSA.Create(1024), DvKey = RSA.Create(1024), IsKey = RSA.Create(1024);
+        internal static readonly byte[] Cvca = Cv("UTCVCA00001", "UTCVCA00001", 3, CvcaKey, CvcaKey);
+        internal static readonly byte[] Dv = Cv("UTCVCA00001", "UTDV0000001", 2, DvKey, CvcaKey);
+        internal static readonly byte[] Is = Cv("UTDV0000001", "UTIS0000001", 0, IsKey, DvKey);
 
         static EPassApi2Tests()
         {
@@ -95,7 +95,7 @@ namespace Calrefen.Tests
         }
 
         /// <summary>The private key as PKCS#1 RSAPrivateKey (DER).</summary>
-        static byte[] Pkcs1(RSA key)
+        internal static byte[] Pkcs1(RSA key)
         {
             RSAParameters p = key.ExportParameters(true);
             return Tlv(0x30, new[] { new byte[1], p.Modulus, p.Exponent, p.D, p.P, p.Q, p.DP, p.DQ, p.InverseQ }.Select(b =>
@@ -105,7 +105,7 @@ namespace Calrefen.Tests
             }).ToArray());
         }
 
-        static byte[] Pki_(string file) => File.ReadAllBytes(Path.Combine(Pki, file));
+        internal static byte[] Pki_(string file) => File.ReadAllBytes(Path.Combine(Pki, file));
 
         public EPassApi2Tests()
         {
