@@ -56,9 +56,18 @@ static int cert_set(node *m, const char *key, node *v)
 	return strcmp(key, "PrivateKey") || v->type != T_BLOB ? OK : EPassSetCVCertificateKey(m->ext, (uint8_t *)v->s, v->n);
 }
 
+static int in_store(entry *e)
+{
+	entry *x;
+	for (int i = 0; (x = store_get(0, NULL, i)); i++)
+		if (x == e)
+			return 1;
+	return 0;
+}
+
 static void cert_delete(void *e)
 {
-	if (store_find(e, ((entry *)e)->type))
+	if (in_store(e))
 		store_remove(e);
 }
 
@@ -100,24 +109,25 @@ static void *cert_handle(entry *e)
 		map_set_str(m, "Info", s);
 	} else if (e->type == MASTER_LIST) {
 		CMS_ContentInfo *cms = d2i_CMS_ContentInfo(NULL, &p, e->data.n);
-		STACK_OF(X509) *signers = CMS_get1_certs(cms);
+		STACK_OF(X509) *certs = CMS_get1_certs(cms);
 		CMS_SignerInfo *si = sk_CMS_SignerInfo_value(CMS_get0_SignerInfos(cms), 0);
 		int at = si ? CMS_signed_get_attr_by_NID(si, NID_pkcs9_signingTime, -1) : -1;
 		ASN1_TYPE *t = at >= 0 ? X509_ATTRIBUTE_get0_type(CMS_signed_get_attr(si, at), 0) : NULL;
 		struct tm tm;
-		for (int i = 0; i < sk_X509_num(signers); i++)
-			if (!CMS_SignerInfo_cert_cmp(si, sk_X509_value(signers, i)))
-				name_parts(m, "Issuer", X509_get_subject_name(sk_X509_value(signers, i)));
+		for (int i = 0; i < sk_X509_num(certs); i++)
+			if (!CMS_SignerInfo_cert_cmp(si, sk_X509_value(certs, i)))
+				name_parts(m, "Issuer", X509_get_subject_name(sk_X509_value(certs, i)));
 		if (t && (t->type == V_ASN1_UTCTIME || t->type == V_ASN1_GENERALIZEDTIME) && ASN1_TIME_to_tm(t->value.utctime, &tm)) {
 			strftime(s, sizeof s, "%Y-%m-%dT%H:%M:%SZ", &tm);
 			map_set_str(m, "SigningTime", s);
 		}
-		sk_X509_pop_free(signers, X509_free);
+		sk_X509_pop_free(certs, X509_free);
 		CMS_ContentInfo_free(cms);
 		map_set_str(m, "Info", e->info);
 	}
-	if (map_get(m, e->type == X509_ENTRY ? "SubjectCountry" : "IssuerCountry"))
-		map_set_node(m, "Country", node_ref(map_get(m, e->type == X509_ENTRY ? "SubjectCountry" : "IssuerCountry")));
+	node *country = map_get(m, e->type == X509_ENTRY ? "SubjectCountry" : "IssuerCountry");
+	if (country)
+		map_set_node(m, "Country", node_ref(country));
 	m->ext = e;
 	m->ext_set = cert_set;
 	m->ext_free = cert_delete;
@@ -130,7 +140,7 @@ static void *cert_handle(entry *e)
 static entry *cert_entry(void *h)
 {
 	node *m = h ? node_from_handle(h) : NULL;
-	return m && m->ext_free == cert_delete && store_find(m->ext, ((entry *)m->ext)->type) ? m->ext : NULL;
+	return m && m->ext_free == cert_delete && in_store(m->ext) ? m->ext : NULL;
 }
 
 EXPORT int ePassGetCertHandle(int64_t code, const uint8_t *d, int n, void **out)

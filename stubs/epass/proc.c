@@ -162,19 +162,20 @@ static void grab(proc *p, node *v, const char *source, const char *path, const c
  * it leaves selected goes under key in the Session. */
 static int select_protocol(node *pm, proc *p, int i, node *list, const char *key)
 {
-	node *d = map_new(), *sel;
+	node *d = map_new(), *sel, *der;
 	char oid[64];
+	const uint8_t *q;
+	ASN1_OBJECT *o = NULL;
 	map_set_node(d, "Protocols", list);
 	map_set_int(d, "Selected", 0);
 	int r = call(p, i, d);
-	const uint8_t *q;
-	ASN1_OBJECT *o = NULL;
 	sel = map_get(d, "Selected");
 	list = map_get(d, "Protocols");
-	if (!r && sel && sel->type == T_INT && list->type == T_LIST && list_get(list, sel->v.i)
-			&& (q = (uint8_t *)list_get(list, sel->v.i)->s, o = d2i_ASN1_OBJECT(NULL, &q, list_get(list, sel->v.i)->n)))
-		OBJ_obj2txt(oid, sizeof oid, o, 1), map_set_str(section(pm, p, "Session"), key, oid);
-	else
+	der = !r && sel && sel->type == T_INT && list && list->type == T_LIST ? list_get(list, sel->v.i) : NULL;
+	if ((q = der ? (uint8_t *)der->s : NULL) && (o = d2i_ASN1_OBJECT(NULL, &q, der->n))) {
+		OBJ_obj2txt(oid, sizeof oid, o, 1);
+		map_set_str(section(pm, p, "Session"), key, oid);
+	} else
 		r = fail(FunctionFailed, "%s: the protocol select handler failed", key);
 	ASN1_OBJECT_free(o);
 	node_free(d);
