@@ -363,10 +363,8 @@ STACK_OF(X509) *store_cscas(void)
 {
 	STACK_OF(X509) *sk = sk_X509_new_null();
 	for (entry *e = entries; e; e = e->next)
-		if (e->type == X509_ENTRY && !e->list)
+		if (e->type == X509_ENTRY)	/* a master list's certificates are entries of their own */
 			sk_X509_push(sk, x509_of(e));
-		else if (e->type == MASTER_LIST)
-			master_list(e->data.d, e->data.n, sk, NULL, 0);
 	return sk;
 }
 
