@@ -5,7 +5,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using Calrefen.EPass;
 using SwipeDemo.Controller;
 using SwipeDemo.Model;
@@ -71,10 +73,12 @@ namespace Calrefen.Tests
     public class SwipeDemoTests : IClassFixture<SwipeDemoFixture>
     {
         private const string MrzLines = "P<UTOSAMPLE<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<<<\rC01X00T478UTO9003129F3501014<<<<<<<<<<<<<<08\r";
+        private static readonly string Stubs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs");
         private readonly SwipeDemoFixture fixture;
         private readonly formMain form = MainController.MainForm;
         private MainController Controller => MainController.Instance;
         private ScanDataSet Set => MainController.Instance.CurrentScanDataSet;
+        private string BuzzerLog => Path.Combine(fixture.Dir, "dda/SwipeReader/buzzer.log");
 
         public SwipeDemoTests(SwipeDemoFixture fixture)
         {
@@ -82,12 +86,16 @@ namespace Calrefen.Tests
             WaitFor(() => form.DeviceConnected && form.DeviceSupportsEpass);
         }
 
+        /// <summary>Polls for up to a minute (a slow machine), then asserts.</summary>
         internal static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 200 && !condition(); i++)
+            for (int i = 0; i < 600 && !condition(); i++)
                 Thread.Sleep(100);
             Assert.True(condition());
         }
+
+        /// <summary>The texts the window shows.</summary>
+        private string Window() => string.Join("\n", form.Controls[0].Controls.Cast<Control>().Select(c => c.Text));
 
         private void Write(string portKey, string frame)
         {
@@ -100,54 +108,174 @@ namespace Calrefen.Tests
             Controller.OnDataScanned(this, new DataScanEventArgs(new ScanData(ScanDataTypes.Mrz, mrz, 0)));
         }
 
-        [Fact]
-        public void WindowShowsTheReaderStatesAndTheFirmware()
+        private int Beeps(string timings) => File.Exists(BuzzerLog) ? File.ReadAllLines(BuzzerLog).Count(l => l.EndsWith(timings)) : 0;
+
+        /// <summary>
+        /// Takes the document off the ePass reader (antenna off), runs the action, and puts it back; returns once the
+        /// program has handled the document: its RfidThread handlers run in turn, so the one added here runs last.
+        /// </summary>
+        private void Place(Action whileOff = null)
         {
-            // The firmware label is set just after the connected state.
-            WaitFor(() => form.Firmware == "Firmware VCOM-SIM 2.4.1");
-            Assert.True(form.DeviceConnected);
-            Assert.True(form.DeviceSupportsEpass);
+            string reader = Framework.Instance.GetPassportReaderList()[0];
+            bool? present = null;
+            EventHandler<RfidCardPresentEventArgs> seen = (s, e) => present = e.RfidCardPresent;
+            RfidThread.Instance.RfidCardPresent += seen;
+            try
+            {
+                lock (Sync.RfidReaderAccessMutex)
+                    Framework.Instance.DeactivateAntenna(reader);
+                WaitFor(() => present == false);
+                whileOff?.Invoke();
+                lock (Sync.RfidReaderAccessMutex)
+                    Framework.Instance.ActivateAntenna(reader);
+                WaitFor(() => present == true);
+            }
+            finally
+            {
+                RfidThread.Instance.RfidCardPresent -= seen;
+            }
         }
 
         [Fact]
-        public void SitaFramesOfBothPortsReachTheDataSetAndTheMrzBecomesTheRfidKey()
+        public void VcomDeviceAppearingAndDisappearingSwitchesTheStateAndTheFirmware()
+        {
+            string device = Path.Combine(fixture.Dir, "vcom/device.txt"), away = device + ".away";
+            // The firmware label is set just after the connected state.
+            WaitFor(() => form.Firmware == "Firmware VCOM-SIM 2.4.1");
+            Assert.StartsWith("Swipe reader\nconnected\n", Window());
+            File.Move(device, away);
+            try
+            {
+                WaitFor(() => !form.DeviceConnected && form.Firmware == "");
+                Assert.StartsWith("Swipe reader\nnot connected\n", Window());
+            }
+            finally
+            {
+                File.Move(away, device);
+            }
+            WaitFor(() => form.DeviceConnected && form.Firmware == "Firmware VCOM-SIM 2.4.1");
+            Assert.Contains("ePass reader\nready", Window());
+        }
+
+        [Fact]
+        public void DdaDeviceShowsMrzAndTrackAndScannerFramesAreDroppedWhileItIsUnplugged()
+        {
+            string device = Path.Combine(fixture.Dir, "dda/SwipeReader"), away = Path.Combine(fixture.Dir, "SwipeReader");
+            File.WriteAllText(Path.Combine(device, "ocr"), MrzLines.Replace("ANNA", "DORA"));
+            File.WriteAllText(Path.Combine(device, "msr"), "%B4111111111111111^MUSTERMANN/ERIKA^2912101?");
+            WaitFor(() => Set.Mrz == MrzLines.Replace("ANNA", "DORA").Replace("\r", "") && Set.Get(ScanDataTypes.Msr) != null);
+            Assert.Contains("\u0002%B4111111111111111^MUSTERMANN/ERIKA^2912101?\u0003\0", Encoding.ASCII.GetString((byte[])Set.Get(ScanDataTypes.Msr).Data));
+            Assert.Contains("MRZ\nP<UTOSAMPLE<<DORA<MARIA", Window());
+            Assert.Contains("MSR track\n%B4111111111111111^MUSTERMANN/ERIKA^2912101?\n", Window());
+
+            // The handler added here runs after the program's.
+            bool handled = false;
+            EventHandler<Scanner.SitaFrameReceivedEventArgs> seen = (s, e) => handled = true;
+            Directory.Move(device, away);
+            try
+            {
+                WaitFor(() => !form.DeviceConnected);
+                Scanner.SitaFrameReceived += seen;
+                Write("ScannerPort", "\u001E\u0002DROPPED\u0003\u001F");
+                WaitFor(() => handled);
+                Assert.DoesNotContain("DROPPED", Window());
+            }
+            finally
+            {
+                Scanner.SitaFrameReceived -= seen;
+                Directory.Move(away, device);
+            }
+            WaitFor(() => form.DeviceConnected);
+            Write("ScannerPort", "\u001E\u0002TAKEN\u0003\u001F");
+            WaitFor(() => Window().Contains("Barcode\nTAKEN"));
+        }
+
+        [Fact]
+        public void SitaFramesOfBothPortsShowByKindAndTheMrzBecomesTheRfidKey()
         {
             Set.Delete(ScanDataTypes.Mrz);
-            Set.Delete(ScanDataTypes.Bcr);
-            Write("ScannerPort", "junk\u001C\u0002" + MrzLines + "\u0003\u001D");
-            Write("BarcodeGunPort", "\u001E\u0002M1DESMARAIS/LUC\u0003\u001F");
-
-            WaitFor(() => Set.Mrz != null && Set.Get(ScanDataTypes.Bcr) != null);
+            Set.Delete(ScanDataTypes.Msr);
+            Write("ScannerPort", "junk\u001C\u0002" + MrzLines + "\u0003\u001D\u000E\u0002;4111111111111111=2912?\u0003\u000F");
+            WaitFor(() => Set.Mrz != null && Set.Get(ScanDataTypes.Msr) != null);
             Assert.Equal(MrzLines.Replace("\r", ""), Set.Mrz);
             Assert.Equal(Set.Mrz, Controller.RfidKey);
-            Assert.Contains("M1DESMARAIS/LUC", Encoding.ASCII.GetString((byte[])Set.Get(ScanDataTypes.Bcr).Data));
+            // The track's payload: the frame without its first byte, its last byte made 0.
+            Assert.Equal("\u0002;4111111111111111=2912?\u0003\0", Encoding.ASCII.GetString((byte[])Set.Get(ScanDataTypes.Msr).Data));
+
+            foreach (string port in new[] { "ScannerPort", "BarcodeGunPort" })
+            {
+                Write(port, "\u001E\u0002M1DESMARAIS/LUC " + port + "\u0003\u001F");
+                WaitFor(() => Window().Contains("Barcode\nM1DESMARAIS/LUC " + port + "\n"));
+                Assert.Equal("\u001E\u0002M1DESMARAIS/LUC " + port + "\u0003\u001F", Encoding.ASCII.GetString((byte[])Set.Get(ScanDataTypes.Bcr).Data));
+            }
+            Assert.Contains("MRZ\nP<UTOSAMPLE<<ANNA<MARIA<<<<<<<<<<<<<<<<<<<<<\nC01X00T478UTO9003129F3501014<<<<<<<<<<<<<<08\n", Window());
         }
 
         [Fact]
         public void DocumentPlacedOnTheReaderIsReadWithTheOpticalMrzOrRefusedWithAnother()
         {
-            string reader = Framework.Instance.GetPassportReaderList()[0];
-            string buzzerLog = Path.Combine(fixture.Dir, "dda/SwipeReader/buzzer.log");
-            Action place = () =>
-            {
-                lock (Sync.RfidReaderAccessMutex)
-                    Framework.Instance.DeactivateAntenna(reader);
-                Thread.Sleep(1000);
-                lock (Sync.RfidReaderAccessMutex)
-                    Framework.Instance.ActivateAntenna(reader);
-            };
-
+            int good = Beeps("high 500 low 0 duration 500"), bad = Beeps("high 500 low 100 duration 1700");
             ScanMrz(MrzLines.Replace("9003129", "9003139"));
-            place();
-            WaitFor(() => File.Exists(buzzerLog) && File.ReadAllText(buzzerLog).Contains("buzzer 0 high 500 low 100 duration 1700"));
+            Place();
+            Assert.Equal(bad + 1, Beeps("high 500 low 100 duration 1700"));
+            Assert.Equal(good, Beeps("high 500 low 0 duration 500"));
             Assert.Null(Set.RfidMrz);
+            Assert.Contains("Chip MRZ\n\nChip face\n", Window());
 
             ScanMrz(MrzLines.Replace('\r', '\n'));
-            place();
-            WaitFor(() => Set.Get(ScanDataTypes.RfidDg2) != null);
+            Place();
             Assert.Equal(Set.Mrz, Set.RfidMrz);
             Assert.IsAssignableFrom<Image>(Set.Get(ScanDataTypes.RfidDg2).Data);
-            Assert.Contains("buzzer 0 high 500 low 0 duration 500", File.ReadAllText(buzzerLog));
+            Assert.Equal(good + 2, Beeps("high 500 low 0 duration 500"));
+            Assert.Matches("Chip MRZ \\(\\d+ ms\\)\nP<UTOSAMPLE<<ANNA<MARIA<{21}\nC01X00T478UTO9003129F3501014<{14}08\nChip face \\(\\d+ ms\\)", Window());
+        }
+
+        [Fact]
+        public void ChipMrzIsSplitInLinesByDocumentFormat()
+        {
+            string chip = Path.Combine(EPassTests.Readers, Framework.Instance.GetPassportReaderList()[0], "chip.txt");
+            string sample = File.ReadAllText(chip);
+            var formats = new[]
+            {
+                new[] { "I<UTOD231458907<<<<<<<<<<<<<<<", "7408122F1204159UTO<<<<<<<<<<<6", "ERIKSSON<<ANNA<MARIA<<<<<<<<<<" },
+                new[] { "I<UTOERIKSSON<<ANNA<MARIA<<<<<<<<<<<", "D231458907UTO7408122F1204159<<<<<<<6" },
+                MrzLines.Split(new[] { '\r' }, StringSplitOptions.RemoveEmptyEntries),
+            };
+            try
+            {
+                foreach (string[] lines in formats)
+                {
+                    ScanMrz(string.Join("\r", lines));
+                    Place(() => File.WriteAllText(chip, string.Join("", lines.Select((line, i) => $"MRZ{i + 1}={line}\n")) + Regex.Replace(sample, "^MRZ.*\n", "", RegexOptions.Multiline)));
+                    Assert.Equal(string.Join(Environment.NewLine, lines), Set.Get(ScanDataTypes.RfidDg1).Data);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(chip, sample);
+            }
+        }
+
+        [Fact]
+        public void NoChipReadWithoutAKeyOrWithScanRfidOff()
+        {
+            ScanMrz(MrzLines);
+            Set.Delete(ScanDataTypes.RfidDg1);
+            int beeps = Beeps("");
+            Controller.RfidKey = "";
+            Place();
+            Scanner.Settings.ScanRfid = false;
+            try
+            {
+                Controller.RfidKey = Set.Mrz;
+                Place();
+            }
+            finally
+            {
+                Scanner.Settings.ScanRfid = true;
+            }
+            Assert.Null(Set.RfidMrz);
+            Assert.Equal(beeps, Beeps(""));
         }
 
         [Fact]
@@ -159,8 +287,29 @@ namespace Calrefen.Tests
 
             ScanMrz(MrzLines);
             Assert.NotNull(Set.RfidMrz);
+            Assert.Contains("Chip MRZ (5 ms)\nP<UTOSAMPLE", Window());
             ScanMrz(other);
             Assert.Null(Set.RfidMrz);
+            Assert.Contains("Chip MRZ\n\nChip face\n", Window());
+        }
+
+        [Fact]
+        public void InsertedChipCardShowsItsAtr()
+        {
+            string card = Path.Combine(Stubs, "card/card.txt");
+            string atr = File.ReadLines(card).First(line => line.StartsWith("ATR=")).Substring(4);
+            using (Process vcard = Process.Start(new ProcessStartInfo(Path.Combine(Stubs, "card/vcard"), "\"" + card + "\"") { UseShellExecute = false }))
+            {
+                try
+                {
+                    WaitFor(() => (string)Set.Get(ScanDataTypes.Chip)?.Data == atr);
+                    Assert.Contains("Chip card ATR\n" + atr + "\n", Window());
+                }
+                finally
+                {
+                    vcard.Kill();
+                }
+            }
         }
     }
 }

@@ -6,6 +6,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <unistd.h>
 
 enum { API_VERSION = 1, API_NUMBER = 2, API_RELEASE = 0, RC_SUCCESS = 0, RC_ERROR = 1 };
 enum { MAX_GROUPS = 16, TEXT = 256 };
@@ -149,7 +150,14 @@ unsigned int CSharp_VComOpen(int vendor, int product)
 }
 
 unsigned int CSharp_VComClose(void) { NEED_OPEN; dev.open = 0; return done(__func__, 1, "closed"); }
-unsigned int CSharp_VComIsOpen(void) { done(__func__, 1, dev.open ? "open" : "closed"); return dev.open; }
+unsigned int CSharp_VComIsOpen(void)
+{
+	char path[1100];
+	snprintf(path, sizeof path, "%s/device.txt", dev.dir);
+	if (dev.open && access(path, F_OK)) dev.open = 0; /* unplugged: device.txt is gone */
+	done(__func__, 1, dev.open ? "open" : "closed");
+	return dev.open;
+}
 
 unsigned int CSharp_VComGetAPIVersion(TAPIInfo *info)
 {

@@ -145,7 +145,8 @@ namespace SwipeDemo.Controller
                                 // not checked; the event fires regardless of the command results.
                                 sc = hReader.Transmit(pioSendPci, sendBuffer, ref receiveBuffer);
 
-                                // Ask for Geldkarte
+                                // Ask for Geldkarte; Transmit cut the buffer to the last answer's length
+                                receiveBuffer = new byte[256];
                                 sendBuffer = new byte[] { 0x00, 0xb0, 0x00, 0x05, 10 };
                                 sc = hReader.Transmit(pioSendPci, sendBuffer, ref receiveBuffer);
 

@@ -92,6 +92,12 @@ namespace SwipeDemo.View
         /// <summary>Shows the current data of the type from MainController's data set.</summary>
         public void HandleScannedData(ScanDataTypes type)
         {
+            // A new MRZ may have cleared the chip data (MainController.OnDataScanned): those rows are shown anew.
+            if (type == ScanDataTypes.Mrz)
+            {
+                HandleScannedData(ScanDataTypes.RfidDg1);
+                HandleScannedData(ScanDataTypes.RfidDg2);
+            }
             ScanData data = MainController.Instance.CurrentScanDataSet.Get(type);
             captionLabels[type].Text = captions[type] + (data?.Duration > 0 ? string.Format(" ({0:0} ms)", data.Duration) : "");
             if (dataControls[type] is PictureBox picture)
