@@ -3,7 +3,7 @@
 # /tmp/swipedemo) with the DDA device dda/SwipeReader (plugged), the VCOM device vcom/, a copy of the ePass
 # sample reader in readers/ with its document taken off (run/chip.txt), and the card description card.txt;
 # socat pseudo-terminals for App.config's serial ports (frames go into /tmp/swipedemo-scanner-in and
-# /tmp/swipedemo-barcode-in); pcscd with the card stand-in's reader unless a pcscd runs (as root); and the
+# /tmp/swipedemo-barcode-in); pcscd with the card stand-in's reader unless a pcscd runs (needs root); and the
 # card stand-in, the card in the reader. Everything started here ends with the program.
 set -e
 cd "$(dirname "$0")/.."
@@ -20,7 +20,7 @@ for port in scanner barcode; do
 	socat pty,raw,echo=0,wait-slave,link=/tmp/swipedemo-$port pty,raw,echo=0,link=/tmp/swipedemo-$port-in &
 	pids="$pids $!"
 done
-[ -S /run/pcscd/pcscd.comm ] || { pcscd -c "$PWD/stubs/card/reader.conf.d" && pids="$pids $(cat /run/pcscd/pcscd.pid)"; }
+[ -S /run/pcscd/pcscd.comm ] || { pcscd -c "$PWD/stubs/card/reader.conf.d" && pids="$pids $(cat /run/pcscd/pcscd.pid)"; } || echo "no pcscd: no chip card" >&2
 stubs/card/vcard "$run/card.txt" &
 pids="$pids $!"
 while [ ! -e /tmp/swipedemo-scanner ] || [ ! -e /tmp/swipedemo-barcode ]; do sleep 0.1; done

@@ -54,8 +54,14 @@ namespace Calrefen.Tests
                 SwipeDemoTests.WaitFor(() => File.Exists(Config.GetConfig(key)));
             }
 
+            // Tests take the sample document off the ePass reader and put it back: the program has to have seen it first.
+            bool seen = false;
+            EventHandler<RfidCardPresentEventArgs> present = (s, e) => seen |= e.RfidCardPresent;
+            RfidThread.Instance.RfidCardPresent += present;
             MainController.MainForm = new formMain();
             Assert.NotNull(MainController.Instance);
+            SwipeDemoTests.WaitFor(() => seen && DDADev_SwipeReader.Instance.IsConnected());
+            RfidThread.Instance.RfidCardPresent -= present;
         }
 
         public void Dispose()
@@ -163,10 +169,10 @@ namespace Calrefen.Tests
             string device = Path.Combine(fixture.Dir, "dda/SwipeReader"), away = Path.Combine(fixture.Dir, "SwipeReader");
             File.WriteAllText(Path.Combine(device, "ocr"), MrzLines.Replace("ANNA", "DORA"));
             File.WriteAllText(Path.Combine(device, "msr"), "%B4111111111111111^MUSTERMANN/ERIKA^2912101?");
-            WaitFor(() => Set.Mrz == MrzLines.Replace("ANNA", "DORA").Replace("\r", "") && Set.Get(ScanDataTypes.Msr) != null);
+            // The window shows the data just after the data set holds it.
+            WaitFor(() => Window().Contains("MRZ\nP<UTOSAMPLE<<DORA<MARIA") && Window().Contains("MSR track\n%B4111111111111111^MUSTERMANN/ERIKA^2912101?\n"));
+            Assert.Equal(MrzLines.Replace("ANNA", "DORA").Replace("\r", ""), Set.Mrz);
             Assert.Contains("\u0002%B4111111111111111^MUSTERMANN/ERIKA^2912101?\u0003\0", Encoding.ASCII.GetString((byte[])Set.Get(ScanDataTypes.Msr).Data));
-            Assert.Contains("MRZ\nP<UTOSAMPLE<<DORA<MARIA", Window());
-            Assert.Contains("MSR track\n%B4111111111111111^MUSTERMANN/ERIKA^2912101?\n", Window());
 
             // The handler added here runs after the program's.
             bool handled = false;
@@ -252,7 +258,7 @@ namespace Calrefen.Tests
             }
             finally
             {
-                File.WriteAllText(chip, sample);
+                Place(() => File.WriteAllText(chip, sample));
             }
         }
 
@@ -302,8 +308,8 @@ namespace Calrefen.Tests
             {
                 try
                 {
-                    WaitFor(() => (string)Set.Get(ScanDataTypes.Chip)?.Data == atr);
-                    Assert.Contains("Chip card ATR\n" + atr + "\n", Window());
+                    WaitFor(() => Window().Contains("Chip card ATR\n" + atr + "\n"));
+                    Assert.Equal(atr, Set.Get(ScanDataTypes.Chip).Data);
                 }
                 finally
                 {
