@@ -56,18 +56,9 @@ static int cert_set(node *m, const char *key, node *v)
 	return strcmp(key, "PrivateKey") || v->type != T_BLOB ? OK : EPassSetCVCertificateKey(m->ext, (uint8_t *)v->s, v->n);
 }
 
-static int in_store(entry *e)
-{
-	entry *x;
-	for (int i = 0; (x = store_get(0, NULL, i)); i++)
-		if (x == e)
-			return 1;
-	return 0;
-}
-
 static void cert_delete(void *e)
 {
-	if (in_store(e))
+	if (store_find(e, -1))
 		store_remove(e);
 }
 
@@ -140,7 +131,7 @@ static void *cert_handle(entry *e)
 static entry *cert_entry(void *h)
 {
 	node *m = h ? node_from_handle(h) : NULL;
-	return m && m->ext_free == cert_delete && in_store(m->ext) ? m->ext : NULL;
+	return m && m->ext_free == cert_delete && store_find(m->ext, -1) ? m->ext : NULL;
 }
 
 EXPORT int ePassGetCertHandle(int64_t code, const uint8_t *d, int n, void **out)

@@ -97,7 +97,7 @@ int store_add(int type, const uint8_t *d, size_t n, entry **out);
 /* Entries of a type below parent (a certificate or master list; type 0: every entry). */
 int store_count(int type, entry *parent);
 entry *store_get(int type, entry *parent, int index);
-int store_find(entry *e, int type);	/* true when e is an entry of that type (0: a certificate) */
+int store_find(entry *e, int type);	/* true when e is an entry of that type (0: a certificate; -1: any) */
 void store_remove(entry *e);
 int store_save(const char *file);
 int store_load(const char *file);

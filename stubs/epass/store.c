@@ -276,7 +276,7 @@ int store_find(entry *e, int type)
 {
 	for (entry *p = entries; p; p = p->next)
 		if (p == e)
-			return type ? p->type == type : p->type <= CV_ENTRY;
+			return type < 0 || (type ? p->type == type : p->type <= CV_ENTRY);
 	return 0;
 }
 
