@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using Calrefen.ePass;
 using Xunit;
@@ -57,6 +56,36 @@ namespace Calrefen.Tests
             Assert.Equal(new[] { "UT", "UT-CSCA" }, new[] { crl.IssuerCountry, crl.IssuerCommon });
             CertStore.Clear(CertItemType.CV);
             Assert.Equal(new[] { 0, 1, 1 }, new[] { CertItemType.CV, CertItemType.X509, CertItemType.Revocationlist }.Select(CertStore.GetCount));
+
+            // The handle of a cleared entry reaches none added since.
+            for (int i = 0; i < 8; i++)
+            {
+                CertStore.Clear(CertItemType.Any);
+                X509Cert old = CertStore.AddX509Cert(Pki.Pki_("csca.der"));
+                CertStore.Clear(CertItemType.X509);
+                CertStore.AddX509Cert(Der("ds.pem"));
+                old.Delete();
+                Assert.Equal(1, CertStore.GetCount(CertItemType.Any));
+            }
+        }
+
+        [Fact]
+        public void PassiveAuthenticationChecksTheDocumentSignerAgainstTheCscasAndRevocationLists()
+        {
+            using (var p = new Processor(Pki.Eac))
+            {
+                Func<PerformResult> pa = () => { Assert.True(p.Perform(PerformScenario.Default, EPassTests.Mrz)); return p.Session.PassiveAuthentication; };
+                Assert.Equal(PerformResult.Succeeded, pa());
+                CertStore.AddMasterlist(Pki.Pki_("ml.der"));
+                Assert.Equal(PerformResult.Succeeded, pa());
+                Assert.Equal("CN=UT-CSCA,C=UT", p.DocumentSecurity.CSCertificate.Subject);
+                CertStore.AddRevocationlist(Pki.Pki_("crl.der"));
+                Assert.Equal(PerformResult.Failed, pa());
+                CertStore.Clear(CertItemType.Any);
+                p.CSCertificate = Der("ds.pem");
+                Assert.Equal(PerformResult.Failed, pa());
+                Assert.Equal(ValidityCheckType.Invalid, p.DocumentSecurity.Validity.DSSignatureCheck);
+            }
         }
 
         [Fact]
@@ -67,13 +96,20 @@ namespace Calrefen.Tests
             Assert.StartsWith(DateTime.UtcNow.ToString("yyyy-"), ml.SigningTime);
             Assert.Equal(0, CertStore.GetCount(CertItemType.X509));
             Assert.Equal(Pki.Pki_("csca.der"), CertStore.GetItem(CertItemType.Any, 1).Data);
+            ml.Data = Pki.Pki_("ml2.der");
+            Assert.Equal(Pki.Pki_("ml2.der"), CertStore.GetMasterlist(0).Data);
+            Assert.Equal(2, CertStore.GetCount(CertItemType.Any));
+            Assert.Throws<ePassException>(() => ml.Data = Pki.Pki_("crl.der"));
             ml.Delete();
             Assert.Equal(0, CertStore.GetCount(CertItemType.Any));
         }
 
+        // A SHA-512 terminal below the SHA-256 DV; the handler signs with the store's key of it.
+        static readonly byte[] Is512 = Pki.Cv("UTDV0000001", "UTIS0000001", 0, Pki.IsKey, Pki.DvKey, 5);
+
         static Result Sign(TADataInfo info)
         {
-            info.Signature = Pki.IsKey.SignData(info.Challenge, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            info.Signature = info.CalculatedSignature ?? new byte[0];
             return Result.Succeeded;
         }
 
@@ -81,7 +117,7 @@ namespace Calrefen.Tests
         {
             Assert.Equal("UTCVCA00001", info.AuthorityReferences.GetString(0));
             info.CertificateChain.Set(0, Pki.Dv);
-            info.CertificateChain.Set(1, Pki.Is);
+            info.CertificateChain.Set(1, Is512);
             return Result.Succeeded;
         }
 
@@ -95,6 +131,7 @@ namespace Calrefen.Tests
             Api.SetCustomProgressReporter(i => states.Add(i.StateEnum));
             Api.SetCustomDataGrabber(i => data.Add(i.Fullname));
             Api.SetCustomValidationGrabber(i => validations.Add(i.Validation + "=" + i.ResultEnum));
+            CertStore.AddCVCert(Is512).PrivateKey = Pki.Pkcs1(Pki.IsKey);
             using (var p = new Processor(Pki.Eac))
             {
                 p.SetCustomPACESelectHandler(i => { i.Selected = i.Protocols.Size - 1; return Result.Succeeded; });

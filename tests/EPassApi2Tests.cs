@@ -49,7 +49,7 @@ namespace Calrefen.Tests
                 "openssl ca -config ca.cnf -keyfile csca.key -cert csca.pem -gencrl | openssl crl -outform DER -out crl.der",
                 "openssl x509 -in csca.pem -outform DER -out csca.der");
             File.WriteAllBytes(Path.Combine(Pki, "mlc.der"), Tlv(0x30, Tlv(0x02, new byte[1]), Tlv(0x31, File.ReadAllBytes(Path.Combine(Pki, "csca.der")))));
-            Openssl("openssl cms -sign -nodetach -binary -econtent_type 2.23.136.1.1.2 -in mlc.der -signer csca.pem -inkey csca.key -outform DER -out ml.der");
+            Openssl("for m in ml ml2; do openssl cms -sign -nodetach -binary -econtent_type 2.23.136.1.1.2 -in mlc.der -signer csca.pem -inkey csca.key -outform DER -out $m.der; done");
             File.WriteAllBytes(Path.Combine(Pki, "cvca.cvc"), Cvca);
             foreach (string file in new[] { "ds.pem", "ds.key", "aa.key", "ca.key", "cvca.cvc" })
                 File.Copy(Path.Combine(Pki, file), Path.Combine(Readers, Tampered, file), true);
@@ -82,13 +82,13 @@ namespace Calrefen.Tests
             return t.Concat(v).ToArray();
         }
 
-        /// <summary>A CV certificate (TR-03110) with an RSA key, id-TA-RSA-v1-5-SHA-256, inspection system.</summary>
-        static byte[] Cv(string car, string chr, int role, RSA key, RSA signer)
+        /// <summary>A CV certificate (TR-03110) with an RSA key, id-TA-RSA-v1-5-SHA-256 (alg 5: -SHA-512), inspection system, signed with SHA-256.</summary>
+        internal static byte[] Cv(string car, string chr, int role, RSA key, RSA signer, byte alg = 2)
         {
             RSAParameters k = key.ExportParameters(false);
             Func<DateTime, byte[]> date = d => d.ToString("yyMMdd").Select(c => (byte)(c - '0')).ToArray();
             byte[] body = Tlv(0x7F4E, Tlv(0x5F29, new byte[1]), Tlv(0x42, Encoding.ASCII.GetBytes(car)),
-                Tlv(0x7F49, Tlv(0x06, new byte[] { 4, 0, 0x7F, 0, 7, 2, 2, 2, 1, 2 }), Tlv(0x81, k.Modulus), Tlv(0x82, k.Exponent)),
+                Tlv(0x7F49, Tlv(0x06, new byte[] { 4, 0, 0x7F, 0, 7, 2, 2, 2, 1, alg }), Tlv(0x81, k.Modulus), Tlv(0x82, k.Exponent)),
                 Tlv(0x5F20, Encoding.ASCII.GetBytes(chr)), Tlv(0x7F4C, Tlv(0x06, new byte[] { 4, 0, 0x7F, 0, 7, 3, 1, 2, 1 }), Tlv(0x53, new[] { (byte)(role << 6) })),
                 Tlv(0x5F25, date(DateTime.UtcNow.AddDays(-1))), Tlv(0x5F24, date(DateTime.UtcNow.AddYears(1))));
             return Tlv(0x7F21, body, Tlv(0x5F37, signer.SignData(body, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)));

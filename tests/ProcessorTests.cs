@@ -117,6 +117,7 @@ namespace Calrefen.Tests
                 Assert.True(p.Perform(PerformScenario.Default, Mrz));
                 Assert.Equal(PerformResult.Succeeded, p.Session.ActiveAuthentication);
                 Assert.Equal(PerformResult.Succeeded, p.Session.ChipAuthentication);
+                Assert.Equal(ValidationResult.Valid, p.Validations.ChipAuthenticity);
                 Assert.Equal(PerformResult.NotPerformed, p.Session.TerminalAuthentication);
                 Assert.Equal(EACVersion.Version1, p.ChipInfo.ChipAuthenticationVersion);
                 Assert.Equal(EACVersion.Version1, p.ChipInfo.TerminalAuthenticationVersion);

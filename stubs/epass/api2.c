@@ -604,6 +604,9 @@ int terminal_authentication(void *passport, const ta_hooks *x)
 		for (depth = 0, t = NULL; !r && q < given.d + given.n; depth++)
 			r = depth == 8 || !tlv_next((s = q, &q), given.d + given.n, &v, &n) ?
 				fail(DecodingFailed, "terminal authentication: not a chain of CV certificates") : cv_parse(s, q - s, &chain[depth]);
+		for (int i = 0; depth && (e = store_get(0, NULL, i)); i++)	/* the terminal's key, if the store has it */
+			if (e->type == CV_ENTRY && e->key.n && e->data.n == (size_t)(q - s) && !memcmp(e->data.d, s, q - s))
+				t = e;
 	}
 	strftime(today, sizeof today, "%Y-%m-%d", gmtime(&now));
 	for (int i = 0; !r && i < depth; i++)
@@ -680,8 +683,8 @@ static int validity(X509 *x, X509 *issuer)
 /* Passive authentication of the file: the CSCA among cscas that issued the document signer
  * certificate (none given: not checked), the certificate's signature, the file signature and its
  * message digest, the validities. */
-static int check_signature(chip *c, int type, STACK_OF(X509) *cscas, int *trust, int *dsSignature, int *fileSignature,
-	int *digest, int *dsValidity, int *cscaValidity)
+int check_signature(chip *c, int type, STACK_OF(X509) *cscas, int *trust, int *dsSignature, int *fileSignature,
+	int *digest, int *dsValidity, int *cscaValidity, X509 **issuer)
 {
 	CMS_ContentInfo *cms = NULL;
 	CMS_SignerInfo *si;
@@ -702,6 +705,8 @@ static int check_signature(chip *c, int type, STACK_OF(X509) *cscas, int *trust,
 	*dsSignature = !csca ? 2 : X509_verify(ds, X509_get0_pubkey(csca)) != 1;
 	*cscaValidity = !csca ? 3 : validity(csca, NULL);
 	*dsValidity = validity(ds, csca);
+	if (issuer)
+		*issuer = csca;
 	CMS_SignerInfo_set1_signer_cert(si, ds);
 	*fileSignature = CMS_SignerInfo_verify(si) != 1;
 	ASN1_OCTET_STRING **content = CMS_get0_content(cms);
@@ -723,7 +728,7 @@ EXPORT int EPassCheckFileSignature(void *passport, int type, int fetchCSCACertif
 {
 	NEED(passport, InvalidReference, "no passport");
 	STACK_OF(X509) *cscas = passive_local ? store_cscas() : NULL;
-	int r = check_signature(CHIP, type, cscas, trust, dsSignature, fileSignature, digest, dsValidity, cscaValidity);
+	int r = check_signature(CHIP, type, cscas, trust, dsSignature, fileSignature, digest, dsValidity, cscaValidity, NULL);
 	sk_X509_pop_free(cscas, X509_free);
 	return r;
 }
@@ -740,7 +745,7 @@ EXPORT int EPassCheckFileSignatureWithCSCACertificates(void *passport, int type,
 		r = x ? (sk_X509_push(cscas, x), OK) : fail(DecodingFailed, "CSCA certificate %d is not an X.509 certificate", i);
 	}
 	if (!r)
-		r = check_signature(CHIP, type, cscas, trust, dsSignature, fileSignature, digest, dsValidity, cscaValidity);
+		r = check_signature(CHIP, type, cscas, trust, dsSignature, fileSignature, digest, dsValidity, cscaValidity, NULL);
 	sk_X509_pop_free(cscas, X509_free);
 	return r;
 }

@@ -49,25 +49,31 @@ static void info(node *m, X509 *x, X509_CRL *crl)
 }
 
 int EPassSetCVCertificateKey(void *ref, const uint8_t *d, int n);
+static void cert_keys(node *m, entry *e);
 
-/* A CV certificate's PrivateKey goes to the store. */
+/* A CV certificate's PrivateKey goes to the store; a master list's Data replaces the list. The
+ * map's ext is the entry's id. */
 static int cert_set(node *m, const char *key, node *v)
 {
-	return strcmp(key, "PrivateKey") || v->type != T_BLOB ? OK : EPassSetCVCertificateKey(m->ext, (uint8_t *)v->s, v->n);
+	entry *e = store_entry((uintptr_t)m->ext);
+	int r = OK;
+	if (!strcmp(key, "Data") && v->type == T_BLOB && e && e->type == MASTER_LIST && !(r = store_replace(e, (uint8_t *)v->s, v->n)))
+		cert_keys(m, e);
+	return r || strcmp(key, "PrivateKey") || v->type != T_BLOB ? api3(r) : EPassSetCVCertificateKey(e, (uint8_t *)v->s, v->n);
 }
 
-static void cert_delete(void *e)
+static void cert_delete(void *id)
 {
-	if (store_find(e, -1))
+	entry *e = store_entry((uintptr_t)id);
+	if (e)
 		store_remove(e);
 }
 
 /* The keys the certificate classes read, parsed from the entry's data. */
-static void *cert_handle(entry *e)
+static void cert_keys(node *m, entry *e)
 {
 	static const char *const roles[] = { "Terminal", "ForeignDV", "DomesticDV", "CVCA", "Unknown" },
 		*const types[] = { "InspectionSystem", "AuthenticationTerminal", "SignatureTerminal", "Unknown" };
-	node *m = map_new();
 	const uint8_t *p = e->data.d;
 	char s[256];
 	cvcert cv;
@@ -119,7 +125,13 @@ static void *cert_handle(entry *e)
 	node *country = map_get(m, e->type == X509_ENTRY ? "SubjectCountry" : "IssuerCountry");
 	if (country)
 		map_set_node(m, "Country", node_ref(country));
-	m->ext = e;
+}
+
+static void *cert_handle(entry *e)
+{
+	node *m = map_new();
+	cert_keys(m, e);
+	m->ext = (void *)(uintptr_t)e->id;
 	m->ext_set = cert_set;
 	m->ext_free = cert_delete;
 	void *h = node_handle(m);
@@ -131,7 +143,7 @@ static void *cert_handle(entry *e)
 static entry *cert_entry(void *h)
 {
 	node *m = h ? node_from_handle(h) : NULL;
-	return m && m->ext_free == cert_delete && store_find(m->ext, -1) ? m->ext : NULL;
+	return m && m->ext_free == cert_delete ? store_entry((uintptr_t)m->ext) : NULL;
 }
 
 EXPORT int ePassGetCertHandle(int64_t code, const uint8_t *d, int n, void **out)
@@ -141,7 +153,7 @@ EXPORT int ePassGetCertHandle(int64_t code, const uint8_t *d, int n, void **out)
 	if (t <= 0)
 		return fail(InvalidParameter, "certificate type %lld: add one type", (long long)code);
 	if ((r = store_add(t, d, n > 0 ? n : 0, &e)))
-		return r;
+		return api3(r);
 	*out = cert_handle(e);
 	return OK;
 }

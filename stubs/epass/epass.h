@@ -83,12 +83,13 @@ int cv_parse(const uint8_t *d, size_t n, cvcert *cv);
 struct evp_pkey_st *cv_key(const cvcert *cv);
 int cv_verify(const cvcert *cv, const cvcert *issuer);
 
-/* The certificate store (store.c): X.509 and CV certificates, master lists, revocation lists. A
- * reference is the entry's address. Certificates form trees (issuer above); parent NULL lists the
- * roots. Lists are flat. */
+/* The certificate store (store.c): X.509 and CV certificates, master lists, revocation lists. API
+ * 2's reference is the entry's address, API 3's handle its id. Certificates form trees (issuer
+ * above); parent NULL lists the roots. Lists are flat. */
 enum { X509_ENTRY = 1, CV_ENTRY = 2, MASTER_LIST = 3, REVOCATION_LIST = 4 };
 typedef struct entry {
 	int type;
+	unsigned long id;	/* unique among the entries ever added */
 	buf data, key;		/* DER; the private key of a CV certificate */
 	char info[512];		/* master list description */
 	struct entry *next, *list;	/* list: the master list holding this certificate */
@@ -97,7 +98,10 @@ int store_add(int type, const uint8_t *d, size_t n, entry **out);
 /* Entries of a type below parent (a certificate or master list; type 0: every entry). */
 int store_count(int type, entry *parent);
 entry *store_get(int type, entry *parent, int index);
-int store_find(entry *e, int type);	/* true when e is an entry of that type (0: a certificate; -1: any) */
+int store_find(entry *e, int type);	/* true when e is an entry of that type (0: a certificate) */
+entry *store_entry(unsigned long id);	/* the entry with that id, or NULL */
+/* Gives the master list e the data and certificates of another, refused as store_add refuses it. */
+int store_replace(entry *e, const uint8_t *d, size_t n);
 void store_remove(entry *e);
 int store_save(const char *file);
 int store_load(const char *file);
@@ -105,6 +109,11 @@ int store_load(const char *file);
 struct stack_st_X509 *store_cscas(void);
 /* True when a revocation list of the store, signed by the issuer, lists the certificate. */
 int store_revoked(struct x509_st *cert, struct x509_st *issuer);
+/* Passive authentication of EF.SOD (type 1) or the driving licence's (8) against the CSCAs (NULL:
+ * trust not checked) and the store's revocation lists (api2.c); issuer: the CSCA that issued the
+ * document signer, or NULL, held by cscas. */
+int check_signature(chip *c, int type, struct stack_st_X509 *cscas, int *trust, int *dsSignature, int *fileSignature,
+	int *digest, int *dsValidity, int *cscaValidity, struct x509_st **issuer);
 /* Terminal authentication (api2.c), whatever the mode: with the CV certificates of the store, or
  * with the hooks when given: chain gets the CVCA and the chain found in the store (depth 0: none)
  * and gives the certificates below the CVCA one after the other; sign signs the challenge (calc:

@@ -637,8 +637,9 @@ static void certificate(node *m, X509 *x)
 }
 
 /* DocumentSecurity from EF.SOD: the data group hashes against the groups read, the signature
- * with the document signer certificate it holds, and their validity; passive authentication when
- * allowed. Returns the first group whose hash differs (0: none), or -1 when the SOD is not valid. */
+ * with the document signer certificate it holds, its CSCA (the CSCertificate setting, else those of
+ * the store; none: not checked), and their validity; passive authentication when allowed. Returns
+ * the first group whose hash differs (0: none), or -1 when the SOD is not valid. */
 static int security(node *pm, proc *p)
 {
 	const buf *sod = &p->f[SOD];
@@ -649,7 +650,7 @@ static int security(node *pm, proc *p)
 	uint8_t d[EVP_MAX_MD_SIZE];
 	unsigned dn;
 	char list[64] = "", oid[64];
-	int count = 0, suspicious = 0, sig, period = 0;
+	int count = 0, suspicious = 0, sig, trust = 2, dss = 2, fs, digest, dsv = 1, csv;
 	node *ds = section(pm, p, "DocumentSecurity"), *hashes = map_set_node(ds, "DatagroupHashes", list_new()), *val;
 	v = sod_hashes(sod, &lds, &n, &md);
 	for (q = v; v && tlv_next(&q, v + n, &e, &en);) {
@@ -678,20 +679,31 @@ static int security(node *pm, proc *p)
 	c = tlv_find(sod->d, sod->n, 0x77, &cn);
 	CMS_ContentInfo *cms = c ? d2i_CMS_ContentInfo(NULL, &c, cn) : NULL;
 	STACK_OF(X509) *certs = cms ? CMS_get1_certs(cms) : NULL;
-	X509 *x = certs && sk_X509_num(certs) ? sk_X509_value(certs, 0) : NULL;
-	sig = cms && CMS_verify(cms, NULL, NULL, NULL, NULL, CMS_NO_SIGNER_CERT_VERIFY | CMS_BINARY) == 1;
+	node *given = setting(pm, "CSCertificate");
+	const uint8_t *g = given && given->type == T_BLOB ? (uint8_t *)given->s : NULL;
+	STACK_OF(X509) *cscas = g ? sk_X509_new_null() : store_cscas();
+	X509 *x = certs && sk_X509_num(certs) ? sk_X509_value(certs, 0) : NULL, *csca = NULL;
+	X509 *own = g ? d2i_X509(NULL, &g, given->n) : NULL;
+	if (own)
+		sk_X509_push(cscas, own);
+	sig = !check_signature(p->c, p->c->app ? 8 : 1, g || sk_X509_num(cscas) ? cscas : NULL, &trust, &dss, &fs, &digest,
+		&dsv, &csv, &csca) && !fs && !digest;
 	if (cms && OBJ_obj2txt(oid, sizeof oid, CMS_get0_eContentType(cms), 1) > 0)
 		map_set_str(ds, "ContentType", oid);
-	if (x) {
+	if (x)
 		certificate(map_set_node(ds, "DSCertificate", map_new()), x);
-		period = X509_cmp_current_time(X509_get0_notBefore(x)) < 0 ? X509_cmp_current_time(X509_get0_notAfter(x)) > 0 : 2;
-	}
+	if (csca)
+		certificate(map_set_node(ds, "CSCertificate", map_new()), csca);
 	val = map_set_node(ds, "Validity", map_new());
 	map_set_int(val, "FileSignatureCheck", sig);
+	map_set_int(val, "DSSignatureCheck", trust == 2 ? 2 : !dss);
 	map_set_int(val, "DigestCheckEnum", !suspicious);
-	map_set_int(val, "DSPeriodCheckEnum", period);
-	map_set_int(val, "ResultEnum", sig && !suspicious && period == 1);
+	map_set_int(val, "DSPeriodCheckEnum", dsv == 2 ? 2 : !dsv);
+	if (csca)
+		map_set_int(val, "CSPeriodCheckEnum", csv == 2 ? 2 : !csv);
+	map_set_int(val, "ResultEnum", sig && !suspicious && !dsv && (trust == 2 || !(trust || dss)) && (!csca || !csv));
 	sk_X509_pop_free(certs, X509_free);
+	sk_X509_pop_free(cscas, X509_free);
 	CMS_ContentInfo_free(cms);
 	if (setting_num(pm, "DoAuthentications", -1) & AuthPA)
 		progress(p, 5), auth_result(pm, p, "PA", AuthPA, map_get(val, "ResultEnum")->v.i);
@@ -764,6 +776,7 @@ static int sections(node *pm, proc *p, int app, int mask)
 	map_set_int(v, "ChipAccessEnum", Valid);
 	if (p->f[SOD].n)
 		map_set_int(v, "ChipDataAuthenticityEnum", suspicious ? Suspicious : Valid);
+	map_set_int(v, "ChipAuthenticityEnum", p->failed & (AuthCA | AuthAA) ? Suspicious : p->ok & (AuthCA | AuthAA) ? Valid : 0);
 	if (suspicious > 0)
 		map_set_int(v, "SupiciousDG", suspicious);
 	if (map_get(pm, "MRZData"))
@@ -819,7 +832,8 @@ static const char *const flat[][2] = { { "Session/AppSelected" }, { "Session/Aut
 	{ "Session/PA" }, { "Session/AA" }, { "Session/CA" }, { "Session/TA" }, { "ChipInfo/AAAvailable" }, { "ChipInfo/EACVersion" },
 	{ "ChipInfo/CAVersion" }, { "ChipInfo/TAVersion" }, { "CommonData/LDSVersion" },
 	{ "CommonData/Datagroups", "DatagroupsCOM" }, { "DocumentSecurity/Datagroups", "DatagroupsSOD" },
-	{ "DocumentSecurity/DSCertificate/Data", "DSCertificate" }, { "MRZData/Mrz", "MRZ" },
+	{ "DocumentSecurity/DSCertificate/Data", "DSCertificate" }, { "DocumentSecurity/CSCertificate/Subject", "CSCertificateInfo" },
+	{ "MRZData/Mrz", "MRZ" },
 	{ "BiometricFace/Image", "BiometricFace0ImgData" }, { "BiometricFace/ConvertedImage", "BiometricFace0ImgConverted" },
 	{ "BiometricFace/ImageFormat", "BiometricFace0ImgFormat" } };
 static const char *const section_names[] = { "Session", "ChipInfo", "CommonData", "DocumentSecurity", "EF", "MRZData",
@@ -868,14 +882,14 @@ static proc *processor(void *h, node **pm)
 
 #define PROC node *pm; proc *p = processor(h, &pm); if (!p) return fail(InvalidReference, "invalid processor handle")
 
-/* The results, flat when asked, each to the data grabber. */
+/* The results, flat when asked, each to the data grabber; the result in API 3's numbering. */
 static int done(node *pm, proc *p, int r)
 {
 	if (p->options & SimpleTree)
 		flatten(pm, p);
 	for (int i = 0; handler(p, GrabData) && i < p->set->count; i++)
 		grab(p, map_get(pm, p->set->items[i]->s), p->set->items[i]->s, p->set->items[i]->s, p->set->items[i]->s, -1);
-	return r;
+	return api3(r);
 }
 
 /* Default reads the passport application, MRTD_DL the passport or else the driving licence

@@ -124,12 +124,13 @@ EVP_PKEY *cv_key(const cvcert *cv)
 int cv_verify(const cvcert *cv, const cvcert *issuer)
 {
 	EVP_PKEY *k = cv_key(issuer);
-	int ok = !strcmp(cv->car, issuer->chr) && verify_data(k, cv->md, cv->body, cv->bodyn, cv->sig, cv->sign);
+	int ok = !strcmp(cv->car, issuer->chr) && verify_data(k, issuer->md, cv->body, cv->bodyn, cv->sig, cv->sign);
 	EVP_PKEY_free(k);
 	return ok;
 }
 
 static entry *entries;
+static unsigned long ids;
 
 static X509 *x509_of(const entry *e)
 {
@@ -233,6 +234,7 @@ int store_add(int type, const uint8_t *d, size_t n, entry **out)
 		return r;
 	}
 	e->type = type;
+	e->id = ++ids;
 	put(&e->data, d, n);
 	*tail = e;
 	if (out)
@@ -245,6 +247,7 @@ int store_add(int type, const uint8_t *d, size_t n, entry **out)
 			int dn = i2d_X509(sk_X509_value(sk, i), &der);
 			entry *c = (*tail)->next = calloc(1, sizeof *c);
 			c->type = X509_ENTRY;
+			c->id = ++ids;
 			c->list = e;
 			put(&c->data, der, dn);
 			OPENSSL_free(der);
@@ -276,8 +279,34 @@ int store_find(entry *e, int type)
 {
 	for (entry *p = entries; p; p = p->next)
 		if (p == e)
-			return type < 0 || (type ? p->type == type : p->type <= CV_ENTRY);
+			return type ? p->type == type : p->type <= CV_ENTRY;
 	return 0;
+}
+
+entry *store_entry(unsigned long id)
+{
+	entry *p = entries;
+	while (p && p->id != id)
+		p = p->next;
+	return p;
+}
+
+/* Adds the other list, then swaps data and certificates with it and removes it with e's old ones. */
+int store_replace(entry *e, const uint8_t *d, size_t n)
+{
+	entry *x;
+	int r = store_add(MASTER_LIST, d, n, &x);
+	if (r)
+		return r;
+	buf old = e->data;
+	e->data = x->data;
+	x->data = old;
+	memcpy(e->info, x->info, sizeof e->info);
+	for (entry *p = entries; p; p = p->next)
+		if (p->list == e || p->list == x)
+			p->list = p->list == e ? x : e;
+	store_remove(x);
+	return OK;
 }
 
 /* Removes e and the certificates of a master list. */

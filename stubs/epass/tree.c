@@ -369,6 +369,11 @@ static int set(void *h, const char *key, node *v)
 	return OK;
 }
 
+int api3(int r)
+{
+	return r == CardErrorAccessDenied ? AccessDenied : r == ItemExists ? Rejected : r;
+}
+
 __attribute__((weak)) int processor_new(const char *identifier, uint64_t options, node **out)
 {
 	return fail(NotSupported, "no processor for '%s'", identifier);

@@ -8,7 +8,9 @@
 /* Item types of Calrefen.ePass.ItemType. */
 enum { T_NONE = 0, T_INT = 1, T_BIGINT = 2, T_DOUBLE = 3, T_STRING = 4, T_BLOB = 5, T_MAP = 16, T_LIST = 17 };
 /* API 3 result codes of Calrefen.ePass.Result beyond those in epass.h. */
-enum { Rejected = 7, InsufficientBuffer = 8, PropertyNotFound = 9 };
+enum { Rejected = 7, InsufficientBuffer = 8, PropertyNotFound = 9, AccessDenied = 25 };
+/* An API 2 result in API 3's numbering: CardErrorAccessDenied is AccessDenied, ItemExists Rejected. */
+int api3(int r);
 
 /* A node of the tree, counted by references: its parents and its handles each hold one. */
 typedef struct node node;
