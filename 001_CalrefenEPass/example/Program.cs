@@ -25,7 +25,16 @@ namespace Calrefen.ePass.Example
             {
                 foreach (string name in Api.Readers())
                     Console.WriteLine("Reader: " + name);
-                string reader = Api.WaitForPassport(Api.READER_ANY, 5000);
+                string reader;
+                try
+                {
+                    reader = Api.WaitForPassport(Api.READER_ANY, 5000);
+                }
+                catch (ePassException)
+                {
+                    Console.WriteLine("No document on any reader.");
+                    return 1;
+                }
                 Console.WriteLine("Document on: " + reader);
 
                 // The flat keys of a SimpleProcessor: the MRZ and the face.
