@@ -4,7 +4,8 @@
 # sample reader in readers/ with its document taken off (run/chip.txt), and the card description card.txt;
 # socat pseudo-terminals for App.config's serial ports (frames go into /tmp/swipedemo-scanner-in and
 # /tmp/swipedemo-barcode-in); pcscd with the card stand-in's reader unless a pcscd runs (needs root); and the
-# card stand-in, the card in the reader. Everything started here ends with the program.
+# card stand-in, the card in the reader. Everything started here ends with the program, or with the script (SIGTERM,
+# Ctrl-C); the script's exit code is the program's.
 set -e
 cd "$(dirname "$0")/.."
 run=${SWIPEDEMO_RUN:-/tmp/swipedemo}
@@ -14,7 +15,9 @@ cp stubs/vcom/device/device.txt "$run/vcom/"
 cp -r "stubs/epass/readers/Sample Reader 0" "$run/readers/"
 mv "$run/readers/Sample Reader 0/chip.txt" "$run/"
 cp stubs/card/card.txt "$run/"
-trap 'kill $pids 2>/dev/null' EXIT
+trap 'kill $pids 2>/dev/null || :' EXIT
+trap 'exit 130' INT
+trap 'exit 143' TERM
 for port in scanner barcode; do
 	rm -f /tmp/swipedemo-$port
 	socat pty,raw,echo=0,wait-slave,link=/tmp/swipedemo-$port pty,raw,echo=0,link=/tmp/swipedemo-$port-in &
@@ -24,4 +27,6 @@ done
 stubs/card/vcard "$run/card.txt" &
 pids="$pids $!"
 while [ ! -e /tmp/swipedemo-scanner ] || [ ! -e /tmp/swipedemo-barcode ]; do sleep 0.1; done
-DDA_DEVICES=$run/dda EPASS_READERS=$run/readers VCOM_DEVICE=$run/vcom mono 005_SwipeDemo/bin/Debug/SwipeDemo.exe
+DDA_DEVICES=$run/dda EPASS_READERS=$run/readers VCOM_DEVICE=$run/vcom mono 005_SwipeDemo/bin/Debug/SwipeDemo.exe &
+pids="$pids $!"
+wait $!

@@ -218,6 +218,16 @@ namespace Calrefen.Tests
         }
 
         [Fact]
+        public void FrameWithAWrongEndByteIsDroppedAtTheNextFramesStart()
+        {
+            Set.Delete(ScanDataTypes.Mrz);
+            Write("ScannerPort", "\u001C\u0002BROKEN\u001F\u001C\u0002" + MrzLines + "\u0003\u001D");
+            WaitFor(() => Set.Mrz != null);
+            Assert.Equal(MrzLines.Replace("\r", ""), Set.Mrz);
+            Assert.Equal(Set.Mrz, Controller.RfidKey);
+        }
+
+        [Fact]
         public void DocumentPlacedOnTheReaderIsReadWithTheOpticalMrzOrRefusedWithAnother()
         {
             int good = Beeps("high 500 low 0 duration 500"), bad = Beeps("high 500 low 100 duration 1700");
@@ -234,6 +244,31 @@ namespace Calrefen.Tests
             Assert.IsAssignableFrom<Image>(Set.Get(ScanDataTypes.RfidDg2).Data);
             Assert.Equal(good + 2, Beeps("high 500 low 0 duration 500"));
             Assert.Matches("Chip MRZ \\(\\d+ ms\\)\nP<UTOSAMPLE<<ANNA<MARIA<{21}\nC01X00T478UTO9003129F3501014<{14}08\nChip face \\(\\d+ ms\\)", Window());
+        }
+
+        [Fact]
+        public void EPassReaderGoingAwayShowsNotConnectedAndReadyAgainWhenBack()
+        {
+            string away = EPassTests.Readers + ".away";
+            try
+            {
+                // Under the lock, the program still holds the reader that has gone.
+                lock (Sync.RfidReaderAccessMutex)
+                {
+                    Directory.Move(EPassTests.Readers, away);
+                    Assert.False(EPassController.GetInstance().IsPassportPresent());
+                }
+                WaitFor(() => Window().Contains("ePass reader\nnot connected"));
+            }
+            finally
+            {
+                Directory.Move(away, EPassTests.Readers);
+            }
+            WaitFor(() => Window().Contains("ePass reader\nready"));
+            ScanMrz(MrzLines);
+            Set.Delete(ScanDataTypes.RfidDg1);
+            Place();
+            Assert.Equal(Set.Mrz, Set.RfidMrz);
         }
 
         [Fact]

@@ -372,7 +372,7 @@ namespace ePassApi2SampleNet
 
                 // Get and print MRZ
                 string sMRZChip = passport.GetMrz((int)DataGroup.DG1);
-                Console.WriteLine("MRZ on chip:{0},{1},{2}", Environment.NewLine, sMRZChip, Environment.NewLine);
+                Console.WriteLine("MRZ on chip:{0}{1}{2}", Environment.NewLine, sMRZChip, Environment.NewLine);
 
                 // Check hash of datagroup 1 to make sure MRZ is not forged
                 AuthenticationResult ret = passport.CheckDatagroupHash((int)DataGroup.DG1);

@@ -42,10 +42,18 @@ namespace SwipeDemo.Controller
             return reader != null;
         }
 
-        /// <summary>Whether a document lies on the reader.</summary>
+        /// <summary>Whether a document lies on the reader; false when the reader has gone.</summary>
         public bool IsPassportPresent()
         {
-            Passport found = reader == null ? null : Framework.Instance.GetPassport(reader, ShareMode.Shared);
+            Passport found;
+            try
+            {
+                found = reader == null ? null : Framework.Instance.GetPassport(reader, ShareMode.Shared);
+            }
+            catch (EPassException)
+            {
+                return false;
+            }
             found?.Release();
             return found != null;
         }

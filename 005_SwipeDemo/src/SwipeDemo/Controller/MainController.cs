@@ -396,9 +396,10 @@ namespace SwipeDemo.Controller
 
             if (e.IsConnected)
             {
-                // The handler is added on every connect event. If there are repeated connects with
-                // no disconnect in between, it is added more than once. On a disconnect, it is
-                // removed only when the form says the device supports ePass.
+                // The handler is removed before it is added, so repeated connects with no disconnect
+                // in between add it once. On a disconnect, it is removed only when the form says the
+                // device supports ePass.
+                RfidThread.Instance.RfidCardPresent -= OnRfidCardPresent;
                 RfidThread.Instance.RfidCardPresent += OnRfidCardPresent;
                 RfidThread.Instance.Start();
                 

@@ -79,8 +79,10 @@ namespace SwipeDemo.Controller
                 {
                     foreach (char c in Encoding.ASCII.GetString(buffer, 0, n))
                     {
-                        // Bytes outside a frame are dropped.
-                        if (frame.Length == 0 && FrameStarts.IndexOf(c) < 0)
+                        // Bytes outside a frame are dropped; a start byte drops an unfinished frame.
+                        if (FrameStarts.IndexOf(c) >= 0)
+                            frame.Clear();
+                        else if (frame.Length == 0)
                             continue;
                         frame.Append(c);
                         if (c == frame[0] + 1)
