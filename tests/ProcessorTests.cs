@@ -96,6 +96,7 @@ namespace Calrefen.Tests
                 Assert.Equal(PerformResult.Succeeded, p.PACE);
                 Assert.Equal(4, p.DatagroupsCOM);
                 Assert.Equal(4, p.DatagroupsSOD);
+                Assert.Equal("CN=Sample Document Signer,O=Sample,C=UT", p.DSCertificateInfo);
                 Assert.Equal(p.GetDGHashStored(2), p.GetDGHashComputed(2));
                 Assert.Equal(1, p.GetDGHashMatch(11));
                 Assert.Equal(0x60, p.GetEF("COM")[0]);

@@ -832,7 +832,8 @@ static const char *const flat[][2] = { { "Session/AppSelected" }, { "Session/Aut
 	{ "Session/PA" }, { "Session/AA" }, { "Session/CA" }, { "Session/TA" }, { "ChipInfo/AAAvailable" }, { "ChipInfo/EACVersion" },
 	{ "ChipInfo/CAVersion" }, { "ChipInfo/TAVersion" }, { "CommonData/LDSVersion" },
 	{ "CommonData/Datagroups", "DatagroupsCOM" }, { "DocumentSecurity/Datagroups", "DatagroupsSOD" },
-	{ "DocumentSecurity/DSCertificate/Data", "DSCertificate" }, { "DocumentSecurity/CSCertificate/Subject", "CSCertificateInfo" },
+	{ "DocumentSecurity/DSCertificate/Data", "DSCertificate" }, { "DocumentSecurity/DSCertificate/Subject", "DSCertificateInfo" },
+	{ "DocumentSecurity/CSCertificate/Subject", "CSCertificateInfo" },
 	{ "MRZData/Mrz", "MRZ" },
 	{ "BiometricFace/Image", "BiometricFace0ImgData" }, { "BiometricFace/ConvertedImage", "BiometricFace0ImgConverted" },
 	{ "BiometricFace/ImageFormat", "BiometricFace0ImgFormat" } };

@@ -169,16 +169,16 @@ namespace SwipeDemo.Controller
 
         public void Dispose()
         {
+            // The polling thread is stopped before the context is released, so no call of it
+            // runs against a context that is being released.
+            this.chipCardThreadEnabled = false;
+            this.chipCardThread.Join();
+
             try
             {
                 if (hContext.Handle != System.IntPtr.Zero) hContext.Release();
             }
             catch (Exception ex) { log.Warn(ex); };
-
-            // The flag is cleared after the context is released, so one more loop pass may run
-            // against a released context; its error is logged.
-            this.chipCardThreadEnabled = false;
-            this.chipCardThread.Join();
         }
     }
 }
