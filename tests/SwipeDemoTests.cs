@@ -222,9 +222,9 @@ namespace Calrefen.Tests
         {
             Set.Delete(ScanDataTypes.Mrz);
             Write("ScannerPort", "\u001C\u0002BROKEN\u001F\u001C\u0002" + MrzLines + "\u0003\u001D");
-            WaitFor(() => Set.Mrz != null);
+            // The key is set just after the data set holds the MRZ.
+            WaitFor(() => Set.Mrz != null && Controller.RfidKey == Set.Mrz);
             Assert.Equal(MrzLines.Replace("\r", ""), Set.Mrz);
-            Assert.Equal(Set.Mrz, Controller.RfidKey);
         }
 
         [Fact]
