@@ -194,6 +194,8 @@ namespace Calrefen.Tests
 
             Assert.False(Api.SendVendorCommand(Reader, VendorCommand.ResetField));
             Assert.Null(Api.SendVendorCommandResult(Reader, VendorCommand.TxBitrateGet));
+            Assert.Null(Api.SendVendorCommandResultString(Reader, VendorCommand.TxBitrateGet));
+            Assert.Equal(0, Api.SendVendorCommandResultInt(Reader, VendorCommand.TxBitrateGet));
         }
 
         [Fact]

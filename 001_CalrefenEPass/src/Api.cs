@@ -423,19 +423,20 @@ namespace Calrefen.ePass
 			// The reader list is taken once up front, so readers attached mid-loop are not
 			// included.
 			var devices = Readers(READER_ANY).ToList();
+			bool supported = true;
 			foreach (var device in devices)
 			{
 				// Each reader gets a fresh 256-byte buffer; any response data is discarded.
 				int bufferCap = 256;
 				byte[] buffer = new byte[bufferCap];
-				// Stops at the first reader reporting NoSupportedDevice, so the remaining readers
-				// receive nothing.
+				// A reader reporting NoSupportedDevice makes the result false; the remaining
+				// readers still receive the command.
 				if (ePassNative.AssertApi3(ePassNative.ePassSendVendorCommand(device, cmd, buffer, ref bufferCap), Result.NoSupportedDevice))
 				{
-					return false;
+					supported = false;
 				}
 			}
-			return true;
+			return supported;
 		}
 
 		/// <summary>
@@ -480,9 +481,8 @@ namespace Calrefen.ePass
 		public static string SendVendorCommandResultString(string identifier, VendorCommand cmd)
 		{
 			byte[] buffer = SendVendorCommandResult(identifier, cmd);
-			// ASCII decoding throws ArgumentNullException when the command is unsupported, because
-			// the buffer is null then.
-			return Encoding.ASCII.GetString(buffer);
+			// An unsupported command gives a null buffer, and so null.
+			return buffer == null ? null : Encoding.ASCII.GetString(buffer);
 		}
 
 		/// <summary>
@@ -497,8 +497,8 @@ namespace Calrefen.ePass
 			byte[] buffer = SendVendorCommandResult(identifier, cmd);
 			int value = 0;
 			// Decodes big-endian: bytes 01 02 give 258. Anything past four bytes shifts the high
-			// bytes out of the int, and a null buffer throws.
-			for (var i = 0; i < buffer.Length; i++)
+			// bytes out of the int, and a null buffer (unsupported command) gives 0.
+			for (var i = 0; i < buffer?.Length; i++)
 			{
 				value = (value << 8) + buffer[i];
 			}

@@ -47,6 +47,7 @@ namespace Calrefen.ePassInternal
         internal static void LoadDll()
         {
             IntPtr vHandle = IntPtr.Zero;
+            Exception error = null;
             // Pointer size tells the process bitness: 8 bytes means a 64-bit process, which needs
             // the x64 module.
             bool IsX64 = ((IntPtr.Size == 8) ? true : false);
@@ -104,12 +105,12 @@ namespace Calrefen.ePassInternal
                 // to this already loaded copy.
                 vHandle = LoadLibrary(dllWritePath);
             }
-            catch { }
+            catch (Exception e) { error = e; }
             finally
             {
                 // Any failure above, including a thrown consistency check, arrives here with a
-                // zero handle. The probes below only pick a clearer message, and the method always
-                // throws on this path.
+                // zero handle and is kept in error. The probes below only pick a clearer message,
+                // and the method always throws on this path.
                 if (vHandle == IntPtr.Zero)
                 {
                     StringBuilder errorSB = new StringBuilder();
@@ -130,10 +131,10 @@ namespace Calrefen.ePassInternal
                         throw new IOException(errorSB.ToString());
                     }
 
-                    // vcruntime140_1.dll ships only with newer redistributables, so finding the
-                    // first runtime but not this one means an outdated install.
+                    // vcruntime140_1.dll ships only with newer x64 redistributables, so in a 64-bit
+                    // process finding the first runtime but not this one means an outdated install.
                     vHandle = LoadLibrary("vcruntime140_1.dll");
-                    if (vHandle == IntPtr.Zero)
+                    if (IsX64 && vHandle == IntPtr.Zero)
                     {
                         errorSB.AppendLine("Latest Microsoft Visual C++ Redistributable VS 2015-2022 not found.");
                         errorSB.Append("Please download from: ");
@@ -145,9 +146,9 @@ namespace Calrefen.ePassInternal
                         throw new IOException(errorSB.ToString());
                     }
 
-                    // Both runtimes loaded, so the extracted module itself could not be loaded.
-                    errorSB.Append("Dll not found");
-                    throw new IOException(errorSB.ToString());
+                    // The runtimes loaded, so the extracted module itself could not be written or loaded.
+                    errorSB.Append(error != null ? error.Message : "Dll not found");
+                    throw new IOException(errorSB.ToString(), error);
                 }
             }
         }
