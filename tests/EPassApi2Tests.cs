@@ -235,6 +235,7 @@ namespace Calrefen.Tests
             passport.Release();
 
             passport = Open(EPassTests.Reader, AuthenticationType.BAC, EPassTests.Mrz, SecretType.MRZ);
+            Assert.False(passport.CheckFileSignature(FileType.SOD).AllValid());
             Assert.True(passport.CheckFileSignature(FileType.SOD, new[] { passport.GetDocumentSignerCertificate(FileType.SOD) }).AllValid());
             passport.Release();
 

@@ -80,6 +80,7 @@ namespace Calrefen.Tests
                 Assert.Equal(Mrz, passport.GetMrz((int)DataGroup.DG1));
                 BiometricImage face = passport.GetImages((int)FeatureGroup.FaceBiometrics)[0];
                 Assert.Equal(ImageFormat.Jpeg, face.Format);
+                Assert.StartsWith("Image info - Size: " + face.Data.Length + " /Format: Jpeg", $"{face}");
                 AssertPng(face);
                 PersonalDetails person = passport.GetPersonalDetails();
                 Assert.Equal("SAMPLE<<ANNA<MARIA", person.FullName);

@@ -89,7 +89,7 @@ namespace Calrefen.EPass {
       }
     }
 
-    public string ToString() {
+    public override string ToString() {
       // For example, a 5000-byte image prints as "Image info - Size: 5000 /Format: ..." followed
       // by the format, subtype and timestamp.
       return "Image info - Size: " + data.Length + " /Format: " + format + " /Subtype: " + subtype + " /Timestamp: " + timestamp;

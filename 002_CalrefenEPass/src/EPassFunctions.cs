@@ -455,7 +455,7 @@ namespace Calrefen.EPass
                         Assert(result);
 
                         var uniqueImageFormat = (Types.ImageFormat)format2;
-                        if (pSubtype != IntPtr.Zero)
+                        if (pSubtype2 != IntPtr.Zero)
                             stype = pSubtype2 != IntPtr.Zero ? Marshal.PtrToStringAnsi(pSubtype2) : "";
                         else
                             stype = "";
@@ -467,9 +467,7 @@ namespace Calrefen.EPass
 
                         byte[] uniqueBuffer = new byte[bufferSize2];
                         Marshal.Copy(pBuffer2, uniqueBuffer, 0, bufferSize2);
-                        // Every additional image reuses the creation date returned with the first
-                        // image.
-                        images.Add(new BiometricImage(uniqueBuffer, uniqueImageFormat, createdDate, stype));
+                        images.Add(new BiometricImage(uniqueBuffer, uniqueImageFormat, subtype2, stype));
                     }
 
                 }
@@ -496,6 +494,7 @@ namespace Calrefen.EPass
             // An empty conversion result returns null instead of an image.
             if (arraycount <= 0)
             {
+                EpassNative.EPassFree(pBlock);
                 return null;
             }
 

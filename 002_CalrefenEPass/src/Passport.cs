@@ -409,13 +409,9 @@ namespace Calrefen.EPass
         /// <returns>The authentication results.</returns>
         public FileAuthenticationResults CheckFileSignature(FileType file, RawCertificate[] certificates)
         {
-            if (!fileAuthenticationResultsCache.TryGetValue(file, out FileAuthenticationResults results))
-            {
-                results = EPassFunctions.Instance.CheckFileSignature(this, file, certificates);
-                fileAuthenticationResultsCache.Add(file, results);
-            }
-
-            return results;
+            // Checked on each call and not cached, since the result depends on the certificates
+            // given.
+            return EPassFunctions.Instance.CheckFileSignature(this, file, certificates);
         }
 
         /// <summary>
