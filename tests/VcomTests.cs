@@ -83,7 +83,7 @@ namespace Calrefen.Tests
 
         private class Recorder : DebugHandler
         {
-            public readonly List<string> Events = new List<string>();
+            public List<string> Events = new List<string>();
             public override void OnEvent(int Timestamp, string Domain, int Level, string Function, string Temp) => Events.Add(Level + " " + Function + ": " + Temp);
         }
 
@@ -98,12 +98,17 @@ namespace Calrefen.Tests
                 V.VComSetActiveGroup(9);
                 V.SetupDebugHandler(recorder, 2);
                 V.VComGetGroupComment(2, new string(' ', 32));
+                // A handler that the caller keeps no reference to still hears the reader after a collection.
+                new Action(() => V.SetupDebugHandler(new Recorder { Events = recorder.Events }, 1))();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                V.VComSetActiveGroup(9);
             }
             finally
             {
                 V.SetupDebugHandler(null, 0);
             }
-            Assert.Equal(new[] { "1 VComSetActiveGroup: no group 9", "2 VComGetGroupComment: group 2: ID card MRZ" }, recorder.Events);
+            Assert.Equal(new[] { "1 VComSetActiveGroup: no group 9", "2 VComGetGroupComment: group 2: ID card MRZ", "1 VComSetActiveGroup: no group 9" }, recorder.Events);
             GC.KeepAlive(recorder);
         }
 

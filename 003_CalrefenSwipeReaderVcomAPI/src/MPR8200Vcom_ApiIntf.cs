@@ -317,12 +317,15 @@ public class MPR8200Vcom_ApiIntf {
   }
 
   /// <summary>
-  /// Registers the native object behind Handler. If Handler becomes unreachable, its finalizer
-  /// deletes that native object while it may still be registered.
+  /// Registers the native object behind Handler. Handler is held here until the next call, so its
+  /// finalizer cannot delete that native object while it is registered.
   /// </summary>
   public static void SetupDebugHandler(DebugHandler Handler, int DbgLvl) {
     MPR8200Vcom_ApiIntfPINVOKE.SetupDebugHandler(DebugHandler.getCPtr(Handler), DbgLvl);
+    debugHandler = Handler;
   }
+
+  private static DebugHandler debugHandler;
 
 }
 
