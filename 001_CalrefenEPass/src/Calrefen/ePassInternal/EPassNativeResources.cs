@@ -138,10 +138,7 @@ namespace Calrefen.ePassInternal
                     {
                         errorSB.AppendLine("Latest Microsoft Visual C++ Redistributable VS 2015-2022 not found.");
                         errorSB.Append("Please download from: ");
-                        if (IsX64)
-                            errorSB.Append("https://aka.ms/vs/17/release/vc_redist.x64.exe");
-                        else
-                            errorSB.Append("https://aka.ms/vs/17/release/vc_redist.x86.exe");
+                        errorSB.Append("https://aka.ms/vs/17/release/vc_redist.x64.exe");
 
                         throw new IOException(errorSB.ToString());
                     }
