@@ -27,6 +27,6 @@ done
 stubs/card/vcard "$run/card.txt" &
 pids="$pids $!"
 while [ ! -e /tmp/swipedemo-scanner ] || [ ! -e /tmp/swipedemo-barcode ]; do sleep 0.1; done
-DDA_DEVICES=$run/dda EPASS_READERS=$run/readers VCOM_DEVICE=$run/vcom mono 005_SwipeDemo/bin/Debug/SwipeDemo.exe &
+DDA_DEVICES=$run/dda EPASS_READERS=$run/readers VCOM_DEVICE=$run/vcom mono SwipeDemo/bin/Debug/SwipeDemo.exe &
 pids="$pids $!"
 wait $!

@@ -1,5 +1,5 @@
 /* Stand-in for the native TravelDocumentTools library (with its SWIG C# glue) that
-   005_SwipeDemo's Calrefen.TravelDoc binding loads: parses MRZs (ICAO 9303), boarding pass
+   SwipeDemo's Calrefen.TravelDoc binding loads: parses MRZs (ICAO 9303), boarding pass
    barcodes (IATA Resolution 792) and bank card tracks (ISO 7813), and names airline and
    airport codes from iata-codes.txt beside this library. */
 #define _GNU_SOURCE

@@ -1,5 +1,5 @@
 /* Stand-in for the swipe reader's VCOM control library (MPR8200Vcom_ApiIntf) and the reader behind it,
-   with the SWIG C# entry points the binding in 003 calls. The reader is described by the folder named
+   with the SWIG C# entry points the binding Calrefen.SwipeReaderVcomAPI calls. The reader is described by the folder named
    in VCOM_DEVICE (device.txt, see README.md); LED, buzzer and configuration changes go to vcom.log there. */
 #include <stdarg.h>
 #include <stdio.h>
