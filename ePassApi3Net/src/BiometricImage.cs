@@ -75,8 +75,7 @@ namespace Calrefen.EPass {
         // open. Each read decodes Data again and returns a new Image, which the caller owns and
         // should dispose.
         MemoryStream stream = new MemoryStream(data);
-        Image image = Image.FromStream(stream);
-        return image;
+        return Image.FromStream(stream);
       }
     }
 

@@ -59,9 +59,7 @@ namespace Calrefen.EPass
 
             EpassNative.EPassGetErrorString(resultCode, out pErrorString);
 
-            string retString = string.Empty;
-            retString = pErrorString != IntPtr.Zero ? Marshal.PtrToStringAnsi(pErrorString) : "";
-            return retString;
+            return pErrorString != IntPtr.Zero ? Marshal.PtrToStringAnsi(pErrorString) : "";
         }
 
         private string GetLastErrorMessage()
@@ -70,9 +68,7 @@ namespace Calrefen.EPass
 
             EpassNative.EPassGetLastErrorDescription(out pLastError);
 
-            string retString = string.Empty;
-            retString = pLastError != IntPtr.Zero ? Marshal.PtrToStringAnsi(pLastError) : "";
-            return retString;
+            return pLastError != IntPtr.Zero ? Marshal.PtrToStringAnsi(pLastError) : "";
         }
 
         internal void InitializeFramework(OnLogging logging, LoggingOptions loggingOptions, Types.ApiSettings settings)
@@ -214,9 +210,7 @@ namespace Calrefen.EPass
         {
             IntPtr vATR = default(IntPtr);
             Assert(EpassNative.EPassGetATR(passport.Handle, out vATR));
-            string retATR = "";
-            retATR = vATR != IntPtr.Zero ? Marshal.PtrToStringAnsi(vATR) : "";
-            return retATR;
+            return vATR != IntPtr.Zero ? Marshal.PtrToStringAnsi(vATR) : "";
         }
 
         internal int GetMaxAPDUSize(Passport passport)
@@ -242,11 +236,11 @@ namespace Calrefen.EPass
 
             var eac = (Types.EacVersion)vEac;
             var ap = (Types.AccessProtocol)vAccessProtocol;
-            // Bit 0x01 of the flags means active authentication and bit 0x02 means passive
-            // authentication. For example, flags 3 sets both and flags 2 sets only passive.
-            bool active = (vFlags & 0x01) == 0x01;
-            bool passive = (vFlags & 0x02) == 0x02;
-            var flags = new Types.PassportFlags(active, passive);
+            // Bit 0x01 of the flags means active authentication and bit 0x02 means extended access
+            // control. For example, flags 3 sets both and flags 2 sets only extended access control.
+            bool activeAuthentication = (vFlags & 0x01) == 0x01;
+            bool extendedAccessControl = (vFlags & 0x02) == 0x02;
+            var flags = new Types.PassportFlags(activeAuthentication, extendedAccessControl);
 
 
             var info = new PassportInformation(eac,ap,flags);
@@ -288,17 +282,17 @@ namespace Calrefen.EPass
 
         internal int[] GetDataGroups(Passport passport, Types.FileType file)
         {
-            int result;
-            Assert(EpassNative.EPassGetDatagroups(passport.Handle, (int)file, out result));
+            int datagroupMask;
+            Assert(EpassNative.EPassGetDatagroups(passport.Handle, (int)file, out datagroupMask));
 
-            // A zero result means no data groups and gives an empty array, not an exception.
-            if (result == 0)
+            // A zero mask means no data groups and gives an empty array, not an exception.
+            if (datagroupMask == 0)
             {
                 return new int[0];
             }
 
             List<int> exponents = new List<int>();
-            // Bit i of the native result means data group i is present. For example, a result of
+            // Bit i of the native mask means data group i is present. For example, a mask of
             // 22 (binary 10110) has bits 1, 2 and 4 set and yields [1, 2, 4].
             for (int i = 0; i < 50; i++)
             {
@@ -312,7 +306,7 @@ namespace Calrefen.EPass
                     mask = 1;
                 }
 
-                if ((result & mask) == mask)
+                if ((datagroupMask & mask) == mask)
                 {                    
                     exponents.Add(i);                    
                 }
@@ -370,9 +364,8 @@ namespace Calrefen.EPass
             IntPtr pBlock = default(IntPtr);
             Assert(EpassNative.EPassGetMRZ(rawData.Length, rawData, out pMRZ, out pBlock));
             
-            string mrzText = "";
             // The text is copied before pBlock is freed. A null pointer gives an empty string.
-            mrzText = pMRZ != IntPtr.Zero ? Marshal.PtrToStringAnsi(pMRZ) : "";
+            string mrzText = pMRZ != IntPtr.Zero ? Marshal.PtrToStringAnsi(pMRZ) : "";
 
             Assert(EpassNative.EPassFree(pBlock));
             return mrzText;
@@ -398,18 +391,18 @@ namespace Calrefen.EPass
         private BiometricImage[] GetImages(Passport passport, int datagroupNumber, GetImageFunction getImage, GetAdditionalImageFunction getAdditionalImage)
         {
             byte[] rawData = passport.ReadDatagroup(datagroupNumber);
-            IntPtr pSubtype = IntPtr.Zero;
+            IntPtr pTimestamp = IntPtr.Zero;
             IntPtr pHandle = IntPtr.Zero;
             IntPtr pBuffer = IntPtr.Zero;
             int bufferSize;
             int imageCount;
             int format;
-            int createdDate;
+            int subtype;
             // Returns the first image directly. The handle in pHandle gives access to the
             // remaining images, which are indexed from 1 to imageCount - 1.
             Assert(getImage(rawData.Length, rawData,
                                              out imageCount, out pBuffer, out bufferSize,
-                                             out format, out createdDate, out pSubtype, out pHandle));
+                                             out format, out subtype, out pTimestamp, out pHandle));
 
             List<BiometricImage> images = new List<BiometricImage>();
 
@@ -420,11 +413,7 @@ namespace Calrefen.EPass
                 // first image
 
                 var imageFormat = (Types.ImageFormat)format;
-                string stype;
-                if (pSubtype != IntPtr.Zero)
-                    stype = pSubtype != IntPtr.Zero ? Marshal.PtrToStringAnsi(pSubtype) : "";
-                else
-                    stype = "";
+                string timestamp = pTimestamp != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTimestamp) : "";
 
                 // Missing data for the first image is treated as a decoding failure and throws.
                 if (pBuffer == IntPtr.Zero || bufferSize <= 0)
@@ -435,7 +424,7 @@ namespace Calrefen.EPass
                 byte[] buffer = new byte[bufferSize];
                 Marshal.Copy(pBuffer, buffer, 0, bufferSize);
 
-                images.Add(new BiometricImage(buffer, imageFormat, createdDate, stype));
+                images.Add(new BiometricImage(buffer, imageFormat, subtype, timestamp));
 
                 // additional images
                 if (imageCount > 1)
@@ -444,30 +433,26 @@ namespace Calrefen.EPass
                     // must not be freed until this loop finishes.
                     for (int i = 1; i < imageCount; i++)
                     {
-                        IntPtr pSubtype2 = default(IntPtr);
+                        IntPtr pTimestamp2 = default(IntPtr);
                         IntPtr pBuffer2 = default(IntPtr);
 
                         int bufferSize2;
                         int format2;
                         int subtype2;
 
-                        int result = getAdditionalImage(pHandle, i, out pBuffer2, out bufferSize2, out format2, out subtype2, out pSubtype2);
-                        Assert(result);
+                        Assert(getAdditionalImage(pHandle, i, out pBuffer2, out bufferSize2, out format2, out subtype2, out pTimestamp2));
 
-                        var uniqueImageFormat = (Types.ImageFormat)format2;
-                        if (pSubtype2 != IntPtr.Zero)
-                            stype = pSubtype2 != IntPtr.Zero ? Marshal.PtrToStringAnsi(pSubtype2) : "";
-                        else
-                            stype = "";
+                        var imageFormat2 = (Types.ImageFormat)format2;
+                        timestamp = pTimestamp2 != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTimestamp2) : "";
 
                         if (pBuffer2 == IntPtr.Zero || bufferSize2 <= 0)
                         {
                             throw new EPassException(Types.Result.InvalidReference, "Invalid reference. Pointer to data is null");
                         }
 
-                        byte[] uniqueBuffer = new byte[bufferSize2];
-                        Marshal.Copy(pBuffer2, uniqueBuffer, 0, bufferSize2);
-                        images.Add(new BiometricImage(uniqueBuffer, uniqueImageFormat, subtype2, stype));
+                        byte[] buffer2 = new byte[bufferSize2];
+                        Marshal.Copy(pBuffer2, buffer2, 0, bufferSize2);
+                        images.Add(new BiometricImage(buffer2, imageFormat2, subtype2, timestamp));
                     }
 
                 }
@@ -519,52 +504,51 @@ namespace Calrefen.EPass
             IntPtr pBlock = default(IntPtr);
             try
             {
-                int nameOfHolderSL, nameOfHolderPartsCount, otherPartsCount;
-                int placeOfBirthSL, personalorSL, telephoneSL, professionSL, titleSL, addressSL, fullDateOfBirthSL, otherNamesSL, custodyInformationSL, personalSummarySL, otherValidDocumentNumbersSL;
-                int rawDataSL;
+                int fullNameSL, otherNamesCount, otherNamesMaxSize;
+                int personalNumberSL, dateOfBirthSL, placeOfBirthSL, permanentAddressSL, telephoneNumberSL, professionSL, titleSL, personalSummarySL, docNumberSL, custodyInfoSL, tdNumbersSL;
+                int proofOfCitizenshipSL;
 
-                IntPtr pNameOfHolder, pNameOfHolderParts, pPlaceOfBirth, pPersonalor, pTelephone, pProfession, pTitle, pAddress, pFullDateOfBirth, pOtherNames, pCustodyInformation, pPersonalSummary, pOtherValidDocumentNumbers, pRawData;
+                IntPtr pFullName, pOtherNames, pPersonalNumber, pDateOfBirth, pPlaceOfBirth, pPermanentAddress, pTelephoneNumber, pProfession, pTitle, pPersonalSummary, pDocNumber, pCustodyInfo, pTdNumbers, pProofOfCitizenship;
 
-                Assert(EpassNative.EPassGetAdditionalPersonalDetails(rawData.Length, rawData, out nameOfHolderSL, out pNameOfHolder, out nameOfHolderPartsCount, out pNameOfHolderParts, out otherPartsCount, out placeOfBirthSL, out pPlaceOfBirth, out personalorSL, out pPersonalor, out telephoneSL, out pTelephone, out professionSL, out pProfession, out titleSL, out pTitle, out addressSL, out pAddress, out fullDateOfBirthSL, out pFullDateOfBirth, out otherNamesSL, out pOtherNames, out custodyInformationSL, out pCustodyInformation, out personalSummarySL, out pPersonalSummary, out otherValidDocumentNumbersSL, out pOtherValidDocumentNumbers, out rawDataSL, out pRawData, out pBlock));
+                Assert(EpassNative.EPassGetAdditionalPersonalDetails(rawData.Length, rawData, out fullNameSL, out pFullName, out otherNamesCount, out pOtherNames, out otherNamesMaxSize, out personalNumberSL, out pPersonalNumber, out dateOfBirthSL, out pDateOfBirth, out placeOfBirthSL, out pPlaceOfBirth, out permanentAddressSL, out pPermanentAddress, out telephoneNumberSL, out pTelephoneNumber, out professionSL, out pProfession, out titleSL, out pTitle, out personalSummarySL, out pPersonalSummary, out docNumberSL, out pDocNumber, out custodyInfoSL, out pCustodyInfo, out tdNumbersSL, out pTdNumbers, out proofOfCitizenshipSL, out pProofOfCitizenship, out pBlock));
 
-                string NameOfHolder = pNameOfHolder != IntPtr.Zero ? Marshal.PtrToStringAnsi(pNameOfHolder) : "";
-                string PlaceOfBirth = pPlaceOfBirth != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPlaceOfBirth) : "";
-                string Personalor = pPersonalor != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPersonalor) : "";
-                string Telephone = pTelephone != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTelephone) : "";
-                string Profession = pProfession != IntPtr.Zero ? Marshal.PtrToStringAnsi(pProfession) : "";
-                string Title = pTitle != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTitle) : "";
-                string Address = pAddress != IntPtr.Zero ? Marshal.PtrToStringAnsi(pAddress) : "";
-                string FullDateOfBirth = pFullDateOfBirth != IntPtr.Zero ? Marshal.PtrToStringAnsi(pFullDateOfBirth) : "";
-                string OtherNames = pOtherNames != IntPtr.Zero ? Marshal.PtrToStringAnsi(pOtherNames) : "";
-                string CustodyInformation = pCustodyInformation != IntPtr.Zero ? Marshal.PtrToStringAnsi(pCustodyInformation) : "";
-                string PersonalSummary = pPersonalSummary != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPersonalSummary) : "";
-                string OtherValidDocumentNumbers = pOtherValidDocumentNumbers != IntPtr.Zero ? Marshal.PtrToStringAnsi(pOtherValidDocumentNumbers) : "";
+                string fullName = pFullName != IntPtr.Zero ? Marshal.PtrToStringAnsi(pFullName) : "";
+                string personalNumber = pPersonalNumber != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPersonalNumber) : "";
+                string dateOfBirth = pDateOfBirth != IntPtr.Zero ? Marshal.PtrToStringAnsi(pDateOfBirth) : "";
+                string placeOfBirth = pPlaceOfBirth != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPlaceOfBirth) : "";
+                string permanentAddress = pPermanentAddress != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPermanentAddress) : "";
+                string telephoneNumber = pTelephoneNumber != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTelephoneNumber) : "";
+                string profession = pProfession != IntPtr.Zero ? Marshal.PtrToStringAnsi(pProfession) : "";
+                string title = pTitle != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTitle) : "";
+                string personalSummary = pPersonalSummary != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPersonalSummary) : "";
+                string docNumber = pDocNumber != IntPtr.Zero ? Marshal.PtrToStringAnsi(pDocNumber) : "";
+                string custodyInfo = pCustodyInfo != IntPtr.Zero ? Marshal.PtrToStringAnsi(pCustodyInfo) : "";
+                string tdNumbers = pTdNumbers != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTdNumbers) : "";
 
                 // Copy byte array
-                byte[] rawDataPointer = null;
-                string[] NameOfHolderParts = null;
+                byte[] proofOfCitizenship = null;
+                string[] otherNames = null;
 
-                // The raw data stays null when its length is zero.
-                if (rawDataSL > 0)
+                // The proof of citizenship stays null when its length is zero.
+                if (proofOfCitizenshipSL > 0)
                 {
-                    rawDataPointer = new byte[rawDataSL];
-                    Marshal.Copy(pRawData, rawDataPointer, 0, rawDataSL);
+                    proofOfCitizenship = new byte[proofOfCitizenshipSL];
+                    Marshal.Copy(pProofOfCitizenship, proofOfCitizenship, 0, proofOfCitizenshipSL);
                 }
 
                 // Copy string pointer array
-                if (nameOfHolderPartsCount > 0)
+                if (otherNamesCount > 0)
                 {
-                    IntPtr[] ptrArr = new IntPtr[nameOfHolderPartsCount];
-                    Marshal.Copy(pNameOfHolderParts, ptrArr, 0, nameOfHolderPartsCount);
-                    NameOfHolderParts = new string[nameOfHolderPartsCount];
-                    for (int i = 0; i < nameOfHolderPartsCount; i++)
+                    IntPtr[] ptrArr = new IntPtr[otherNamesCount];
+                    Marshal.Copy(pOtherNames, ptrArr, 0, otherNamesCount);
+                    otherNames = new string[otherNamesCount];
+                    for (int i = 0; i < otherNamesCount; i++)
                     {
-                        NameOfHolderParts[i] = ptrArr[i] != IntPtr.Zero ? Marshal.PtrToStringAnsi(ptrArr[i]) : "";
+                        otherNames[i] = ptrArr[i] != IntPtr.Zero ? Marshal.PtrToStringAnsi(ptrArr[i]) : "";
                     }
                 }
 
-                Types.PersonalDetails retVal = new Types.PersonalDetails(NameOfHolder, NameOfHolderParts, PlaceOfBirth, Personalor, Telephone, Profession, Title, Address, FullDateOfBirth, OtherNames, CustodyInformation, PersonalSummary, OtherValidDocumentNumbers, rawDataPointer);
-                return retVal;
+                return new Types.PersonalDetails(fullName, otherNames, personalNumber, dateOfBirth, placeOfBirth, permanentAddress, telephoneNumber, profession, title, personalSummary, docNumber, custodyInfo, tdNumbers, proofOfCitizenship);
             }
             finally
             {
@@ -583,32 +567,32 @@ namespace Calrefen.EPass
             IntPtr pBlock = default(IntPtr);
             try
             {
-                IntPtr pPersonalNumber, pFullDateOfIssue, pIssuingAuthorities, pFullDateOfExpiry, pImageOfFrontOfDocument, pImageOfRearOfDocument;
-                IntPtr pIssuingAuthoritiesParts, pDateAndTimeOfPersonalization, pPersonalizationSystemSerialNumber;
-                int PersonalNumberSL, fullDateOfIssueSL, issuingAuthoritiesPartsCount, otherPartsCount, issuingAuthoritiesSL, fullDateOfExpirySL, imageOfFrontSL, imageOfRearSL, dateAndTimeOfPersonalizationSL, personalizationSystemSerialNumberSL;
+                IntPtr pIssuingAuthority, pDateOfIssue, pEndorsements, pTaxExitRequirements, pImageOfFrontOfDocument, pImageOfRearOfDocument;
+                IntPtr pOtherPeopleNames, pDateAndTimeOfPersonalization, pPersonalizationSystemSerialNumber;
+                int issuingAuthoritySL, dateOfIssueSL, otherPeopleNamesCount, otherNamesMaxStringSize, endorsementsSL, taxExitRequirementsSL, imageOfFrontSL, imageOfRearSL, dateAndTimeOfPersonalizationSL, personalizationSystemSerialNumberSL;
 
-                Assert(EpassNative.EPassGetAdditionalDocumentDetails(rawData.Length, rawData, out PersonalNumberSL, out pPersonalNumber, out fullDateOfIssueSL, out pFullDateOfIssue, out issuingAuthoritiesPartsCount, out pIssuingAuthoritiesParts, out otherPartsCount, out issuingAuthoritiesSL, out pIssuingAuthorities, out fullDateOfExpirySL, out pFullDateOfExpiry, out imageOfFrontSL, out pImageOfFrontOfDocument, out imageOfRearSL, out pImageOfRearOfDocument, out dateAndTimeOfPersonalizationSL, out pDateAndTimeOfPersonalization, out personalizationSystemSerialNumberSL, out pPersonalizationSystemSerialNumber, out pBlock));
+                Assert(EpassNative.EPassGetAdditionalDocumentDetails(rawData.Length, rawData, out issuingAuthoritySL, out pIssuingAuthority, out dateOfIssueSL, out pDateOfIssue, out otherPeopleNamesCount, out pOtherPeopleNames, out otherNamesMaxStringSize, out endorsementsSL, out pEndorsements, out taxExitRequirementsSL, out pTaxExitRequirements, out imageOfFrontSL, out pImageOfFrontOfDocument, out imageOfRearSL, out pImageOfRearOfDocument, out dateAndTimeOfPersonalizationSL, out pDateAndTimeOfPersonalization, out personalizationSystemSerialNumberSL, out pPersonalizationSystemSerialNumber, out pBlock));
 
-                string PersonalNumber = pPersonalNumber != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPersonalNumber) : "";
-                string FullDateOfIssue = pFullDateOfIssue != IntPtr.Zero ? Marshal.PtrToStringAnsi(pFullDateOfIssue) : "";
-                string IssuingAuthorities = pIssuingAuthorities != IntPtr.Zero ? Marshal.PtrToStringAnsi(pIssuingAuthorities) : "";
-                string FullDateOfExpiry = pFullDateOfExpiry != IntPtr.Zero ? Marshal.PtrToStringAnsi(pFullDateOfExpiry) : "";
-                string DateAndTimeOfPersonalization = pDateAndTimeOfPersonalization != IntPtr.Zero ? Marshal.PtrToStringAnsi(pDateAndTimeOfPersonalization) : "";
-                string PersonalizationSystemSerialNumber = pPersonalizationSystemSerialNumber != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPersonalizationSystemSerialNumber) : "";
+                string issuingAuthority = pIssuingAuthority != IntPtr.Zero ? Marshal.PtrToStringAnsi(pIssuingAuthority) : "";
+                string dateOfIssue = pDateOfIssue != IntPtr.Zero ? Marshal.PtrToStringAnsi(pDateOfIssue) : "";
+                string endorsements = pEndorsements != IntPtr.Zero ? Marshal.PtrToStringAnsi(pEndorsements) : "";
+                string taxExitRequirements = pTaxExitRequirements != IntPtr.Zero ? Marshal.PtrToStringAnsi(pTaxExitRequirements) : "";
+                string dateAndTimeOfPersonalization = pDateAndTimeOfPersonalization != IntPtr.Zero ? Marshal.PtrToStringAnsi(pDateAndTimeOfPersonalization) : "";
+                string personalizationSystemSerialNumber = pPersonalizationSystemSerialNumber != IntPtr.Zero ? Marshal.PtrToStringAnsi(pPersonalizationSystemSerialNumber) : "";
 
-                string[] IssuingAuthoritiesParts = null;
+                string[] otherPeopleNames = null;
                 byte[] imageOfFrontOfDocument = null;
                 byte[] imageOfRearOfDocument = null;
 
-                // The issuing authority parts stay null when the count is zero.
-                if (issuingAuthoritiesPartsCount > 0)
+                // The other people's names stay null when the count is zero.
+                if (otherPeopleNamesCount > 0)
                 {
-                    IntPtr[] ptrArr = new IntPtr[issuingAuthoritiesPartsCount];
-                    Marshal.Copy(pIssuingAuthoritiesParts, ptrArr, 0, issuingAuthoritiesPartsCount);
-                    IssuingAuthoritiesParts = new string[issuingAuthoritiesPartsCount];
-                    for (int i = 0; i < issuingAuthoritiesPartsCount; i++)
+                    IntPtr[] ptrArr = new IntPtr[otherPeopleNamesCount];
+                    Marshal.Copy(pOtherPeopleNames, ptrArr, 0, otherPeopleNamesCount);
+                    otherPeopleNames = new string[otherPeopleNamesCount];
+                    for (int i = 0; i < otherPeopleNamesCount; i++)
                     {
-                        IssuingAuthoritiesParts[i] = ptrArr[i] != IntPtr.Zero ? Marshal.PtrToStringAnsi(ptrArr[i]) : "";
+                        otherPeopleNames[i] = ptrArr[i] != IntPtr.Zero ? Marshal.PtrToStringAnsi(ptrArr[i]) : "";
                     }
                 }
 
@@ -625,8 +609,7 @@ namespace Calrefen.EPass
                     Marshal.Copy(pImageOfRearOfDocument, imageOfRearOfDocument, 0, imageOfRearSL);
                 }
 
-                Types.DocumentDetails retVal = new Types.DocumentDetails(PersonalNumber, FullDateOfIssue, IssuingAuthoritiesParts, IssuingAuthorities, FullDateOfExpiry, imageOfFrontOfDocument, imageOfRearOfDocument, DateAndTimeOfPersonalization, PersonalizationSystemSerialNumber);
-                return retVal;
+                return new Types.DocumentDetails(issuingAuthority, dateOfIssue, otherPeopleNames, endorsements, taxExitRequirements, imageOfFrontOfDocument, imageOfRearOfDocument, dateAndTimeOfPersonalization, personalizationSystemSerialNumber);
             }
             finally
             {
@@ -638,31 +621,30 @@ namespace Calrefen.EPass
 
         internal FileAuthenticationResults CheckFileSignature(Passport passport, Types.FileType file)
         {
-            int optVOSignatureCheckResult;
-            int rootCACheckResult, documentSignerCheckResult, dataHashCheckResult;
-            int rootCAValidity;
-            int documentSignerValidity;
+            int documentSignerTrustStatus;
+            int documentSignerCertificateSignatureCheck, fileSignatureCheck, fileMessageDigestCheck;
+            int documentSignerCertificateValidity;
+            int countrySignerCertificateValidity;
 
-            Assert(EpassNative.EPassCheckFileSignature(passport.Handle, (int)file, 0, out optVOSignatureCheckResult, out rootCACheckResult, out documentSignerCheckResult, out dataHashCheckResult, out rootCAValidity, out documentSignerValidity));
+            Assert(EpassNative.EPassCheckFileSignature(passport.Handle, (int)file, 0, out documentSignerTrustStatus, out documentSignerCertificateSignatureCheck, out fileSignatureCheck, out fileMessageDigestCheck, out documentSignerCertificateValidity, out countrySignerCertificateValidity));
 
             // The native integers are cast directly to the result and validity enums.
-            var results = new FileAuthenticationResults((Types.AuthenticationResult)optVOSignatureCheckResult, (Types.AuthenticationResult)rootCACheckResult, (Types.AuthenticationResult)documentSignerCheckResult, (Types.AuthenticationResult)dataHashCheckResult, (Types.CertificateValidity)rootCAValidity, (Types.CertificateValidity)documentSignerValidity);
-            return results;
+            return new FileAuthenticationResults((Types.AuthenticationResult)documentSignerTrustStatus, (Types.AuthenticationResult)documentSignerCertificateSignatureCheck, (Types.AuthenticationResult)fileSignatureCheck, (Types.AuthenticationResult)fileMessageDigestCheck, (Types.CertificateValidity)documentSignerCertificateValidity, (Types.CertificateValidity)countrySignerCertificateValidity);
         }
 
         internal FileAuthenticationResults CheckFileSignature(Passport passport, Types.FileType file, RawCertificate[] certificates)
         {
-            int lSignatureCheckResult;
-            int lRootCACheckResult, lDocumentSignerCheckResult, lDataHashCheckResult;
-            int lRootCACertificateValidity;
-            int lDocumentSignerCertificateValidity;
+            int documentSignerTrustStatus;
+            int documentSignerCertificateSignatureCheck, fileSignatureCheck, fileMessageDigestCheck;
+            int documentSignerCertificateValidity;
+            int countrySignerCertificateValidity;
 
             // The lengths array and the pointer array share indices, so entry i of each describes
             // certificates[i]. The order of the two arrays must stay the same.
-            int[] lenghts = new int[certificates.Length];
+            int[] lengths = new int[certificates.Length];
             for (int i = 0; i < certificates.Length; i++)
             {
-                lenghts[i] = certificates[i].RawData.Length;
+                lengths[i] = certificates[i].RawData.Length;
             }
 
             // Each certificate's bytes are wrapped in a NativeArray, and its DataPointer is what
@@ -686,10 +668,10 @@ namespace Calrefen.EPass
             IntPtr pAddress = pinnedPtrArray.AddrOfPinnedObject();
 
 
-            Assert(EpassNative.EPassCheckFileSignatureWithCSCACertificates(passport.Handle, (int)file, certificates.Length, pAddress, lenghts, out lSignatureCheckResult, out lRootCACheckResult, out lDocumentSignerCheckResult, out lDataHashCheckResult, out lRootCACertificateValidity, out lDocumentSignerCertificateValidity));
+            Assert(EpassNative.EPassCheckFileSignatureWithCSCACertificates(passport.Handle, (int)file, certificates.Length, pAddress, lengths, out documentSignerTrustStatus, out documentSignerCertificateSignatureCheck, out fileSignatureCheck, out fileMessageDigestCheck, out documentSignerCertificateValidity, out countrySignerCertificateValidity));
 
             // Results are built before the pinned handle and the native copies are released.
-            var results = new FileAuthenticationResults((Types.AuthenticationResult)lSignatureCheckResult, (Types.AuthenticationResult)lRootCACheckResult, (Types.AuthenticationResult)lDocumentSignerCheckResult, (Types.AuthenticationResult)lDataHashCheckResult, (Types.CertificateValidity)lRootCACertificateValidity, (Types.CertificateValidity)lDocumentSignerCertificateValidity);
+            var results = new FileAuthenticationResults((Types.AuthenticationResult)documentSignerTrustStatus, (Types.AuthenticationResult)documentSignerCertificateSignatureCheck, (Types.AuthenticationResult)fileSignatureCheck, (Types.AuthenticationResult)fileMessageDigestCheck, (Types.CertificateValidity)documentSignerCertificateValidity, (Types.CertificateValidity)countrySignerCertificateValidity);
 
             pinnedPtrArray.Free();
 
@@ -705,20 +687,20 @@ namespace Calrefen.EPass
             int lengthCertData;
             IntPtr certData = default(IntPtr);
 
-            int lengthHandle;
-            IntPtr handle = default(IntPtr);
+            int signerIdLength;
+            IntPtr pSignerId = default(IntPtr);
 
-            Assert(EpassNative.EPassGetDocumentSignerCertificate(passport.Handle, (int)file, out lengthCertData, out certData, out lengthHandle, out handle));
+            Assert(EpassNative.EPassGetDocumentSignerCertificate(passport.Handle, (int)file, out lengthCertData, out certData, out signerIdLength, out pSignerId));
 
-            // Both the certificate bytes and the handle bytes are copied into managed arrays of
+            // Both the certificate bytes and the signer id bytes are copied into managed arrays of
             // the lengths native code reports.
             byte[] rawData = new byte[lengthCertData];
             Marshal.Copy(certData, rawData, 0, lengthCertData);
 
-            byte[] vHandle = new byte[lengthHandle];
-            Marshal.Copy(handle, vHandle, 0, lengthHandle);
+            byte[] signerId = new byte[signerIdLength];
+            Marshal.Copy(pSignerId, signerId, 0, signerIdLength);
 
-            return new RawCertificate(rawData, vHandle);
+            return new RawCertificate(rawData, signerId);
         }
 
         internal Types.AuthenticationResult CheckDataGroupHash(Passport passport, int datagroup)
@@ -747,15 +729,15 @@ namespace Calrefen.EPass
         {
             if (cert.CertificateType == Types.CertificateType.CV)
             {
-                IntPtr refs = default(IntPtr);
-                Assert(EpassNative.EPassAddCVCertificate(cert.RawData, cert.RawData.Length, out refs));
-                cert.Reference = refs;
+                IntPtr reference = default(IntPtr);
+                Assert(EpassNative.EPassAddCVCertificate(cert.RawData, cert.RawData.Length, out reference));
+                cert.Reference = reference;
             }
             else if (cert.CertificateType == Types.CertificateType.X509)
             {
-                IntPtr refs = default(IntPtr);
-                Assert(EpassNative.EPassAddX509Certificate(cert.RawData, cert.RawData.Length, out refs));
-                cert.Reference = refs;
+                IntPtr reference = default(IntPtr);
+                Assert(EpassNative.EPassAddX509Certificate(cert.RawData, cert.RawData.Length, out reference));
+                cert.Reference = reference;
             }
             else
             {
@@ -775,18 +757,18 @@ namespace Calrefen.EPass
         {
             if (cert.CertificateType == Types.CertificateType.CV)
             {
-                IntPtr pCc, pHr, pCa, pIssuer, pSubject, pFriendlyName, pHandle;
+                IntPtr pAuthorityReference, pHolderReference, pCountryCode, pEffectiveDate, pExpirationDate, pHashAlgorithm, pHandle;
                 int tt, role;
-                int length;
+                int keyLength;
 
-                Assert(EpassNative.EPassGetCVCertificateInfo(cert.RawData, cert.RawData.Length, out pCc, out pHr, out pCa, out pIssuer, out pSubject, out tt, out role, out pFriendlyName, out length, out pHandle));
+                Assert(EpassNative.EPassGetCVCertificateInfo(cert.RawData, cert.RawData.Length, out pAuthorityReference, out pHolderReference, out pCountryCode, out pEffectiveDate, out pExpirationDate, out tt, out role, out pHashAlgorithm, out keyLength, out pHandle));
 
-                string cc = pCc != IntPtr.Zero ? Marshal.PtrToStringAnsi(pCc) : "";
-                string hr = pHr != IntPtr.Zero ? Marshal.PtrToStringAnsi(pHr) : "";
-                string ca = pCa != IntPtr.Zero ? Marshal.PtrToStringAnsi(pCa) : "";
-                string issuer = pIssuer != IntPtr.Zero ? Marshal.PtrToStringAnsi(pIssuer) : "";
-                string subject = pSubject != IntPtr.Zero ? Marshal.PtrToStringAnsi(pSubject) : "";
-                string friendlyName = pFriendlyName != IntPtr.Zero ? Marshal.PtrToStringAnsi(pFriendlyName) : "";
+                string authorityReference = pAuthorityReference != IntPtr.Zero ? Marshal.PtrToStringAnsi(pAuthorityReference) : "";
+                string holderReference = pHolderReference != IntPtr.Zero ? Marshal.PtrToStringAnsi(pHolderReference) : "";
+                string countryCode = pCountryCode != IntPtr.Zero ? Marshal.PtrToStringAnsi(pCountryCode) : "";
+                string effectiveDate = pEffectiveDate != IntPtr.Zero ? Marshal.PtrToStringAnsi(pEffectiveDate) : "";
+                string expirationDate = pExpirationDate != IntPtr.Zero ? Marshal.PtrToStringAnsi(pExpirationDate) : "";
+                string hashAlgorithm = pHashAlgorithm != IntPtr.Zero ? Marshal.PtrToStringAnsi(pHashAlgorithm) : "";
 
                 Types.TerminalType terminalType = (Types.TerminalType)tt;
                 Types.CertificateHolderRole certificateHolderRole = (Types.CertificateHolderRole)role;
@@ -797,22 +779,22 @@ namespace Calrefen.EPass
                 {
                     EpassNative.EPassFree(pHandle);
                 }
-                return new CvCertificateInformation(cc, hr, ca, issuer, subject, terminalType, certificateHolderRole, friendlyName, length);
+                return new CvCertificateInformation(authorityReference, holderReference, countryCode, effectiveDate, expirationDate, terminalType, certificateHolderRole, hashAlgorithm, keyLength);
             }
             else if (cert.CertificateType == Types.CertificateType.X509)
             {
-                IntPtr vHandle;
-                IntPtr vPchInfo, vPchFriendlyName;
+                IntPtr pCountryCode;
+                IntPtr pSubject, pIssuer;
 
-                Assert(EpassNative.EPassGetX509CertificateInfo(cert.RawData, cert.RawData.Length, out vPchInfo, out vPchFriendlyName, out vHandle));
+                Assert(EpassNative.EPassGetX509CertificateInfo(cert.RawData, cert.RawData.Length, out pSubject, out pIssuer, out pCountryCode));
 
-                // In the X509 branch, info, friendly name and data are read directly without null
+                // In the X509 branch, subject, issuer and country code are read directly without null
                 // checks.
-                string data = Marshal.PtrToStringAnsi(vHandle);
-                string info = Marshal.PtrToStringAnsi(vPchInfo);
-                string friendlyName = Marshal.PtrToStringAnsi(vPchFriendlyName);
+                string countryCode = Marshal.PtrToStringAnsi(pCountryCode);
+                string subject = Marshal.PtrToStringAnsi(pSubject);
+                string issuer = Marshal.PtrToStringAnsi(pIssuer);
 
-                return new X509CertificateInformation(info, friendlyName, data);
+                return new X509CertificateInformation(subject, issuer, countryCode);
             }
             else
             {
@@ -833,9 +815,8 @@ namespace Calrefen.EPass
             }
             else
             {
-                int countx;
-                Assert(EpassNative.EPassGetX509CertificateCount(parentCert.Reference, out countx));
-                return countx;
+                Assert(EpassNative.EPassGetX509CertificateCount(parentCert.Reference, out count));
+                return count;
             }
         }
 
@@ -884,9 +865,8 @@ namespace Calrefen.EPass
             }
             else
             {
-                int countx;
-                Assert(EpassNative.EPassGetCVCertificateCount(parentCert.Reference, out countx));
-                return countx;
+                Assert(EpassNative.EPassGetCVCertificateCount(parentCert.Reference, out count));
+                return count;
             }
         }
 
@@ -979,9 +959,7 @@ namespace Calrefen.EPass
                 Marshal.Copy(pRaw, rawData, 0, lenRaw);
                 Assert(EpassNative.EPassFree(pBlock));
 
-                RevocationList newRevList = new RevocationList(pRev, rawData);
-
-                returnList[i] = newRevList;
+                returnList[i] = new RevocationList(pRev, rawData);
             }
             return returnList;
         }
@@ -1034,8 +1012,7 @@ namespace Calrefen.EPass
 
                 Assert(EpassNative.EPassFree(pBlock));
 
-                MasterList masterList = new MasterList(reference, rawData);
-                returnList[i] = masterList;
+                returnList[i] = new MasterList(reference, rawData);
             }
 
             return returnList;
@@ -1045,10 +1022,8 @@ namespace Calrefen.EPass
         {
             IntPtr pInfo = default(IntPtr);
             EpassNative.EPassGetMasterListInfo(masterList.Reference, out pInfo);
-            string retVal = "";
             // A null info pointer gives an empty string.
-            retVal = pInfo != IntPtr.Zero ? Marshal.PtrToStringAnsi(pInfo) : "";
-            return retVal;
+            return pInfo != IntPtr.Zero ? Marshal.PtrToStringAnsi(pInfo) : "";
         }
 
         #endregion

@@ -157,7 +157,7 @@ namespace Calrefen.EPass
 		public static extern Int32 EPassGetPrivateKey(IntPtr certificate, out IntPtr data, out Int32 dataSize, out IntPtr dataHandle);
 
 		[DllImport(__DLL_NAME__, EntryPoint = "EPassGetCVCertificateInfo")]
-		public static extern Int32 EPassGetCVCertificateInfo(byte[] certificateDataBuffer, Int32 certificateDataBufferSize, out IntPtr authorityReference, out IntPtr holderReference, out IntPtr countryCode, out IntPtr effectiveDate, out IntPtr expirationDate, out Int32 terminalType, out Int32 holderRole, out IntPtr hashAlgorithm, out Int32 keyLengt, out IntPtr dataHandle);
+		public static extern Int32 EPassGetCVCertificateInfo(byte[] certificateDataBuffer, Int32 certificateDataBufferSize, out IntPtr authorityReference, out IntPtr holderReference, out IntPtr countryCode, out IntPtr effectiveDate, out IntPtr expirationDate, out Int32 terminalType, out Int32 holderRole, out IntPtr hashAlgorithm, out Int32 keyLength, out IntPtr dataHandle);
 
 		[DllImport(__DLL_NAME__, EntryPoint = "EPassGetX509CertificateInfo")]
 		public static extern Int32 EPassGetX509CertificateInfo(byte[] certificateDataBuffer, Int32 certificateDataBufferSize, out IntPtr subject, out IntPtr issuer, out IntPtr countryCode);

@@ -9,21 +9,21 @@ namespace Calrefen.EPass
 	public class FileAuthenticationResults
 	{
 		private Calrefen.EPass.Types.AuthenticationResult documentSignerTrustStatus;
-		private Calrefen.EPass.Types.AuthenticationResult documenttSignerCertificateSignatureCheck;
+		private Calrefen.EPass.Types.AuthenticationResult documentSignerCertificateSignatureCheck;
 		private Calrefen.EPass.Types.AuthenticationResult fileSignatureCheck;
 		private Calrefen.EPass.Types.AuthenticationResult fileMessageDigestCheck;
 		private Calrefen.EPass.Types.CertificateValidity documentSignerCertificateValidity;
 		private Calrefen.EPass.Types.CertificateValidity countrySignerCertificateValidity;
 
 		internal FileAuthenticationResults(Calrefen.EPass.Types.AuthenticationResult documentSignerTrustStatus,
-                                  Calrefen.EPass.Types.AuthenticationResult documenttSignerCertificateSignatureCheck,
+                                  Calrefen.EPass.Types.AuthenticationResult documentSignerCertificateSignatureCheck,
 		                          Calrefen.EPass.Types.AuthenticationResult fileSignatureCheck,
                                   Calrefen.EPass.Types.AuthenticationResult fileMessageDigestCheck,
 		                          Calrefen.EPass.Types.CertificateValidity documentSignerCertificateValidity,
                                   Calrefen.EPass.Types.CertificateValidity countrySignerCertificateValidity)
 		{
 			this.documentSignerTrustStatus = documentSignerTrustStatus;
-			this.documenttSignerCertificateSignatureCheck = documenttSignerCertificateSignatureCheck;
+			this.documentSignerCertificateSignatureCheck = documentSignerCertificateSignatureCheck;
 			this.fileSignatureCheck = fileSignatureCheck;
 			this.fileMessageDigestCheck = fileMessageDigestCheck;
 			this.documentSignerCertificateValidity = documentSignerCertificateValidity;
@@ -33,23 +33,22 @@ namespace Calrefen.EPass
 		#region Public Methods
 
 		/// <summary>
-		/// True only when all six values equal 0, which this check treats as passing; any other
-		/// value in any single field makes the whole result false. The order of the checks does not
-		/// change the outcome.
+		/// True only when all six values are Valid; any other value in any single field makes the
+		/// whole result false. The order of the checks does not change the outcome.
 		/// </summary>
 		public bool AllValid()
 		{
-			if (documentSignerTrustStatus != 0)
+			if (documentSignerTrustStatus != AuthenticationResult.Valid)
 				return false;
-			if (documenttSignerCertificateSignatureCheck != 0)
+			if (documentSignerCertificateSignatureCheck != AuthenticationResult.Valid)
 				return false;
-			if (fileSignatureCheck != 0)
+			if (fileSignatureCheck != AuthenticationResult.Valid)
 				return false;
-			if (fileMessageDigestCheck != 0)
+			if (fileMessageDigestCheck != AuthenticationResult.Valid)
 				return false;
-			if (documentSignerCertificateValidity != 0)
+			if (documentSignerCertificateValidity != CertificateValidity.Valid)
 				return false;
-			if (countrySignerCertificateValidity != 0)
+			if (countrySignerCertificateValidity != CertificateValidity.Valid)
 				return false;
 			return true;
 		}
@@ -59,7 +58,7 @@ namespace Calrefen.EPass
         /// </summary>
         public Calrefen.EPass.Types.AuthenticationResult DocumentSignerTrustStatus { get { return documentSignerTrustStatus; } }
     
-	    public Calrefen.EPass.Types.AuthenticationResult DocumenttSignerCertificateSignatureCheck { get { return documenttSignerCertificateSignatureCheck; } }
+	    public Calrefen.EPass.Types.AuthenticationResult DocumenttSignerCertificateSignatureCheck { get { return documentSignerCertificateSignatureCheck; } }
 
 	    public Calrefen.EPass.Types.AuthenticationResult FileSignatureCheck { get { return fileSignatureCheck; } }
 

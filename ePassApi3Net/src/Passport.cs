@@ -458,7 +458,7 @@ namespace Calrefen.EPass
         public PersonalDetails GetPersonalDetails()
         {
             // Always datagroup 11, because the overload taking a number is private.
-            return GetPersonalDetails(11);
+            return GetPersonalDetails((int)DataGroup.DG11);
         }
 
         private PersonalDetails GetPersonalDetails(int datagroupnumber)
@@ -475,7 +475,7 @@ namespace Calrefen.EPass
         /// <returns>An instance of <see cref="DocumentDetails"/>.</returns>
         public DocumentDetails GetDocumentDetails()
         {
-            return GetDocumentDetails(12);
+            return GetDocumentDetails((int)DataGroup.DG12);
         }
 
         private DocumentDetails GetDocumentDetails(int datagroupnumber)

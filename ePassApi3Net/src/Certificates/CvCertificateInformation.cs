@@ -26,12 +26,12 @@ namespace Calrefen.EPass.Certificates {
     /// terminalType and holderRole. Arguments must follow this constructor's order, or strings land
     /// in the wrong fields without any error.
     /// </summary>
-    internal CvCertificateInformation(string authorityReference, string holderReference, string countryCode, string effectiveDate, string expirationData, TerminalType terminalType, CertificateHolderRole holderRole, string hashAlgorithm, int keyLength) {
+    internal CvCertificateInformation(string authorityReference, string holderReference, string countryCode, string effectiveDate, string expirationDate, TerminalType terminalType, CertificateHolderRole holderRole, string hashAlgorithm, int keyLength) {
       this.authorityReference = authorityReference;
       this.holderReference = holderReference;
       this.countryCode = countryCode;
       this.effectiveDate = effectiveDate;
-      this.expirationDate = expirationData;
+      this.expirationDate = expirationDate;
       this.terminalType = terminalType;
       this.holderRole = holderRole;
       this.hashAlgorithm = hashAlgorithm;

@@ -2,22 +2,22 @@ namespace Calrefen.EPass.Types
 {
     public class PassportFlags
     {
-        private bool activateAuthenticationSupported;
+        private bool activeAuthenticationSupported;
 
         private bool extendedAccessControlSupported;
 
         /// <summary>
         /// Values are fixed at construction, and the type has no setters.
         /// </summary>
-        internal PassportFlags(bool activeAuthenticationSupport, bool extendedAccessControllSupport)
+        internal PassportFlags(bool activeAuthenticationSupport, bool extendedAccessControlSupport)
         {
-            activateAuthenticationSupported = activeAuthenticationSupport;
-            extendedAccessControlSupported = extendedAccessControllSupport;
+            activeAuthenticationSupported = activeAuthenticationSupport;
+            extendedAccessControlSupported = extendedAccessControlSupport;
         }
 
         public bool ActivteAuthenticationSupported
         {
-            get { return activateAuthenticationSupported; }
+            get { return activeAuthenticationSupported; }
         }
 
         public bool ExtendedAccessControlSupported
@@ -31,7 +31,7 @@ namespace Calrefen.EPass.Types
         /// </summary>
         public override string ToString()
         {
-            return "ActiveAuthenticationSupport: " + activateAuthenticationSupported + " /ExtendedAccessControlSupport: " + extendedAccessControlSupported;
+            return "ActiveAuthenticationSupport: " + activeAuthenticationSupported + " /ExtendedAccessControlSupport: " + extendedAccessControlSupported;
         }
     }
 }

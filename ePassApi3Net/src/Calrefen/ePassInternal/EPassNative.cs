@@ -338,14 +338,14 @@ namespace Calrefen.ePassInternal
         [DllImport("ePassApi3Native.dll")]
         public static extern int EPassGetPrivateKey(IntPtr certificate, out IntPtr data, out int dataSize, out IntPtr dataHandle);
         /// <summary>
-        /// The string-like outputs are raw pointers, while terminalType, holderRole and keyLengt
+        /// The string-like outputs are raw pointers, while terminalType, holderRole and keyLength
         /// are plain ints.
         /// </summary>
         [DllImport("ePassApi3Native.dll")]
         public static extern int EPassGetCVCertificateInfo(byte[] certificateDataBuffer, int certificateDataBufferSize,
             out IntPtr authorityReference, out IntPtr holderReference, out IntPtr countryCode, 
             out IntPtr effectiveDate, out IntPtr expirationDate, 
-            out int terminalType, out int holderRole, out IntPtr hashAlgorithm, out int keyLengt, out IntPtr dataHandle);
+            out int terminalType, out int holderRole, out IntPtr hashAlgorithm, out int keyLength, out IntPtr dataHandle);
         [DllImport("ePassApi3Native.dll")]
         public static extern int EPassGetX509CertificateInfo(byte[] certificateDataBuffer, int certificateDataBufferSize,
             out IntPtr subject, out IntPtr issuer, out IntPtr countryCode);
