@@ -41,7 +41,7 @@ namespace Calrefen.ePass
 		/// Initialize the ePasslet suite . Call this method to start a session enabling to use
 		/// the ePasslet suite. Further calls to Initialize are ignored until a call to Terminate()
 		/// </summary>
-		/// <exception cref="IdHandling.eIdException">An <see cref="IdHandling.eIdException"/> is thrown when an API error occurs</exception>
+		/// <exception cref="ePassException">An <see cref="ePassException"/> is thrown when an API error occurs</exception>
 		public static void Initialize()
 		{
 			// Preload runs before the first native entry point is called.
@@ -137,7 +137,7 @@ namespace Calrefen.ePass
 		/// <param name="timeout">The time in <b>milliseconds</b> to wait for the state to change</param>
 		/// <returns>The new <see cref="ReaderState"/> of the reader</returns>
 		/// <exception cref="InvalidOperationException">If a GetCardReaderState is already running in another thread</exception>
-		/// <exception cref="IdHandling.eIdException">If an error occured</exception>
+		/// <exception cref="ePassException">If an error occured</exception>
 		public static ReaderState GetReaderState(string readername, ReaderState oldstate, int timeout)
 		{
 			// Blocks the calling thread for up to timeout milliseconds.
@@ -207,9 +207,8 @@ namespace Calrefen.ePass
 		public static bool ActivateAntenna(string reader)
 
 		{
-			int res = ePassNative.EPassActivateAntenna(reader);
 			// Any non-zero native code becomes false; it is never raised as an exception.
-			return res == 0;
+			return ePassNative.EPassActivateAntenna(reader) == 0;
 		}
 
 		/// <summary>
@@ -219,8 +218,7 @@ namespace Calrefen.ePass
 		/// <returns>false if the antenna is already deactivated, else true</returns>
 		public static bool DeactivateAntenna(string reader)
 		{
-			int res = ePassNative.EPassDeactivateAntenna(reader);
-			return res == 0;
+			return ePassNative.EPassDeactivateAntenna(reader) == 0;
 		}
 
 		/// <summary>
@@ -243,7 +241,7 @@ namespace Calrefen.ePass
 			}
 			// The native buffer is released whether or not the call succeeded; the return code of
 			// this release is ignored.
-			res = ePassNative.EPassFree(ptr);
+			ePassNative.EPassFree(ptr);
 			return response;
 		}
 		#endregion
@@ -522,8 +520,7 @@ namespace Calrefen.ePass
 		/// <returns>the bitrate</returns>
 		public static Bitrate GetBitrate(string identifier)
 		{
-			int value = SendVendorCommandResultInt(identifier, VendorCommand.BitrateGet);
-			return (Bitrate)value;
+			return (Bitrate)SendVendorCommandResultInt(identifier, VendorCommand.BitrateGet);
 		}
 
 		/// <summary>

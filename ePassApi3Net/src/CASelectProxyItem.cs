@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal proxy for via drawn chip authentication protocol select handlers.
+    /// Internal proxy for custom chip authentication protocol select handlers.
     /// </summary>
     class CASelectProxyItem : ProxyItemBase
     {

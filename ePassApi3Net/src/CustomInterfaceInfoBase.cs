@@ -3,7 +3,7 @@ using System;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Base of all information objects handed to via drawn interfaces.
+    /// Base of all information objects handed to custom interfaces.
     /// </summary>
     public class CustomInterfaceInfoBase : MapObject
     {

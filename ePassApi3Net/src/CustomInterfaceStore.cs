@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal store of the via drawn interfaces registered for a scope.
+    /// Internal store of the custom interfaces registered for a scope.
     /// </summary>
     class CustomInterfaceStore : Dictionary<CustomInterfaceType, ProxyItemBase>
     {

@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal proxy for via drawn DataGrabbers.
+    /// Internal proxy for custom DataGrabbers.
     /// </summary>
     class DataGrabberProxyItem : ProxyItemBase
     {

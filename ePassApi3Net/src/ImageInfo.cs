@@ -28,8 +28,7 @@ namespace Calrefen.ePass
                 // dispose it.
                 MemoryStream stream = new MemoryStream(data);
                 // Throws ArgumentException when the bytes are not a format GDI+ can decode.
-                Image result = Image.FromStream(stream);
-                return result;
+                return Image.FromStream(stream);
             }
         }
 
@@ -42,8 +41,7 @@ namespace Calrefen.ePass
                     return null;
 
                 MemoryStream stream = new MemoryStream(data);
-                Image result = Image.FromStream(stream);
-                return result;
+                return Image.FromStream(stream);
             }
         }
     }

@@ -40,8 +40,7 @@ namespace Calrefen.ePass
 
             // The length is given, so the string is read as ANSI bytes without relying on a
             // terminator.
-            var result = Marshal.PtrToStringAnsi(valuePtr, valueLen);
-            return result;
+            return Marshal.PtrToStringAnsi(valuePtr, valueLen);
         }
 
         public byte[] GetBlob(int index)
@@ -73,21 +72,21 @@ namespace Calrefen.ePass
 
         internal IndexedInfo GetIndexedInfo(int index)
         {
-            var result = ItemType.None;
-            var filter = 0;
+            var type = ItemType.None;
+            var count = 0;
             var res = ePassNative.ePassListGetIndexedInfo(Handle, index,
-                ref result, ref filter);
+                ref type, ref count);
 
             // Not found means null. Every other nonzero result is raised as an error.
             if (res == Result.PropertyNotFound)
                 return null;
 
-            if ((int)res != 0)
+            if (res != Result.Succeeded)
                 ePassNative.AssertApi3(res);
 
             // The returned info refers to this list's handle and the index, not to a copy of the
             // entry.
-            return new IndexedInfo(Handle, result, index);
+            return new IndexedInfo(Handle, type, index);
         }
 
         public MapObject GetMapObject(int index)

@@ -90,8 +90,7 @@ namespace Calrefen.ePass
                 key, ref valuePtr, ref valueLen), Result.PropertyNotFound))
                 return null;
 
-            var result = Marshal.PtrToStringAnsi(valuePtr, valueLen);
-            return result;
+            return Marshal.PtrToStringAnsi(valuePtr, valueLen);
         }
 
         protected string GetStringBuffer(string key)
@@ -105,10 +104,10 @@ namespace Calrefen.ePass
 
             // The builder is sized from the length reported by the first call, so the second call
             // can fill it.
-            var pointer = new StringBuilder(valueLen);
-            ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyString(Handle, key, pointer, ref valueLen));
+            var buffer = new StringBuilder(valueLen);
+            ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyString(Handle, key, buffer, ref valueLen));
 
-            return pointer.ToString();
+            return buffer.ToString();
         }
 
         public int? GetInt(string key)
@@ -123,7 +122,7 @@ namespace Calrefen.ePass
 
         public long? GetBigInt(string key)
         {
-            var result = (long)0;
+            var result = 0L;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyBigInt(Handle,
                 key, ref result), Result.PropertyNotFound))
                 return null;
@@ -146,7 +145,7 @@ namespace Calrefen.ePass
 
         protected long GetBigInt(string key, long deft)
         {
-            var result = (long)0;
+            var result = 0L;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyBigInt(Handle,
                 key, ref result), Result.PropertyNotFound))
                 return deft;
@@ -166,7 +165,7 @@ namespace Calrefen.ePass
 
         public double? GetDouble(string key)
         {
-            var result = (double)0;
+            var result = 0.0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyDouble(Handle,
                 key, ref result), Result.PropertyNotFound))
                 return null;
@@ -197,13 +196,13 @@ namespace Calrefen.ePass
         /// </summary>
         public ItemType GetType(string key)
         {
-            var result = ItemType.None;
-            var filter = 0;
+            var type = ItemType.None;
+            var count = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyInfo(Handle,
-                key, ref result, ref filter), Result.PropertyNotFound))
+                key, ref type, ref count), Result.PropertyNotFound))
                 return ItemType.None;
 
-            return result;
+            return type;
         }
 
         /// <summary>
@@ -228,8 +227,7 @@ namespace Calrefen.ePass
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetKeyPointer(Handle, index, ref keyPtr, ref keyLen), Result.PropertyNotFound))
                 return null;
 
-            var result = Marshal.PtrToStringAnsi(keyPtr, keyLen);
-            return result;
+            return Marshal.PtrToStringAnsi(keyPtr, keyLen);
         }
 
         public IEnumerable<string> Keys
@@ -246,15 +244,15 @@ namespace Calrefen.ePass
 
         internal PropertyInfo GetPropertyInfo(string key)
         {
-            var result = ItemType.None;
-            var filter = 0;
+            var type = ItemType.None;
+            var count = 0;
             if (ePassNative.AssertApi3(ePassNative.ePassMapGetPropertyInfo(Handle,
-                key, ref result, ref filter), Result.PropertyNotFound))
+                key, ref type, ref count), Result.PropertyNotFound))
                 return null;
 
             // The info captures the parent handle and the key, so child wrappers built from it
             // refer back to this map.
-            return new PropertyInfo(Handle, result, key);
+            return new PropertyInfo(Handle, type, key);
         }
 
         public MapObject GetMapObject(string key)

@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal proxy for via drawn PACE protocol select handlers.
+    /// Internal proxy for custom PACE protocol select handlers.
     /// </summary>
     class PACESelectProxyItem : ProxyItemBase
     {

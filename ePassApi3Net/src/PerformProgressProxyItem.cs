@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal proxy for via drawn progress reporters.
+    /// Internal proxy for custom progress reporters.
     /// </summary>
     class PerformProgressProxyItem : ProxyItemBase
     {

@@ -11,7 +11,7 @@ namespace Calrefen.ePass
         /// <summary>
         /// The identifier defaults to "Any" and is passed to the base with no processor options.
         /// </summary>
-        public Processor(string identifier = "Any") :
+        public Processor(string identifier = IDENTIFIER_ANY) :
             base(identifier, ProcessorOptionType.None) { }
 
         /// <summary>

@@ -4,7 +4,7 @@ using System.Linq;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Information concerning the current protocol selection for via drawn protocol select handlers.
+    /// Information concerning the current protocol selection for custom protocol select handlers.
     /// </summary>
     public class ProtocolSelectInfo : CustomInterfaceInfoBase
     {

@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal object used as proxy for via drawn interfaces.
+    /// Internal object used as proxy for custom interfaces.
     /// </summary>
     class ProxyItem : ProxyItemBase
     {
@@ -27,7 +27,7 @@ namespace Calrefen.ePass
             if (handle == IntPtr.Zero)
                 return Result.Succeeded;
             else
-                return (Result)(Func != null ? (int)Func(Type, (int)sender, new MapObject(handle, true)) : 0);
+                return Func != null ? Func(Type, (int)sender, new MapObject(handle, true)) : Result.Succeeded;
         }
     }
 }

@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal object used as proxy for via drawn interfaces.
+    /// Internal object used as proxy for custom interfaces.
     /// Implements Dispose pattern for rare cases of manual custom function removal.
     /// </summary>
     class ProxyItemBase : IDisposable

@@ -19,8 +19,7 @@ namespace Calrefen.ePass
 				// Value is read unconditionally, so this getter throws InvalidOperationException
 				// when the session map has no "AppSelected" entry; the stored integer is cast
 				// straight to ApplicationType without range checking.
-				long value = GetInt("AppSelected").Value;
-				return (ApplicationType)value;
+				return (ApplicationType)GetInt("AppSelected").Value;
 			}
 		}
 
@@ -33,8 +32,7 @@ namespace Calrefen.ePass
 			{
 				// Same as AppSelected: a missing "AuthFailed" entry throws instead of mapping to a
 				// default enum value.
-				long value = GetInt("AuthFailed").Value;
-				return (AuthenticationType)value;
+				return (AuthenticationType)GetInt("AuthFailed").Value;
 			}
 		}
 
@@ -47,8 +45,7 @@ namespace Calrefen.ePass
 			{
 				// A missing "AuthSucceeded" entry throws here; any integer, even one with no
 				// matching AuthenticationType member, is cast through unchanged.
-				long value = GetInt("AuthSucceeded").Value;
-				return (AuthenticationType)value;
+				return (AuthenticationType)GetInt("AuthSucceeded").Value;
 			}
 		}
 

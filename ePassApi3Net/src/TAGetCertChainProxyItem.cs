@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal proxy for via-drawn terminal authentication Get-Cert-Chain implementations.
+    /// Internal proxy for custom terminal authentication Get-Cert-Chain implementations.
     /// </summary>
     class TAGetCertChainProxyItem : ProxyItemBase
     {

@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal proxy for via-drawn terminal authentication Sign-Challenge implementations.
+    /// Internal proxy for custom terminal authentication Sign-Challenge implementations.
     /// </summary>
     class TASignChallengeProxyItem : ProxyItemBase
     {

@@ -4,7 +4,7 @@ using Calrefen.ePassInternal;
 namespace Calrefen.ePass
 {
     /// <summary>
-    /// Internal proxy for via drawn ValidationGrabbers.
+    /// Internal proxy for custom ValidationGrabbers.
     /// </summary>
     class ValidationGrabberProxyItem : ProxyItemBase
     {

@@ -24,11 +24,11 @@ namespace Calrefen.ePass
 		/// checkperiod is set, because only the period checks can report it; 2 on any other check,
 		/// or the -1 used for a missing entry, yields Unknown.
 		/// </summary>
-		private ValidityCheckType _to_ValidityCheckType(int type, bool checkperiod = false)
+		private ValidityCheckType _to_ValidityCheckType(int result, bool checkperiod = false)
 		{
-			if (type == 0) return ValidityCheckType.Invalid;
-			else if (type == 1) return ValidityCheckType.Valid;
-			else if (checkperiod && type == 2) return ValidityCheckType.NotYetValid;
+			if (result == 0) return ValidityCheckType.Invalid;
+			else if (result == 1) return ValidityCheckType.Valid;
+			else if (checkperiod && result == 2) return ValidityCheckType.NotYetValid;
 			else return ValidityCheckType.Unknown;
 		}
 

@@ -51,7 +51,7 @@ namespace Calrefen.ePass
 
             // These identifier strings are turned away before the handle is requested, so they
             // never reach ePassGetHandle as a reader name.
-            if (identifier == IDENTIFIER || identifier == "List" || identifier == "AnyCertType")
+            if (identifier == IDENTIFIER || identifier == ListObject.IDENTIFIER || identifier == CertObject.IDENTIFIER)
                 throw new ArgumentException("Invalid identifier");
 
             // AssertApi3 runs before Handle is set. If the native call fails, the constructor
@@ -375,8 +375,7 @@ namespace Calrefen.ePass
                 if (bytes == null) return null;
                 // This stream is not disposed, because the returned Image keeps reading from it.
                 MemoryStream ms = new MemoryStream(bytes);
-                Image image = Image.FromStream(ms);
-                return image;
+                return Image.FromStream(ms);
             }
 		}
 		
@@ -387,8 +386,7 @@ namespace Calrefen.ePass
                 byte[] bytes = BiometricFaceImgConverted;
                 if (bytes == null) return null;
                 MemoryStream ms = new MemoryStream(bytes);
-                Image image = Image.FromStream(ms);
-                return image;
+                return Image.FromStream(ms);
             }
 		}
 		
@@ -427,8 +425,7 @@ namespace Calrefen.ePass
             // alive for as long as the Image is in use, so disposing it here would break later
             // drawing or saving.
             MemoryStream ms = new MemoryStream(bytes);
-            Image image = Image.FromStream(ms);
-            return image;
+            return Image.FromStream(ms);
         }
 
         public Image GetBiometricImageConverted(BiometricType type, int index)
@@ -436,8 +433,7 @@ namespace Calrefen.ePass
             byte[] bytes = GetBiometricImgConverted(type, index);
             if (bytes == null) return null;
             MemoryStream ms = new MemoryStream(bytes);
-            Image image = Image.FromStream(ms);
-            return image;
+            return Image.FromStream(ms);
         }
         
         public byte[] PortraitImgData
@@ -462,8 +458,7 @@ namespace Calrefen.ePass
                 byte[] bytes = PortraitImgData;
                 if (bytes == null) return null;
                 MemoryStream ms = new MemoryStream(bytes);
-                Image image = Image.FromStream(ms);
-                return image;
+                return Image.FromStream(ms);
             }
 		}
 		
@@ -474,8 +469,7 @@ namespace Calrefen.ePass
                 byte[] bytes = PortraitImgConverted;
                 if (bytes == null) return null;
                 MemoryStream ms = new MemoryStream(bytes);
-                Image image = Image.FromStream(ms);
-                return image;
+                return Image.FromStream(ms);
             }
 		}
 		
@@ -502,8 +496,7 @@ namespace Calrefen.ePass
                 byte[] bytes = SignatureImgData;
                 if (bytes == null) return null;
                 MemoryStream ms = new MemoryStream(bytes);
-                Image image = Image.FromStream(ms);
-                return image;
+                return Image.FromStream(ms);
             }
 		}
 		
@@ -518,8 +511,7 @@ namespace Calrefen.ePass
                 byte[] bytes = SignatureImgConverted;
                 if (bytes == null) return null;
                 MemoryStream ms = new MemoryStream(bytes);
-                Image image = Image.FromStream(ms);
-                return image;
+                return Image.FromStream(ms);
             }
 		}
 		
@@ -1238,7 +1230,7 @@ namespace Calrefen.ePass
         {
         }
 
-        public new BiometricInfo this[int index]
+        public BiometricInfo this[int index]
         {
             get
             {

@@ -28,7 +28,7 @@ namespace Calrefen.ePassInternal
         /// Copy the bytes out before returning.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Ansi)]
-        public delegate void ePassEnumerateBLOBFunction(IntPtr ctx, IntPtr str, int size);
+        public delegate void ePassEnumerateBLOBFunction(IntPtr ctx, IntPtr data, int size);
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Ansi)]
         public delegate void ePassEnumerateHandleFunction(IntPtr ctx, IntPtr handle);
@@ -100,7 +100,7 @@ namespace Calrefen.ePassInternal
         /// no bounds check against size.
         /// </summary>
         [DllImport("ePassApi3Native.dll")]
-        public static extern int EPassSendAPDU(string reader, byte[] apdu, int size, out IntPtr description);
+        public static extern int EPassSendAPDU(string reader, byte[] apdu, int size, out IntPtr response);
 
         /// <summary>
         /// This returns a reader state, not an int result, so AssertApi2 does not apply to it.
@@ -401,7 +401,7 @@ namespace Calrefen.ePassInternal
         [DllImport("ePassApi3Native.dll")]
         public static extern ePass.Result ePassTerminate();
         [DllImport("ePassApi3Native.dll")]
-        public static extern ePass.Result ePassSetMrzRules(string rulesjson);
+        public static extern ePass.Result ePassSetMrzRules(string mrzrules);
         [DllImport("ePassApi3Native.dll")]
         public static extern ePass.Result ePassGetLastErrorMessage([MarshalAs(UnmanagedType.LPStr)] StringBuilder message, ref int size);
 
@@ -637,7 +637,7 @@ namespace Calrefen.ePassInternal
         /// the interface is installed.
         /// </summary>
         [DllImport("ePassApi3Native.dll")]
-        public static extern ePass.Result ePassSetCustomInterface(IntPtr scope, ePass.CustomInterfaceType type, ePassCustomFunction handle, IntPtr ctx);
+        public static extern ePass.Result ePassSetCustomInterface(IntPtr scope, ePass.CustomInterfaceType type, ePassCustomFunction func, IntPtr ctx);
 
         #endregion
 
@@ -671,7 +671,7 @@ namespace Calrefen.ePassInternal
         /// </summary>
         static public void AssertApi3(ePass.Result result)
         {
-            if (result != 0)
+            if (result != ePass.Result.Succeeded)
             {
                 throw new ePass.ePassException(result);
             }
@@ -687,7 +687,7 @@ namespace Calrefen.ePassInternal
 
             // Reached only when result differs from returncheck. Zero falls through and returns
             // false, and every other code throws.
-            if (result != 0)
+            if (result != ePass.Result.Succeeded)
             {
                 throw new ePass.ePassException(result);
             }

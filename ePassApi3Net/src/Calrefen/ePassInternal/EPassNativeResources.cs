@@ -50,7 +50,7 @@ namespace Calrefen.ePassInternal
             Exception error = null;
             // Pointer size tells the process bitness: 8 bytes means a 64-bit process, which needs
             // the x64 module.
-            bool IsX64 = ((IntPtr.Size == 8) ? true : false);
+            bool IsX64 = IntPtr.Size == 8;
 
             try
             {
@@ -58,8 +58,8 @@ namespace Calrefen.ePassInternal
                 string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 // The folder name carries platform and assembly version, so x86 and x64 processes
                 // and different library versions never share one extracted file.
-                string tempPath = "ePassApi3." + platform + "." + version;
-                string storageFolder = Path.Combine(Path.GetTempPath(), tempPath);
+                string folderName = "ePassApi3." + platform + "." + version;
+                string storageFolder = Path.Combine(Path.GetTempPath(), folderName);
                 if (!Directory.Exists(storageFolder))
                     Directory.CreateDirectory(storageFolder);
 
