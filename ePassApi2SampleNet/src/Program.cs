@@ -21,7 +21,7 @@ namespace ePassApi2SampleNet
         /// reader. It is one flag for the program, not one per reader, so choosing another reader
         /// keeps the old value.
         /// </summary>
-        private static bool s_readerState = true;
+        private static bool s_antennaActive = true;
 
         static void Main(string[] args)
         {
@@ -58,9 +58,9 @@ namespace ePassApi2SampleNet
                 Console.WriteLine("2 - read passport (BAC)");
                 Console.WriteLine("3 - read passport (PACE)");
                 Console.WriteLine("4 - read EU IDL (BAP)");
-                // The menu label mirrors s_readerState, so it offers the opposite of the current
+                // The menu label mirrors s_antennaActive, so it offers the opposite of the current
                 // state.
-                if (s_readerState == true)
+                if (s_antennaActive == true)
                 {
                     Console.WriteLine("6 - Deactivate Antenna\r\n");
                 }
@@ -242,28 +242,28 @@ namespace ePassApi2SampleNet
                 if (hasDataGroup(iDatagroups, (int)DataGroup.DG11))
                 {
                     // Read personal details
-                    PersonalDetails obj = passport.GetPersonalDetails();
+                    PersonalDetails personalDetails = passport.GetPersonalDetails();
 
                     // Print personal details
-                    if (obj != null)
+                    if (personalDetails != null)
                     {
                         Console.WriteLine("Personal Details:");
 
                         // Fields missing from the chip print as empty values rather than being
                         // left out.
-                        Console.WriteLine("DocNumber=" + (obj.DocNumber ?? string.Empty));
-                        Console.WriteLine("FullName=" + (obj.FullName ?? string.Empty));
+                        Console.WriteLine("DocNumber=" + (personalDetails.DocNumber ?? string.Empty));
+                        Console.WriteLine("FullName=" + (personalDetails.FullName ?? string.Empty));
                         // Several other names are joined with ", ". A null or empty array prints
                         // as empty.
-                        Console.WriteLine("OtherNames=" + ((obj.OtherNames != null) && (obj.OtherNames.Length > 0) ? string.Join(", ", obj.OtherNames) : string.Empty));
-                        Console.WriteLine("PermanentAddress=" + (obj.PermanentAddress ?? string.Empty));
-                        Console.WriteLine("PersonalNumber=" + (obj.PersonalNumber ?? string.Empty));
-                        Console.WriteLine("PersonalSummary=" + (obj.PersonalSummary ?? string.Empty));
-                        Console.WriteLine("PlaceOfBirth=" + (obj.PlaceOfBirth ?? string.Empty));
-                        Console.WriteLine("Profession=" + (obj.Profession ?? string.Empty));
-                        Console.WriteLine("TDNumbers=" + (obj.TDNumbers ?? string.Empty));
-                        Console.WriteLine("TelephoneNumber=" + (obj.TelephoneNumber ?? string.Empty));
-                        Console.WriteLine("Title=" + (obj.Title ?? string.Empty));
+                        Console.WriteLine("OtherNames=" + ((personalDetails.OtherNames != null) && (personalDetails.OtherNames.Length > 0) ? string.Join(", ", personalDetails.OtherNames) : string.Empty));
+                        Console.WriteLine("PermanentAddress=" + (personalDetails.PermanentAddress ?? string.Empty));
+                        Console.WriteLine("PersonalNumber=" + (personalDetails.PersonalNumber ?? string.Empty));
+                        Console.WriteLine("PersonalSummary=" + (personalDetails.PersonalSummary ?? string.Empty));
+                        Console.WriteLine("PlaceOfBirth=" + (personalDetails.PlaceOfBirth ?? string.Empty));
+                        Console.WriteLine("Profession=" + (personalDetails.Profession ?? string.Empty));
+                        Console.WriteLine("TDNumbers=" + (personalDetails.TDNumbers ?? string.Empty));
+                        Console.WriteLine("TelephoneNumber=" + (personalDetails.TelephoneNumber ?? string.Empty));
+                        Console.WriteLine("Title=" + (personalDetails.Title ?? string.Empty));
                     }
 
                     // Check hash of datagroup 11 to make sure personal details are not forged
@@ -287,19 +287,19 @@ namespace ePassApi2SampleNet
                 if (hasDataGroup(iDatagroups, (int)DataGroup.DG12))
                 {
                     // Read document details
-                    DocumentDetails obj = passport.GetDocumentDetails();
+                    DocumentDetails documentDetails = passport.GetDocumentDetails();
 
                     // Print document details
-                    if (obj != null)
+                    if (documentDetails != null)
                     {
                         Console.WriteLine("Document Details:");
 
-                        Console.WriteLine("DateOfIssue=" + (obj.DateOfIssue ?? string.Empty));
-                        Console.WriteLine("Endorsements=" + (obj.Endorsements ?? string.Empty));
-                        Console.WriteLine("IssuingAuthority=" + (obj.IssuingAuthority ?? string.Empty));
-                        Console.WriteLine("PersonalizationTime=" + (obj.PersonalizationTime ?? string.Empty));
-                        Console.WriteLine("SerialNumberOfPersonalizationSystem=" + (obj.SerialNumberOfPersonalizationSystem ?? string.Empty));
-                        Console.WriteLine("TaxExitRequirements=" + (obj.TaxExitRequirements ?? string.Empty));
+                        Console.WriteLine("DateOfIssue=" + (documentDetails.DateOfIssue ?? string.Empty));
+                        Console.WriteLine("Endorsements=" + (documentDetails.Endorsements ?? string.Empty));
+                        Console.WriteLine("IssuingAuthority=" + (documentDetails.IssuingAuthority ?? string.Empty));
+                        Console.WriteLine("PersonalizationTime=" + (documentDetails.PersonalizationTime ?? string.Empty));
+                        Console.WriteLine("SerialNumberOfPersonalizationSystem=" + (documentDetails.SerialNumberOfPersonalizationSystem ?? string.Empty));
+                        Console.WriteLine("TaxExitRequirements=" + (documentDetails.TaxExitRequirements ?? string.Empty));
                     }
 
                     // Check hash of datagroup 12 to make sure document details are not forged
@@ -416,24 +416,24 @@ namespace ePassApi2SampleNet
                 if (hasDataGroup(iDatagroups, (int)DataGroup.DG11))
                 {
                     // Read personal details
-                    PersonalDetails obj = passport.GetPersonalDetails();
+                    PersonalDetails personalDetails = passport.GetPersonalDetails();
 
                     // Print personal details
-                    if (obj != null)
+                    if (personalDetails != null)
                     {
                         Console.WriteLine("Personal Details:");
 
-                        Console.WriteLine("DocNumber=" + (obj.DocNumber ?? string.Empty));
-                        Console.WriteLine("FullName=" + (obj.FullName ?? string.Empty));
-                        Console.WriteLine("OtherNames=" + ((obj.OtherNames != null) && (obj.OtherNames.Length > 0) ? string.Join(", ", obj.OtherNames) : string.Empty));
-                        Console.WriteLine("PermanentAddress=" + (obj.PermanentAddress ?? string.Empty));
-                        Console.WriteLine("PersonalNumber=" + (obj.PersonalNumber ?? string.Empty));
-                        Console.WriteLine("PersonalSummary=" + (obj.PersonalSummary ?? string.Empty));
-                        Console.WriteLine("PlaceOfBirth=" + (obj.PlaceOfBirth ?? string.Empty));
-                        Console.WriteLine("Profession=" + (obj.Profession ?? string.Empty));
-                        Console.WriteLine("TDNumbers=" + (obj.TDNumbers ?? string.Empty));
-                        Console.WriteLine("TelephoneNumber=" + (obj.TelephoneNumber ?? string.Empty));
-                        Console.WriteLine("Title=" + (obj.Title ?? string.Empty));
+                        Console.WriteLine("DocNumber=" + (personalDetails.DocNumber ?? string.Empty));
+                        Console.WriteLine("FullName=" + (personalDetails.FullName ?? string.Empty));
+                        Console.WriteLine("OtherNames=" + ((personalDetails.OtherNames != null) && (personalDetails.OtherNames.Length > 0) ? string.Join(", ", personalDetails.OtherNames) : string.Empty));
+                        Console.WriteLine("PermanentAddress=" + (personalDetails.PermanentAddress ?? string.Empty));
+                        Console.WriteLine("PersonalNumber=" + (personalDetails.PersonalNumber ?? string.Empty));
+                        Console.WriteLine("PersonalSummary=" + (personalDetails.PersonalSummary ?? string.Empty));
+                        Console.WriteLine("PlaceOfBirth=" + (personalDetails.PlaceOfBirth ?? string.Empty));
+                        Console.WriteLine("Profession=" + (personalDetails.Profession ?? string.Empty));
+                        Console.WriteLine("TDNumbers=" + (personalDetails.TDNumbers ?? string.Empty));
+                        Console.WriteLine("TelephoneNumber=" + (personalDetails.TelephoneNumber ?? string.Empty));
+                        Console.WriteLine("Title=" + (personalDetails.Title ?? string.Empty));
                     }
 
                     // Check hash of datagroup 11 to make sure personal details are not forged
@@ -457,19 +457,19 @@ namespace ePassApi2SampleNet
                 if (hasDataGroup(iDatagroups, (int)DataGroup.DG12))
                 {
                     // Read document details
-                    DocumentDetails obj = passport.GetDocumentDetails();
+                    DocumentDetails documentDetails = passport.GetDocumentDetails();
 
                     // Print document details
-                    if (obj != null)
+                    if (documentDetails != null)
                     {
                         Console.WriteLine("Document Details:");
 
-                        Console.WriteLine("DateOfIssue=" + (obj.DateOfIssue ?? string.Empty));
-                        Console.WriteLine("Endorsements=" + (obj.Endorsements ?? string.Empty));
-                        Console.WriteLine("IssuingAuthority=" + (obj.IssuingAuthority ?? string.Empty));
-                        Console.WriteLine("PersonalizationTime=" + (obj.PersonalizationTime ?? string.Empty));
-                        Console.WriteLine("SerialNumberOfPersonalizationSystem=" + (obj.SerialNumberOfPersonalizationSystem ?? string.Empty));
-                        Console.WriteLine("TaxExitRequirements=" + (obj.TaxExitRequirements ?? string.Empty));
+                        Console.WriteLine("DateOfIssue=" + (documentDetails.DateOfIssue ?? string.Empty));
+                        Console.WriteLine("Endorsements=" + (documentDetails.Endorsements ?? string.Empty));
+                        Console.WriteLine("IssuingAuthority=" + (documentDetails.IssuingAuthority ?? string.Empty));
+                        Console.WriteLine("PersonalizationTime=" + (documentDetails.PersonalizationTime ?? string.Empty));
+                        Console.WriteLine("SerialNumberOfPersonalizationSystem=" + (documentDetails.SerialNumberOfPersonalizationSystem ?? string.Empty));
+                        Console.WriteLine("TaxExitRequirements=" + (documentDetails.TaxExitRequirements ?? string.Empty));
                     }
 
                     // Check hash of datagroup 12 to make sure document details are not forged
@@ -585,18 +585,18 @@ namespace ePassApi2SampleNet
             if (s_activeReader == "")
                 selectReaderRefreshReaderList();
 
-            if (s_readerState == true)
+            if (s_antennaActive == true)
             {
                 // The flag changes only after the framework call returns. If activation or
                 // deactivation throws, the flag and the menu text stay as they were.
                 Framework.Instance.DeactivateAntenna(s_activeReader);
-                s_readerState = false;
+                s_antennaActive = false;
                 Console.WriteLine("Antenna deactivated...");
             }
             else
             {
                 Framework.Instance.ActivateAntenna(s_activeReader);
-                s_readerState = true;
+                s_antennaActive = true;
                 Console.WriteLine("Antenna activated...");
             }
             return true;

@@ -662,8 +662,7 @@ namespace Calrefen.TravelDoc
 			// The handle returned here must later be passed to DeleteMrzData exactly once, even
 			// when the data turns out invalid. Use MrzDataGetLayout afterwards to learn which
 			// layout the parser recognised.
-			uint ret = TravelDocumentToolsPINVOKE.NewMrzData(source);
-			return ret;
+			return TravelDocumentToolsPINVOKE.NewMrzData(source);
 		}
 		
 		/// <summary>

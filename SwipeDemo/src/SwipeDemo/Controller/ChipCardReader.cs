@@ -101,11 +101,11 @@ namespace SwipeDemo.Controller
                     }
                     else
                     {
-                        var ams_ReaderNames = hContext.GetReaders();
+                        var readerNames = hContext.GetReaders();
                         // Takes the first reader whose name begins with a supported prefix, so a
                         // name with a suffix such as an index still matches. With none found the
                         // name is null and the connect below is not expected to succeed.
-                        var ReaderName = ams_ReaderNames.FirstOrDefault(ar => supportedReaderNames.Any(sr => ar.StartsWith(sr)));
+                        var ReaderName = readerNames.FirstOrDefault(ar => supportedReaderNames.Any(sr => ar.StartsWith(sr)));
 
                         // Presence is inferred from whether a shared connect succeeds; only a
                         // change from absent to present triggers the read, so a card left in place

@@ -6,6 +6,7 @@ using SwipeDemo.Model;
 using SwipeDemo.Utils;
 using SwipeDemo.View;
 using Calrefen.DDA;
+using Calrefen.EPass.Types;
 using System.Diagnostics;
 using System.Threading;
 
@@ -208,11 +209,11 @@ namespace SwipeDemo.Controller
         /// </summary>
         private byte[] SitaFrame_split(string frame)
         {
-            byte[] SplitMsr = Tools.StringToByteArray(frame);
-            byte[] Msr = new byte[SplitMsr.Length - 1];
-            for (int i = 0; i < SplitMsr.Length - 1; i++)
+            byte[] frameBytes = Tools.StringToByteArray(frame);
+            byte[] Msr = new byte[frameBytes.Length - 1];
+            for (int i = 0; i < frameBytes.Length - 1; i++)
             {
-                Msr[i] = SplitMsr[i + 1];
+                Msr[i] = frameBytes[i + 1];
             }
             // The final slot is forced to 0 after the copy, so whatever the frame's last byte was
             // is replaced by a zero terminator.
@@ -459,7 +460,7 @@ namespace SwipeDemo.Controller
                                     try
                                     {
                                         dtStart = DateTime.Now;
-                                        string mrz = EPassController.GetInstance().GetMrz(1);
+                                        string mrz = EPassController.GetInstance().GetMrz((int)DataGroup.DG1);
                                         duration = (DateTime.Now - dtStart).TotalMilliseconds;
 
                                         if (mrz != null)
@@ -514,7 +515,7 @@ namespace SwipeDemo.Controller
                                     try
                                     {
                                         dtStart = DateTime.Now;
-                                        scannedDataItem = EPassController.GetInstance().GetImage(2);
+                                        scannedDataItem = EPassController.GetInstance().GetImage((int)DataGroup.DG2);
                                         duration = (DateTime.Now - dtStart).TotalMilliseconds;
                                         if (scannedDataItem != null)
                                         {
@@ -762,7 +763,7 @@ namespace SwipeDemo.Controller
             {
                 if (device != null)
                 {
-                    device.MsrEvent -= device_MrsEvent;
+                    device.MsrEvent -= device_MsrEvent;
                     device.OcrEvent -= device_OcrEvent;
                     device.PluggedEvent -= device_PluggedEvent;
                     device.Dispose();
@@ -802,7 +803,7 @@ namespace SwipeDemo.Controller
         }
 
         //Event Handler for DDAMsrEvent
-        private void device_MrsEvent(object sender, DDAMsrEventArgs args)
+        private void device_MsrEvent(object sender, DDAMsrEventArgs args)
         {
             try
             {
@@ -827,7 +828,7 @@ namespace SwipeDemo.Controller
                 if (device != null)
                 {
                     device.PluggedEvent += device_PluggedEvent;
-                    device.MsrEvent += device_MrsEvent;
+                    device.MsrEvent += device_MsrEvent;
                     device.OcrEvent += device_OcrEvent;
                 }
             }
